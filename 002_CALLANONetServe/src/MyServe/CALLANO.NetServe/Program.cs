@@ -1,0 +1,83 @@
+using System;
+using System.Diagnostics;
+using System.Configuration;
+using System.Threading;
+
+namespace velrario
+{
+    class Program
+    {
+        private static Mutex mutex = new Mutex(true, "{8F0AC990-172F-4557-BE92-DECAD5FB1856}");
+        private static string localUrl = string.Empty;
+        static void Main(string[] args)
+        {
+            var appCode = ConfigurationManager.AppSettings["appcode"];
+            var sitUrl = ConfigurationManager.AppSettings["siteurl"];
+            if (string.IsNullOrEmpty(appCode))
+            {
+                Console.WriteLine("未定义应用标识");
+            }
+            else
+            {
+                appCode = appCode.ToLower();
+                if (string.IsNullOrEmpty(sitUrl))
+                {
+                    sitUrl = "https://www.product-site.example";
+                }
+                if (mutex.WaitOne(TimeSpan.Zero, true))
+                {
+                    try
+                    {
+                        Console.Title = appCode.ToUpper();
+                        var httpServe = new MyServer(appCode, "/", Environment.CurrentDirectory + "\\business");
+                        while (true)
+                        {
+
+                            var input = Console.ReadLine();
+                            switch (input)
+                            {
+                                case "login":
+                                    localUrl = httpServe._LocalUrl;
+                                    Process.Start(localUrl);
+
+                                    break;
+                                case "clear":
+                                    Console.Clear();
+                                    break;
+                                case "about":
+                                    Console.WriteLine("此软件是" + appCode.ToUpper() + "的PRO版。开发者：李明   官网：" + sitUrl + "  联系邮箱：contact@product-site.example");
+                                    break;
+                                default:
+                                    break;
+
+                            }
+
+                            Console.Write(">>");
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine("运行出现问题...\r\n" + ex.ToString());
+                        Console.ReadLine();
+                    }
+                    finally
+                    {
+                        mutex.ReleaseMutex();
+                    }
+                }
+                else
+                {
+                    Console.WriteLine("请在已经打开的控制台窗口【" + appCode + "】中输入login打开网页，谢谢！");
+                    Console.ReadLine();
+                }
+            }
+            
+        }
+
+        
+
+
+    }
+
+   
+}

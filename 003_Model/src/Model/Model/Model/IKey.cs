@@ -1,0 +1,8 @@
+namespace Model
+{
+    public class IKey
+    {
+        public string name { get; set; }
+        public int value { get; set; }
+    }
+}

@@ -1,0 +1,201 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Net.Sockets;
+using System.Net;
+
+namespace Dornelor
+{
+    /// <summary>
+    /// TCP 服务器
+    /// </summary>
+    public class WinSocket : BaseSocket
+    {
+        #region 公开方法
+
+        /// <summary>
+        /// 启动服务
+        /// </summary>
+        /// <param name="port"></param>
+        public void Start(int port)
+        {
+            Socket mSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+
+            mSocket.Bind(new IPEndPoint(IPAddress.Any, port));
+            mSocket.Listen(100);
+            mSocket.BeginAccept(Accept, mSocket);
+
+        }
+        /// <summary>
+        /// 连接服务器
+        /// </summary>
+        /// <param name="serverIP"></param>
+        /// <param name="port"></param>
+        public void Connect(string serverIP, int port) {
+            Socket mSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            IPAddress ip = IPAddress.Parse(serverIP);
+            mSocket.Connect(ip, port);
+            if (mSocket.Connected)
+            {
+                SocketSession sessionT = new SocketSession();
+                sessionT.LatestOnlineTime = DateTime.Now;
+                BeginReceive(mSocket,ref sessionT);
+            }
+            
+        }
+
+        public WinSocket()
+        {
+        }
+        #endregion
+
+
+        #region 私有方法
+
+        /// <summary>
+        /// 监听客户端连接
+        /// </summary>
+        /// <param name="socket"></param>
+        private void Accept(IAsyncResult socket)
+        {
+            Socket serverclient = null;
+            Socket newclient = null;
+            try
+            {
+                serverclient = (Socket)socket.AsyncState;
+                newclient = serverclient.EndAccept(socket);
+
+                SocketSession sessionT = new SocketSession();
+                BeginReceive(newclient, ref sessionT);
+                OnAccepted(new AcceptedEventArgs(sessionT));
+                serverclient.BeginAccept(Accept, serverclient);
+                Console.WriteLine(string.Format("Client {0} connected", newclient.RemoteEndPoint));
+            }
+            catch (Exception ex)
+            {
+                OnExError(new ExErrorEventArgs(ex.ToString()));
+                Console.WriteLine("Error : " + ex.ToString());
+                if (newclient != null)
+                {
+                    try { newclient.Disconnect(true); }
+                    catch { }
+                    newclient.Close();
+
+                }
+            }
+
+        }
+
+
+        /// <summary>
+        /// 开始异步接收数据
+        /// </summary>
+        /// <param name="sockeClient"></param>
+        /// <param name="socketSession"></param>
+        private void BeginReceive(Socket sockeClient,ref SocketSession socketSession)
+        {
+            try
+            {
+                byte[] buffer = new byte[MAX_BUFFER_SIZE];
+                socketSession = new SocketSession();
+                socketSession.SockeClient = sockeClient;
+                socketSession.IP = ((System.Net.IPEndPoint)sockeClient.RemoteEndPoint).Address.ToString();
+                socketSession.buffer = buffer;
+                socketSession.BufferRealLength = 0;
+                socketSession.LatestOnlineTime = DateTime.Now;
+                lock (SessionPool) {
+                    if (SessionPool.ContainsKey(socketSession.IP)) {
+                        SessionPool.Remove(socketSession.IP);
+                    }
+                    SessionPool.Add(socketSession.IP, socketSession);
+                }
+                sockeClient.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, Recieve, sockeClient);
+            }
+            catch (Exception ex)
+            {
+
+                OnExError(new ExErrorEventArgs(ex.ToString()));
+                Console.WriteLine("Error : " + ex.ToString());
+                if (sockeClient != null)
+                {
+                    try { sockeClient.Disconnect(true); }
+                    catch { }
+                    sockeClient.Close();
+
+                }
+                if (SessionPool.ContainsKey(socketSession.IP))
+                {
+                    SessionPool.Remove(socketSession.IP);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 接收数据
+        /// </summary>
+        /// <param name="socket"></param>
+        private void Recieve(IAsyncResult socket)
+        {
+            Socket client = null;
+            string ip = string.Empty;
+            try
+            {
+                //获取Socket实例
+                client = ((Socket)socket.AsyncState);
+
+                ip = ((System.Net.IPEndPoint)client.RemoteEndPoint).Address.ToString();
+                SocketSession SessionModel = SessionPool[ip];
+                SessionModel.LatestOnlineTime = DateTime.Now;
+                if (client == null || !SessionPool.ContainsKey(ip))
+                {
+                    
+                    return;
+                }
+                if (client.Poll(100, SelectMode.SelectRead) && (client.Available == 0))
+                {
+
+                    SessionModel.IsAvailable = false;
+                    return;
+                }
+
+                //真实的长度
+                SessionModel.BufferRealLength = client.EndReceive(socket);
+
+                //此处信息处理
+                OnRecieved(new RecievedEventArgs(SessionModel));
+                SessionModel.buffer = new byte[MAX_BUFFER_SIZE];
+                SessionModel.BufferRealLength = 0;
+                client.BeginReceive(SessionModel.buffer, 0, SessionModel.buffer.Length, SocketFlags.None, Recieve, client);
+            }
+            catch (Exception ex)
+            {
+                OnExError(new ExErrorEventArgs(ex.ToString()));
+                Console.WriteLine("Error : " + ex.ToString());
+                if (client != null)
+                {
+                    try { client.Disconnect(true); }
+                    catch { }
+                    client.Close();
+                }
+                if (SessionPool.ContainsKey(ip))
+                {
+                    SessionPool.Remove(ip);
+                }
+
+            }
+        }
+
+        /// <summary>
+        /// 发送数据
+        /// </summary>
+        /// <param name="socketSession"></param>
+        /// <param name="msg"></param>
+        public void Send(SocketSession socketSession, string msg) {
+            byte[] message = Encoding.UTF8.GetBytes(msg);
+
+            socketSession.SockeClient.Send(message, message.Length, SocketFlags.None);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,7 @@
+namespace fyyweb
+{
+    public partial class download
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}

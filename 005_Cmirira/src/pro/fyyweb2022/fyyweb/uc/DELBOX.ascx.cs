@@ -1,0 +1,22 @@
+using System;
+
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+
+using Business;
+
+namespace fyyweb.uc
+{
+    public partial class DELBOX : System.Web.UI.UserControl
+    {
+
+        protected void Page_Load(object sender, EventArgs e)
+        {
+
+        }
+    }
+}
