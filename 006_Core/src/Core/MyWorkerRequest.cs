@@ -74,6 +74,7 @@ namespace webhosting
         /// <seealso cref="HttpWorkerRequest.KnownResponseHeaderIndex"/>
         public override void SendKnownResponseHeader(int index, string value)
         {
+            if (index == HeaderContentLength) return; //Mono在此发送长度，服务器按实际（压缩后）内容另行计算
             var name = GetKnownResponseHeaderName(index);
             if (index == 27 && value!=null && value.Contains("ContentDisposition"))
             {

@@ -157,7 +157,7 @@ namespace velrario
                 _isInitComplete = true;
                 ClearCurrentLine();
                 //数据初始化
-                string disk = Path.GetPathRoot(AppDomain.CurrentDomain.BaseDirectory).TrimEnd('\\');
+                string disk = Path.GetPathRoot(AppDomain.CurrentDomain.BaseDirectory).TrimEnd('\\', '/');
                 string dataDir = disk + "\\" + _appCode + "_pro_data";
                 string bakDir = disk + "\\" + _appCode + "_pro_bak";
                 string upFilesDir = disk + "\\" + _appCode+"_pro\\business\\Affix\\file";

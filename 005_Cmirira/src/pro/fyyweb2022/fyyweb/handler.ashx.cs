@@ -9,7 +9,6 @@ using Model;
 using System.Web;
 using System.Web.Security;
 using System.ServiceModel;
-using LitJson;
 
 namespace fyyweb
 {

@@ -3,9 +3,9 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System.IO;
 
-namespace Model
+namespace Dornelor
 {
-    class JsonHelper
+    public class JsonHelper
     {
         #region 序列化
 

@@ -1,0 +1,9 @@
+<%@ Page Language="C#" Inherits="fyyweb.biz.preview" %>
+<!DOCTYPE html>
+<html>
+<head><meta charset="utf-8" /><title>OKTODO</title></head>
+<body>
+<form id="form1" runat="server">
+</form>
+</body>
+</html>
