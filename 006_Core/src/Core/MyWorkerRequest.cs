@@ -118,6 +118,8 @@ namespace webhosting
                     return this._cookie;
                 case HeaderContentType:
                     return _contentType;
+                case HeaderContentLength:
+                    return _requestData.Length.ToString();
             }
             return base.GetKnownRequestHeader(index);
         }
@@ -140,6 +142,14 @@ namespace webhosting
         {
             var buffer = this._responseBytes.ToArray();
             return buffer;
+        }
+
+        /// <summary>
+        /// 有请求体即为POST
+        /// </summary>
+        public override string GetHttpVerbName()
+        {
+            return _requestData.Length > 0 ? "POST" : "GET";
         }
 
         public override bool IsEntireEntityBodyIsPreloaded()

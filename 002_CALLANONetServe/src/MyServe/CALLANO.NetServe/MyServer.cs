@@ -481,7 +481,7 @@ namespace velrario
                 isApsx = true;
                 var respStr = string.Empty;
                 _hostObject.ProcessRequest(paramPath, queryString, requestBody, _cookie,
-                    contentTypeKV, requestHeaderData, ref statusCode, ref respStr, ref responseHeaderList, ref sendBufferData);
+                    contentTypeKV, requestBodyData, ref statusCode, ref respStr, ref responseHeaderList, ref sendBufferData);
                 if (statusCode.Contains("200"))
                 {
                     //下载excel
