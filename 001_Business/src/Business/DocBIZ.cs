@@ -1066,7 +1066,7 @@ namespace Business
         public FileURL Upload(HttpContext context)
         {
             FileURL result = new FileURL();
-            string dir = context.Server.MapPath("~\\Affix\\file");
+            string dir = context.Server.MapPath("~/Affix/file");
             if (!System.IO.Directory.Exists(dir))
             {
                 System.IO.Directory.CreateDirectory(dir);
@@ -1192,7 +1192,7 @@ namespace Business
                 return result;
             }
 
-            string root = context.Server.MapPath("~\\");
+            string root = context.Server.MapPath("~/");
             List<PieceFile> piece = new List<PieceFile>();
             foreach (string s in arr)
             {
@@ -1282,7 +1282,7 @@ namespace Business
             {
                 throw new Exception("文件列表为空");
             }
-            string root = context.Server.MapPath("~\\");
+            string root = context.Server.MapPath("~/");
             foreach (var file in files)
             {
                 if (!System.IO.File.Exists(root + file.FileName))

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Configuration;
 using System.Threading;
+using System.IO;
 
 namespace velrario
 {
@@ -9,6 +10,7 @@ namespace velrario
     {
         private static Mutex mutex = new Mutex(true, "{8F0AC990-172F-4557-BE92-DECAD5FB1856}");
         private static string localUrl = string.Empty;
+        private static FileStream instanceLock;
         static void Main(string[] args)
         {
             var appCode = ConfigurationManager.AppSettings["appcode"];
@@ -24,7 +26,7 @@ namespace velrario
                 {
                     sitUrl = "https://www.product-site.example";
                 }
-                if (mutex.WaitOne(TimeSpan.Zero, true))
+                if (mutex.WaitOne(TimeSpan.Zero, true) && LockInstance(appCode))
                 {
                     try
                     {
@@ -38,7 +40,14 @@ namespace velrario
                             {
                                 case "login":
                                     localUrl = httpServe._LocalUrl;
-                                    Process.Start(localUrl);
+                                    try
+                                    {
+                                        Process.Start(localUrl);
+                                    }
+                                    catch
+                                    {
+                                        Console.WriteLine("自动打开系统失败！请复制链接到浏览器手动打开~~ " + localUrl);
+                                    }
 
                                     break;
                                 case "clear":
@@ -72,6 +81,23 @@ namespace velrario
                 }
             }
             
+        }
+
+        /// <summary>
+        /// Mono的命名Mutex不跨进程，另以文件锁判断是否已有实例在运行
+        /// </summary>
+        private static bool LockInstance(string appCode)
+        {
+            try
+            {
+                instanceLock = new FileStream(Path.Combine(Path.GetTempPath(), appCode + ".lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+                instanceLock.Lock(0, 1);
+                return true;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
         }
 
         

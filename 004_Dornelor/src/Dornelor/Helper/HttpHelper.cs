@@ -40,6 +40,8 @@ namespace Dornelor
             response.ContentType = contentType;
             response.ContentEncoding = encoding;
             response.AddHeader("Content-Disposition", "attachment;filename=" + HttpUtility.UrlEncode(fileName, encoding));
+            //PRO控制台服务器（webhosting.MyWorkerRequest）从名为ContentDisposition的cookie取下载文件名
+            response.Cookies.Add(new HttpCookie("ContentDisposition", HttpUtility.UrlEncode(fileName, encoding)));
             stream.CopyTo(response.OutputStream);
             response.Flush();
             HttpContext.Current.ApplicationInstance.CompleteRequest();
