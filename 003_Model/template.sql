@@ -276,6 +276,7 @@ INSERT INTO Dictype (ID,PID,DICTYPE_NAME,DICTYPE_CODE,DICGUID,ISCUSTOM,USERID,AD
 (12,0,'模块分类','MKFL','3bc8cfe9-2881-4344-82f6-645e9f2af24d',0,0,datetime('now','localtime'),datetime('now','localtime'));
 
 -- 字典：ISSYS=1 为所有用户共用的系统字典；userid=0 且 ISSYS=0 的为新用户复制的默认字典
+-- 收支大类“收入”“支出”：编码 1/2，ID 14/15，DICGUID 为程序中写定的两个GUID（AccountBIZ、PortalBIZ 按这些取数）
 INSERT INTO Dic (ID,PID,DICGUID,DICNAME,DICCODE,DICTYPEID,DICTYPEGUID,ISSYS,DICORDER,DICSTATUS,ISSTAR,USERID,ADDTIME,EDITTIME) VALUES
 (1,0,'c77c32eb-dd88-409f-9a1b-af513770a4d0','学习','c77c32eb-dd88-409f-9a1b-af513770a4d0',2,'f38f5ef3-e489-4469-912a-ea2d07bf3161',0,1,1,0,0,datetime('now','localtime'),datetime('now','localtime')),
 (2,1,'e598642f-7c65-4f05-aa85-0e46901eafed','读书','e598642f-7c65-4f05-aa85-0e46901eafed',2,'f38f5ef3-e489-4469-912a-ea2d07bf3161',0,1,1,0,0,datetime('now','localtime'),datetime('now','localtime')),
@@ -287,11 +288,11 @@ INSERT INTO Dic (ID,PID,DICGUID,DICNAME,DICCODE,DICTYPEID,DICTYPEGUID,ISSYS,DICO
 (8,7,'540e5d58-4937-407f-ae0b-a0710dc193e6','会议','540e5d58-4937-407f-ae0b-a0710dc193e6',2,'f38f5ef3-e489-4469-912a-ea2d07bf3161',0,1,1,0,0,datetime('now','localtime'),datetime('now','localtime')),
 (9,0,'3cc5a104-33b6-490e-957e-032a9e36e082','待定','3cc5a104-33b6-490e-957e-032a9e36e082',2,'f38f5ef3-e489-4469-912a-ea2d07bf3161',0,4,1,0,0,datetime('now','localtime'),datetime('now','localtime')),
 (10,9,'23eefb58-0351-4f0b-a0ed-2ea41bca9e68','默认','23eefb58-0351-4f0b-a0ed-2ea41bca9e68',2,'f38f5ef3-e489-4469-912a-ea2d07bf3161',0,1,1,0,0,datetime('now','localtime'),datetime('now','localtime')),
-(11,0,'c2954a5a-9d92-47e6-b3c0-a9d4eaee20ab','收入','114e5589-8335-4c64-8b32-91f7e416cdb1',3,'20784718-03cb-4dec-92c1-c8868bfd0cd3',1,1,1,0,0,datetime('now','localtime'),datetime('now','localtime')),
-(12,11,'597d2a41-deba-44be-9345-4b42d4d006f3','工资','597d2a41-deba-44be-9345-4b42d4d006f3',3,'20784718-03cb-4dec-92c1-c8868bfd0cd3',0,1,1,0,0,datetime('now','localtime'),datetime('now','localtime')),
-(13,11,'70edc56b-8c27-499e-82d4-1943d68a19a3','奖金','70edc56b-8c27-499e-82d4-1943d68a19a3',3,'20784718-03cb-4dec-92c1-c8868bfd0cd3',0,2,1,0,0,datetime('now','localtime'),datetime('now','localtime')),
-(14,11,'d0e0b5b0-b166-4394-bad8-4cea21b42b53','其他收入','d0e0b5b0-b166-4394-bad8-4cea21b42b53',3,'20784718-03cb-4dec-92c1-c8868bfd0cd3',0,3,1,0,0,datetime('now','localtime'),datetime('now','localtime')),
-(15,0,'eda52392-90f0-43dd-a736-791890770cbb','支出','a95612df-ce71-4edd-b821-d52807475431',3,'20784718-03cb-4dec-92c1-c8868bfd0cd3',1,2,1,0,0,datetime('now','localtime'),datetime('now','localtime')),
+(11,14,'597d2a41-deba-44be-9345-4b42d4d006f3','工资','597d2a41-deba-44be-9345-4b42d4d006f3',3,'20784718-03cb-4dec-92c1-c8868bfd0cd3',0,1,1,0,0,datetime('now','localtime'),datetime('now','localtime')),
+(12,14,'70edc56b-8c27-499e-82d4-1943d68a19a3','奖金','70edc56b-8c27-499e-82d4-1943d68a19a3',3,'20784718-03cb-4dec-92c1-c8868bfd0cd3',0,2,1,0,0,datetime('now','localtime'),datetime('now','localtime')),
+(13,14,'d0e0b5b0-b166-4394-bad8-4cea21b42b53','其他收入','d0e0b5b0-b166-4394-bad8-4cea21b42b53',3,'20784718-03cb-4dec-92c1-c8868bfd0cd3',0,3,1,0,0,datetime('now','localtime'),datetime('now','localtime')),
+(14,0,'114e5589-8335-4c64-8b32-91f7e416cdb1','收入','1',3,'20784718-03cb-4dec-92c1-c8868bfd0cd3',1,1,1,0,0,datetime('now','localtime'),datetime('now','localtime')),
+(15,0,'a95612df-ce71-4edd-b821-d52807475431','支出','2',3,'20784718-03cb-4dec-92c1-c8868bfd0cd3',1,2,1,0,0,datetime('now','localtime'),datetime('now','localtime')),
 (16,15,'97099940-1d1c-45a6-ae43-b3350d832ad0','餐饮','97099940-1d1c-45a6-ae43-b3350d832ad0',3,'20784718-03cb-4dec-92c1-c8868bfd0cd3',0,1,1,0,0,datetime('now','localtime'),datetime('now','localtime')),
 (17,15,'d75b409d-f52f-4a1c-9816-0ba3c3423d90','交通','d75b409d-f52f-4a1c-9816-0ba3c3423d90',3,'20784718-03cb-4dec-92c1-c8868bfd0cd3',0,2,1,0,0,datetime('now','localtime'),datetime('now','localtime')),
 (18,15,'13a82b55-4058-465f-89b4-a3ca7cb13593','购物','13a82b55-4058-465f-89b4-a3ca7cb13593',3,'20784718-03cb-4dec-92c1-c8868bfd0cd3',0,3,1,0,0,datetime('now','localtime'),datetime('now','localtime')),

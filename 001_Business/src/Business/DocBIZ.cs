@@ -1084,7 +1084,7 @@ namespace Business
             HttpPostedFile file = context.Request.Files[0];
             string ext = System.IO.Path.GetExtension(file.FileName);
             string fileName = string.Format("{0}{1}", System.IO.Path.GetFileNameWithoutExtension(file.FileName) + "_" + DateTime.Now.ToString("yyyyMMddhhmmssffff"), ext);
-            string fullName = string.Format("{0}\\{1}", dir, fileName);
+            string fullName = string.Format("{0}/{1}", dir, fileName);
             file.SaveAs(fullName);
 
             result.currname = fileName;
@@ -1106,7 +1106,7 @@ namespace Business
                     {
                         result.width = 350;
                         string thumbFileName = System.IO.Path.GetFileNameWithoutExtension(file.FileName) + "_th" + ext;
-                        string thumbFullName = string.Format("{0}\\{1}", dir, thumbFileName);
+                        string thumbFullName = string.Format("{0}/{1}", dir, thumbFileName);
                         string msg = ImageHelper.CreateThumbnailImage(fullName, thumbFullName, 350);
                         if (string.IsNullOrEmpty(msg))
                         {
@@ -1213,7 +1213,7 @@ namespace Business
             string ext = System.IO.Path.GetExtension(fullName);
             result.ext = ext;
             string newFilename = string.Format("{0}{1}", System.IO.Path.GetFileNameWithoutExtension(fullName) + "_" + DateTime.Now.ToString("yyyyMMddhhmmssffff"), ext);
-            fullName = string.Format("{0}\\{1}", root + "Affix\\file", newFilename);
+            fullName = string.Format("{0}/{1}", root + "Affix/file", newFilename);
             FileMerge(context, piece, fullName);
             result.currname = newFilename;
             result.url = @"/Affix/file/" + newFilename;
@@ -1226,7 +1226,7 @@ namespace Business
                 if (result.width > 350)
                 {
                     string thumbFileName = System.IO.Path.GetFileNameWithoutExtension(result.origname) + "_th" + ext;
-                    string thumbFullName = string.Format("{0}\\{1}", root + "Affix\\file", thumbFileName);
+                    string thumbFullName = string.Format("{0}/{1}", root + "Affix/file", thumbFileName);
                     string msg = ImageHelper.CreateThumbnailImage(fullName, thumbFullName, 350);
                     if (string.IsNullOrEmpty(msg))
                     {

@@ -918,11 +918,11 @@ namespace Business
 
                 if (!string.IsNullOrEmpty(year))
                 {
-                    where = "t1.year(addtime)=" + Convert.ToInt32(year);
+                    where = "year(t1.addtime)=" + Convert.ToInt32(year);
                     if (!string.IsNullOrEmpty(month))
                     {
                         where += " and ";
-                        where += "t1.month(addtime)=" + Convert.ToInt32(month);
+                        where += "month(t1.addtime)=" + Convert.ToInt32(month);
                     }
                 }
                 if (pid2 > 0)

@@ -193,7 +193,7 @@ namespace Fdb
         }
 
         /// <summary>
-        /// 按主键更新已赋值（非null）的属性；DateTime.MinValue 写为空
+        /// 按主键更新已赋值（非null）的属性；DateTime.MinValue、int.MinValue 写为空
         /// </summary>
         public ExecuteResult Update(T entity)
         {
@@ -367,7 +367,7 @@ namespace Fdb
         }
 
         /// <summary>
-        /// 日期按可比较、可排序的文本保存；DateTime.MinValue 表示空
+        /// 日期按可比较、可排序的文本保存；DateTime.MinValue、int.MinValue 表示空
         /// </summary>
         private static object ToDbValue(object value)
         {
@@ -379,6 +379,10 @@ namespace Fdb
             {
                 DateTime date = (DateTime)value;
                 return date == DateTime.MinValue ? (object)DBNull.Value : date.ToString(DateFormat, CultureInfo.InvariantCulture);
+            }
+            if (value is int && (int)value == int.MinValue)
+            {
+                return DBNull.Value;
             }
             if (value is bool)
             {

@@ -13,7 +13,7 @@ namespace Fdb.Common
         public int PageSize { get; set; }
         public string SortClause { get; set; }
         public string WhereClause { get; set; }
-        public NHashtable ParamList { get; set; }
+        public NHashtable ParamList { get; set; } = new NHashtable();
         /// <summary>
         /// 最近一次分页查询实际使用的条件（实体条件 + WhereClause），供统计复用
         /// </summary>

@@ -44,6 +44,7 @@ namespace Dornelor
             response.Cookies.Add(new HttpCookie("ContentDisposition", HttpUtility.UrlEncode(fileName, encoding)));
             stream.CopyTo(response.OutputStream);
             response.Flush();
+            response.SuppressContent = true; //文件之后不再输出页面内容
             HttpContext.Current.ApplicationInstance.CompleteRequest();
         }
 

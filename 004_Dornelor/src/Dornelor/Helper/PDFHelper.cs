@@ -1,5 +1,5 @@
 // 替身（stand-in）：原程序用HTML渲染引擎把HTML转成PDF，这里不重建渲染器，
-// 只用PdfSharpCore把HTML的文字按段落排版成PDF（不含样式和图片），字体用带中文字形的 DroidSansFallbackFull.ttf（Debian 的 fonts-droid-fallback）。
+// 只用PdfSharpCore把HTML的文字按段落排版成PDF（不含样式和图片），字体用带中、英文字形的 gbsn00lp.ttf（Debian 的 fonts-arphic-gbsn00lp）。
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,7 +14,7 @@ namespace Dornelor
 {
     public class PDFHelper
     {
-        private const string FontFile = "/usr/share/fonts/truetype/droid/DroidSansFallbackFull.ttf";
+        private const string FontFile = "/usr/share/fonts/truetype/arphic-gbsn00lp/gbsn00lp.ttf";
 
         /// <summary>
         /// 把html按段落排成PDF，作为附件下载
