@@ -97,6 +97,7 @@ namespace Business
                 }
 
                 result.TOKEN = tokenStr;
+                result.UserId = user.ID.ToInt();
                 result.Result = true;
                 result.UserName = user.LOGINNAME;
                 result.CnUserName = user.USERNAME;
@@ -782,7 +783,12 @@ namespace Business
 
             try
             {
-                ResponseLogin tmpResult = new ResponseLogin();
+                ResponseLogin tmpResult = Login(context);
+                if (!tmpResult.Result)
+                {
+                    result.ErrorString = tmpResult.ErrorString;
+                    return result;
+                }
                 string s_sql = "select * from events where userid=" + tmpResult.UserId;
 
                 if (!string.IsNullOrEmpty(tmpResult.FromTime))

@@ -387,6 +387,7 @@ namespace Business
                     if (r.Success)
                     {
                         model.ID = r.ID;
+                        if (dictype_code == "TEAM") model.DICCODE = model.ID.ToString(); //团队编码即其ID（Team.TEAMCODE按ID取团队）
                         r = _Callano_DbContext.Dic.Update(model);
                     }
                 }

@@ -68,6 +68,7 @@ namespace Business
                 else if (path.StartsWith("/sso"))
                 {
                     _ApiBIZ.SSO(current);
+                    current.ApplicationInstance.CompleteRequest(); //重定向即为结果，不再找/sso文件
                 }
             }
             catch (Exception)
