@@ -302,11 +302,11 @@ namespace Fdb
 
         #region 内部
         /// <summary>
-        /// 实体中已赋值的属性作为条件（含%的字符串用like），再与 where 相与
+        /// 实体中已赋值的属性作为条件：其他属性相等，含%的字符串用like且彼此相或（关键字匹配任一字段），再与 where 相与
         /// </summary>
         private static string BuildWhere(T entity, string where, NHashtable paramList)
         {
-            List<string> conditions = new List<string>();
+            List<string> conditions = new List<string>(), likes = new List<string>();
             foreach (PropertyInfo p in _Properties)
             {
                 object value = p.GetValue(entity, null);
@@ -316,8 +316,19 @@ namespace Fdb
                     continue;
                 }
                 string text = value as string;
-                conditions.Add(p.Name + (text != null && text.Contains("%") ? " like @f_" : " = @f_") + p.Name);
+                if (text != null && text.Contains("%"))
+                {
+                    likes.Add(p.Name + " like @f_" + p.Name);
+                }
+                else
+                {
+                    conditions.Add(p.Name + " = @f_" + p.Name);
+                }
                 paramList["f_" + p.Name] = value;
+            }
+            if (likes.Count > 0)
+            {
+                conditions.Add("(" + string.Join(" or ", likes) + ")");
             }
             if (!string.IsNullOrEmpty(where))
             {

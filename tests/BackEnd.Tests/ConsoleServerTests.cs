@@ -1,0 +1,108 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    [Collection("server")]
+    public class ConsoleServerTests
+    {
+        readonly Server _server;
+
+        public ConsoleServerTests(Server server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public void StartPrintsBannerDataFileBackupAndAddress()
+        {
+            string text = _server.ConsoleText;
+            Assert.Contains("欢迎使用", text);
+            Assert.Contains("数据存储路径 \\oktodo_pro_data\\oktodo.db", text);
+            Assert.Contains("数据备份成功", text);
+            Assert.Contains("初始化完成", text);
+            Assert.True(File.Exists("/oktodo_pro_data/oktodo.db"));
+            Assert.True(File.Exists("/oktodo_pro_bak/oktodo.db"));
+        }
+
+        [Fact]
+        public void ConsoleAnswersAboutLoginAndClear()
+        {
+            Assert.Contains("此软件是OKTODO的PRO版", _server.Command("about", "此软件是OKTODO的PRO版"));
+            Assert.Contains(_server.Url.Replace("127.0.0.1", "localhost") + "/login.html", _server.Command("login", "请复制链接到浏览器手动打开~~ \\S+"));
+            _server.Command("clear", "");
+            Assert.Contains("此软件是OKTODO的PRO版", _server.Command("about", "此软件是OKTODO的PRO版"));
+        }
+
+        [Fact]
+        public void SecondInstanceIsRefused()
+        {
+            var output = new StringBuilder();
+            var second = Server.Mono("CALLANO.NetServe.exe", output);
+            try
+            {
+                for (int i = 0; i < 300 && !output.ToString().Contains("谢谢"); i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+                Assert.Contains("请在已经打开的控制台窗口【oktodo】中输入login打开网页，谢谢！", output.ToString());
+            }
+            finally
+            {
+                second.Kill();
+            }
+        }
+
+        [Fact]
+        public void WithoutAppcodeTheServerSaysSo()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            foreach (string file in new[] { "CALLANO.NetServe.exe", "webhosting.dll" })
+            {
+                File.Copy(Path.Combine(Server.OutDir, file), Path.Combine(dir, file));
+            }
+            File.WriteAllText(Path.Combine(dir, "CALLANO.NetServe.exe.config"), "<configuration><appSettings /></configuration>");
+            var output = new StringBuilder();
+            var process = Server.Mono("CALLANO.NetServe.exe", output, dir);
+            Assert.True(process.WaitForExit(60000));
+            process.WaitForExit();
+            Assert.Contains("未定义应用标识", output.ToString());
+        }
+
+        [Fact]
+        public void StaticFilesComeWithTheirMimeTypeGzippedForText()
+        {
+            string dir = Path.Combine(Server.OutDir, "business", "static-test");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "a.css"), "body{color:red}");
+            File.WriteAllBytes(Path.Combine(dir, "a.png"), new byte[] { 137, 80, 78, 71 });
+            var raw = new HttpClient();
+            raw.DefaultRequestHeaders.ConnectionClose = true;
+            HttpResponseMessage css = raw.GetAsync(_server.Url + "/static-test/a.css").Result;
+            Assert.Equal("text/css", css.Content.Headers.ContentType.MediaType);
+            Assert.Contains("gzip", css.Content.Headers.ContentEncoding);
+            Assert.Equal("body{color:red}", new StreamReader(new GZipStream(css.Content.ReadAsStreamAsync().Result, CompressionMode.Decompress)).ReadToEnd());
+            HttpResponseMessage png = _server.Send("static-test/a.png");
+            Assert.Equal("image/png", png.Content.Headers.ContentType.MediaType);
+            Assert.Empty(png.Content.Headers.ContentEncoding);
+            Assert.Equal(new byte[] { 137, 80, 78, 71 }, png.Content.ReadAsByteArrayAsync().Result);
+        }
+
+        [Fact]
+        public void MissingHtmlIsServedAsTheAspxPage()
+        {
+            _server.NewUser();
+            Assert.Contains("action=\"diarylist.aspx\"", _server.Text("diarylist.html"));
+            foreach (var alias in new[] { "todolist:planlist", "todoadd:planadd", "todoview:planview", "quadrant:planxiangxian", "calendar:plancld" })
+            {
+                Assert.Contains("action=\"" + alias.Split(':')[1] + ".aspx\"", _server.Text(alias.Split(':')[0] + ".html"));
+            }
+        }
+    }
+}
