@@ -38,7 +38,6 @@ namespace BackEnd.Tests
         readonly StringBuilder _console = new StringBuilder();
         readonly string _webConfig = Path.Combine(OutDir, "business", "web.config");
         readonly string _webConfigText;
-        static readonly HttpClient Http = new HttpClient(new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip, UseCookies = false, AllowAutoRedirect = false }) { Timeout = TimeSpan.FromMinutes(2) };
 
         public Server()
         {
@@ -119,7 +118,9 @@ namespace BackEnd.Tests
         {
             var request = new HttpRequestMessage(content == null ? HttpMethod.Get : HttpMethod.Post, Url + "/" + pathAndQuery) { Content = content };
             request.Headers.ConnectionClose = true;
-            return Http.SendAsync(request).Result;
+            // a client (so a connection group) of its own per request: the server closes every connection after answering
+            var http = new HttpClient(new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip, UseCookies = false, AllowAutoRedirect = false }) { Timeout = TimeSpan.FromMinutes(2) };
+            return http.SendAsync(request).Result;
         }
 
         public string Text(string pathAndQuery, HttpContent content = null)
