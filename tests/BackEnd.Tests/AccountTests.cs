@@ -77,6 +77,8 @@ namespace BackEnd.Tests
         public void ImportAndExport()
         {
             Assert.True((bool)_server.Import("accountimport", "发生时间|记账大类|记账小类|发生金额|备注", "2026-12-05 12:00|支出|交通|12.5|地铁")["Success"]);
+            Assert.True((bool)_server.ImportInPieces("accountimport_ok", "发生时间|记账大类|记账小类|发生金额|备注", "2025-12-05 12:00|收入|奖金|8|红包")["Success"]);
+            Assert.Equal(800, (int)_server.Post("search_account", "FW=1", "YEAR=2025")["Data"][0]["INCOME"]);
             Assert.Equal("第1行发生金额格式不对！", (string)_server.Import("accountimport", "发生时间|记账大类|记账小类|发生金额|备注", "2026-12-05|支出|交通|十二|x")["ErrorString"]);
             HttpResponseMessage response = _server.Send("handler.ashx?optype=accountexport", new FormUrlEncodedContent(new Dictionary<string, string> { { "YEAR", "2026" } }));
             var table = Server.ReadExcel(response.Content.ReadAsByteArrayAsync().Result, ".xlsx");

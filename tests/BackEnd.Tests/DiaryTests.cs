@@ -70,6 +70,8 @@ namespace BackEnd.Tests
         {
             Assert.True((bool)_server.Import("diaryimport", "日期|内容", "2026-10-01|国庆", "2026-10-02|第二天")["Success"]);
             Assert.Equal(2, (int)_server.Post("search_diary", "YEAR=2026", "MONTH=10", "FW=1")["Total"]);
+            Assert.True((bool)_server.ImportInPieces("diaryimport_ok", "日期|内容", "2026-07-01|分片导入")["Success"]);
+            Assert.Equal("分片导入", (string)_server.Post("search_diary", "YEAR=2026", "MONTH=7", "FW=1")["Data"].Single()["CONTENT2"]);
             Assert.Equal("第2行日期为空！", (string)_server.Import("diaryimport", "日期|内容", "2026-10-01|好", "|坏")["ErrorString"]);
             Assert.Equal("第1行日期格式不对！", (string)_server.Import("diaryimport", "日期|内容", "昨天|坏")["ErrorString"]);
         }

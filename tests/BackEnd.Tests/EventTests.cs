@@ -67,6 +67,8 @@ namespace BackEnd.Tests
         public void ImportAndExport()
         {
             Assert.True((bool)_server.Import("eventsimport", "发生时间|习惯大类|习惯小类|内容", "2026-12-03 08:00|学习|读书|读了三章")["Success"]);
+            Assert.True((bool)_server.ImportInPieces("eventsimport_ok", "发生时间|习惯大类|习惯小类|内容", "2025-01-03 08:00|学习|英语|背单词")["Success"]);
+            Assert.Equal(new[] { "背单词" }, _server.Post("search_event", "YEAR=2025", "FW=1")["Data"].Select(e => (string)e["CONTENT2"]));
             Assert.Equal("第1行未匹配到习惯大类文本！", (string)_server.Import("eventsimport", "发生时间|习惯大类|习惯小类|内容", "2026-12-03 08:00|没有|读书|x")["ErrorString"]);
             HttpResponseMessage response = _server.Send("handler.ashx?optype=eventsexport", new FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string> { { "YEAR", "2026" } }));
             var table = Server.ReadExcel(response.Content.ReadAsByteArrayAsync().Result, ".xlsx");

@@ -81,6 +81,8 @@ namespace BackEnd.Tests
         {
             _server.NewUser();
             Assert.True((bool)_server.Import("personimport", "姓名|性别|手机号|邮箱|个人简介|人际分类|生日", "李雷|男|13700000000|ll@t.cn|同桌|同学|1991-02-03")["Success"]);
+            Assert.True((bool)_server.ImportInPieces("personimport_ok", "姓名|性别|手机号|邮箱|个人简介|人际分类|生日", "韩梅梅|女|13600000000|hmm@t.cn|同桌|同学|1991-03-04")["Success"]);
+            Assert.Equal("韩梅梅", (string)Find("13600000000")["PERSONNAME"]);
             Assert.Equal("第1行人员姓名为空！", (string)_server.Import("personimport", "姓名|性别|手机号|邮箱|个人简介|人际分类|生日", "|男|1||||")["ErrorString"]);
             var table = Server.ReadExcel(_server.Send("handler.ashx?optype=personexport").Content.ReadAsByteArrayAsync().Result, ".xlsx");
             DataRowText(table, "李雷|男|13700000000|ll@t.cn|同学|1991-02-03|同桌");

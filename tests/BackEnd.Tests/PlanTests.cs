@@ -77,6 +77,8 @@ namespace BackEnd.Tests
         {
             Assert.True((bool)_server.Import("planimport", "计划名称|状态|优先级|开始时间|结束时间|内容", "导入甲|进行中|重要又紧急|2026-12-01 09:00|2026-12-20 18:00|甲")["Success"]);
             Assert.Equal("2", (string)_server.Post("search_plan", "KEYWORD=导入甲")["Data"][0]["PLANSTATUS"]);
+            Assert.True((bool)_server.ImportInPieces("planimport_ok", "计划名称|状态|优先级|开始时间|结束时间|内容", "分片计划|已完成|紧急但不重要|2026-12-01|2026-12-02|丙")["Success"]);
+            Assert.Equal("3", (string)_server.Post("search_plan", "KEYWORD=分片计划")["Data"][0]["PLANSTATUS"]);
             Assert.Equal("第1行未匹配到计划状态文本！", (string)_server.Import("planimport", "计划名称|状态|优先级|开始时间|结束时间|内容", "导入乙|没有|重要又紧急|2026-12-01|2026-12-02|乙")["ErrorString"]);
         }
 

@@ -166,6 +166,18 @@ namespace BackEnd.Tests
         }
 
         /// <summary>
+        /// The same spreadsheet uploaded in two pieces, then joined and imported by the "..._ok" optype.
+        /// </summary>
+        public JObject ImportInPieces(string optype, params string[] rows)
+        {
+            byte[] bytes = Excel(rows);
+            int half = bytes.Length / 2;
+            string first = (string)JObject.Parse(Upload("handler.ashx?optype=upload", "1_import.xlsx", bytes.Take(half).ToArray()).Content.ReadAsStringAsync().Result)["url"];
+            string second = (string)JObject.Parse(Upload("handler.ashx?optype=upload", "2_import.xlsx", bytes.Skip(half).ToArray()).Content.ReadAsStringAsync().Result)["url"];
+            return Post(optype, "fnames=" + first.TrimStart('/') + "|" + second.TrimStart('/'), "fullname=import.xlsx", "affixguid=", "affixbizid=0");
+        }
+
+        /// <summary>
         /// An .xlsx made by the project's ExcelHelper: the first row names the columns, cells split by '|'.
         /// </summary>
         public static byte[] Excel(params string[] rows)
