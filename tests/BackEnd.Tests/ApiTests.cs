@@ -46,6 +46,7 @@ namespace BackEnd.Tests
             Assert.Empty(_server.PostJson("api_fetch_event&from=app", login.Replace(DateTime.Now.AddHours(-1).ToString("yyyy"), "2999"))["EventList"]);
             string encrypted = _server.Text("handler.ashx?optype=api_fetch_event", new System.Net.Http.StringContent(login));
             Assert.Equal(Dornelor.EncryptHelper.Encrypt(_server.Text("handler.ashx?optype=api_fetch_event&from=app", new System.Net.Http.StringContent(login))), encrypted);
+            Assert.Equal("/login.html", _server.Send("handler.ashx?optype=api_sso&CODE=nosuch").Headers.Location.OriginalString);
         }
 
         [Fact]
