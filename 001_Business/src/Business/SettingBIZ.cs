@@ -169,30 +169,13 @@ namespace Business
             Result<AccesslogEX> result = new Result<AccesslogEX>();
             try
             {
-                string YEAR = context.Request["YEAR"];
-                string MONTH = context.Request["MONTH"];
                 string MKFL = context.Request["MKFL"];
-                string PAGEINDEX = context.Request["PAGEINDEX"];
-                PagedQuery pq = new PagedQuery()
-                {
-                    IdField = "ID",
-                    PageSize = _PageSize,
-                    PageIndex = string.IsNullOrEmpty(PAGEINDEX) ? 1 : Convert.ToInt32(PAGEINDEX),
-                    SortClause = "ACCESSTIME desc"
-                };
+                PagedQuery pq = YearMonthQuery(context, "ACCESSTIME");
                 Accesslog log = new Accesslog();
                 log.USERID = SessionBIZ.FetchCurrUser().ID.ToInt();
                 if (!string.IsNullOrEmpty(MKFL))
                 {
                     log.MODULE = Convert.ToInt32(MKFL);
-                }
-                if (!string.IsNullOrEmpty(YEAR))
-                {
-                    pq.WhereClause = "year(ACCESSTIME)=" + Convert.ToInt32(YEAR);
-                    if (!string.IsNullOrEmpty(MONTH))
-                    {
-                        pq.WhereClause += " and month(ACCESSTIME)=" + Convert.ToInt32(MONTH);
-                    }
                 }
                 result.Data = ToAccesslogEX(_Callano_DbContext.Accesslog.FetchPageList(log, pq));
                 result.Total = _Callano_DbContext.Accesslog.FetchCount(pq);
@@ -253,24 +236,7 @@ namespace Business
             Result<Message> result = new Result<Message>();
             try
             {
-                string YEAR = context.Request["YEAR"];
-                string MONTH = context.Request["MONTH"];
-                string PAGEINDEX = context.Request["PAGEINDEX"];
-                PagedQuery pq = new PagedQuery()
-                {
-                    IdField = "ID",
-                    PageSize = _PageSize,
-                    PageIndex = string.IsNullOrEmpty(PAGEINDEX) ? 1 : Convert.ToInt32(PAGEINDEX),
-                    SortClause = "ADDTIME desc"
-                };
-                if (!string.IsNullOrEmpty(YEAR))
-                {
-                    pq.WhereClause = "year(ADDTIME)=" + Convert.ToInt32(YEAR);
-                    if (!string.IsNullOrEmpty(MONTH))
-                    {
-                        pq.WhereClause += " and month(ADDTIME)=" + Convert.ToInt32(MONTH);
-                    }
-                }
+                PagedQuery pq = YearMonthQuery(context, "ADDTIME");
                 result.Data = _Callano_DbContext.Message.FetchPageList(new Message { RECEIVER_ID = SessionBIZ.FetchCurrUser().ID.ToInt() }, pq);
                 result.Total = _Callano_DbContext.Message.FetchCount(pq);
                 result.PageSize = _PageSize;
@@ -301,6 +267,32 @@ namespace Business
             HttpHelper.ResponseJsonWrite(JsonHelper.SerializeObject(result));
         }
         #endregion
+
+        /// <summary>
+        /// 分页查询：请求的 YEAR、MONTH 筛选 dateField，按 dateField 倒序，页码 PAGEINDEX
+        /// </summary>
+        private PagedQuery YearMonthQuery(HttpContext context, string dateField)
+        {
+            string YEAR = context.Request["YEAR"];
+            string MONTH = context.Request["MONTH"];
+            string PAGEINDEX = context.Request["PAGEINDEX"];
+            PagedQuery pq = new PagedQuery()
+            {
+                IdField = "ID",
+                PageSize = _PageSize,
+                PageIndex = string.IsNullOrEmpty(PAGEINDEX) ? 1 : Convert.ToInt32(PAGEINDEX),
+                SortClause = dateField + " desc"
+            };
+            if (!string.IsNullOrEmpty(YEAR))
+            {
+                pq.WhereClause = "year(" + dateField + ")=" + Convert.ToInt32(YEAR);
+                if (!string.IsNullOrEmpty(MONTH))
+                {
+                    pq.WhereClause += " and month(" + dateField + ")=" + Convert.ToInt32(MONTH);
+                }
+            }
+            return pq;
+        }
 
         #region 数据授权（Auth：DATATYPE 模块 1日记 2计划 3事件 4记账 5文档 6人脉，DATAID 记录ID，PERSONID 被授权的联系人）
         /// <summary>

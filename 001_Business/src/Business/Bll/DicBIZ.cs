@@ -612,6 +612,7 @@ namespace Business
                 }
             }
             result.Success = true;
+            Fdb.Sqlite.fetchdic._IsLoad = true;
             return result;
         }
         #endregion

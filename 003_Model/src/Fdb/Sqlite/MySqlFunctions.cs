@@ -82,34 +82,36 @@ namespace Fdb.Sqlite
         }
     }
 
-    [SqliteFunction(Name = "year", Arguments = 1, FuncType = FunctionType.Scalar)]
-    public class year : SqliteFunction
+    /// <summary>
+    /// YEAR/MONTH/DAY(日期)：取日期的一部分，空为NULL
+    /// </summary>
+    public abstract class DatePartFunction : SqliteFunction
     {
+        protected abstract int Part(DateTime date);
+
         public override object Invoke(object[] args)
         {
             DateTime? date = MySqlFunctions.ToDate(args[0]);
-            return date.HasValue ? (object)date.Value.Year : DBNull.Value;
+            return date.HasValue ? (object)Part(date.Value) : DBNull.Value;
         }
+    }
+
+    [SqliteFunction(Name = "year", Arguments = 1, FuncType = FunctionType.Scalar)]
+    public class year : DatePartFunction
+    {
+        protected override int Part(DateTime date) { return date.Year; }
     }
 
     [SqliteFunction(Name = "month", Arguments = 1, FuncType = FunctionType.Scalar)]
-    public class month : SqliteFunction
+    public class month : DatePartFunction
     {
-        public override object Invoke(object[] args)
-        {
-            DateTime? date = MySqlFunctions.ToDate(args[0]);
-            return date.HasValue ? (object)date.Value.Month : DBNull.Value;
-        }
+        protected override int Part(DateTime date) { return date.Month; }
     }
 
     [SqliteFunction(Name = "day", Arguments = 1, FuncType = FunctionType.Scalar)]
-    public class day : SqliteFunction
+    public class day : DatePartFunction
     {
-        public override object Invoke(object[] args)
-        {
-            DateTime? date = MySqlFunctions.ToDate(args[0]);
-            return date.HasValue ? (object)date.Value.Day : DBNull.Value;
-        }
+        protected override int Part(DateTime date) { return date.Day; }
     }
 
     /// <summary>

@@ -23,11 +23,6 @@ namespace Fdb.Sqlite
             lock (_Lock)
             {
                 DataRow dic = Find(args);
-                if (dic == null && !_IsLoad)
-                {
-                    _IsLoad = true;
-                    dic = Find(args);
-                }
                 return dic == null ? DBNull.Value : dic["dicname"];
             }
         }
