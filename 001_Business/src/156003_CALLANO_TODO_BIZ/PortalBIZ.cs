@@ -156,6 +156,8 @@ namespace Business
             //更新状态
             string AG_GUID = System.Guid.NewGuid().ToString().ToUpper();
             user.TOKEN = AG_GUID;
+            user.BEFORELOGINTIME = user.LASTLOGINTIME;
+            user.LASTLOGINTIME = DateTime.Now;
             executeResult = this._Callano_DbContext.Users.Update(user);
             if (!executeResult.Success)
             {
@@ -2008,10 +2010,9 @@ namespace Business
                     int accNum = 0;
                     if (ValidateHelper.IsNumber(keyword))
                     {
-                        accNum =Convert.ToInt32(keyword);
+                        accNum =Convert.ToInt32(Convert.ToDecimal(keyword) * 100);
                         if (accNum > 0)
                         {
-                            accNum = accNum * 100;
 
                             foreach (Account d in this._Callano_DbContext.Account.FetchList(new Account()
                             {

@@ -208,7 +208,7 @@ namespace Business
                     {
                         strWhere += " and ";
                     }
-                    strWhere += "DOCTYPE=" + doctype;
+                    strWhere += "DOCTYPE='" + doctype + "'";
                 }
 
                 if (!string.IsNullOrEmpty(year))

@@ -1248,7 +1248,7 @@ namespace Business
 
                 #region 查询习惯
 
-                string WhereClause = "userid=" + SessionBIZ.FetchCurrUser().ID;
+                string WhereClause = "userid=" + SessionBIZ.FetchCurrUser().ID + " and (bigtype <> '-100' or bigtype is null)";
 
                 string YEAR = context.Request["YEAR"];
                 string MONTH = context.Request["MONTH"];
@@ -1390,7 +1390,7 @@ namespace Business
                         #region 提醒开始时间小于或等于当前日期，并且提醒结束时间大于或等于当前日期
                         foreach (Events _event in eventBeginList)
                         {
-                            if (!_event.TXENDTIME.HasValue || (System.DateTime.Compare(Convert.ToDateTime(_event.TXTIME.ToDateString("yyyy-MM-dd")), today) <= 0 &&
+                            if (System.DateTime.Compare(Convert.ToDateTime(_event.TXTIME.ToDateString("yyyy-MM-dd")), today) <= 0 && (!_event.TXENDTIME.HasValue ||
                                 System.DateTime.Compare(Convert.ToDateTime(_event.TXENDTIME.ToDateString("yyyy-MM-dd")), today) >= 0))
                             {
                                 eventListEX.Add(_event);
@@ -1403,7 +1403,7 @@ namespace Business
                         int week = BaseHelper.CaculateWeekDayINT(today);
                         foreach (Events _event in eventWeekList)
                         {
-                            if (!_event.TXENDTIME.HasValue || (System.DateTime.Compare(Convert.ToDateTime(_event.TXTIME.ToDateString("yyyy-MM-dd")), today) <= 0 &&
+                            if (System.DateTime.Compare(Convert.ToDateTime(_event.TXTIME.ToDateString("yyyy-MM-dd")), today) <= 0 && (!_event.TXENDTIME.HasValue ||
                                 System.DateTime.Compare(Convert.ToDateTime(_event.TXENDTIME.ToDateString("yyyy-MM-dd")), today) >= 0))
                             {
                                 if (("," + _event.TXREP + ",").IndexOf("," + week.ToString() + ",") > -1)
@@ -1417,7 +1417,7 @@ namespace Business
                         #region 查询月重复
                         foreach (Events _event in eventMonthList)
                         {
-                            if (!_event.TXENDTIME.HasValue || (System.DateTime.Compare(Convert.ToDateTime(_event.TXTIME.ToDateString("yyyy-MM-dd")), today) <= 0 &&
+                            if (System.DateTime.Compare(Convert.ToDateTime(_event.TXTIME.ToDateString("yyyy-MM-dd")), today) <= 0 && (!_event.TXENDTIME.HasValue ||
                                 System.DateTime.Compare(Convert.ToDateTime(_event.TXENDTIME.ToDateString("yyyy-MM-dd")), today) >= 0))
                             {
                                 if (("," + _event.TXREP + ",").IndexOf("," + day.ToString() + ",") > -1)
@@ -1432,7 +1432,7 @@ namespace Business
 
                         foreach (Events _event in eventYearList)
                         {
-                            if (!_event.TXENDTIME.HasValue || (System.DateTime.Compare(Convert.ToDateTime(_event.TXTIME.ToDateString("yyyy-MM-dd")), today) <= 0 &&
+                            if (System.DateTime.Compare(Convert.ToDateTime(_event.TXTIME.ToDateString("yyyy-MM-dd")), today) <= 0 && (!_event.TXENDTIME.HasValue ||
                                 System.DateTime.Compare(Convert.ToDateTime(_event.TXENDTIME.ToDateString("yyyy-MM-dd")), today) >= 0))
                             {
                                 if (today.ToString("MM-dd") == ConvertExt.ToDateTime(_event.WHENTIME).ToString("MM-dd"))

@@ -589,6 +589,7 @@ namespace Business
                 #endregion
                 content = HttpUtility.UrlDecode(content);//解码
                 entity.CONTENT = content;
+                entity.CONTENT2 = content == null ? null : BaseHelper.GetHtmlText(content);
                 entity.EDITTIME = DateTime.Now;
                 Fdb.Common.ExecuteResult executeResult = new Fdb.Common.ExecuteResult();
                 if (entity.ID > 0)
@@ -937,9 +938,9 @@ namespace Business
                 {
                     where += " and ";
                 }
-                where += "t1.userid=" + SessionBIZ.FetchCurrUser().ID;
+                where += "t1.userid=" + SessionBIZ.FetchCurrUser().ID + " and (t1.PLANSTATUS<>'-100' or t1.PLANSTATUS is null)";
 
-                string cmdText = "select t1.planname as 计划名称,fetchdic(" + SessionBIZ.FetchCurrUser().ID + ",t1.PLANSTATUS,'JHZT') as 状态,fetchdic(" + SessionBIZ.FetchCurrUser().ID + ",t1.PRIORIRY_CODE,'JHYXJ') as 优先级,(select t2.planname from plan t2 where t2.PLANGUID = t1.PPLANGUID and t1.PPLANGUID is not null and t1.PPLANGUID <> '') as 标签,date_format(t1.starttime, '%Y-%m-%d %h:%i') as 开始时间,date_format(t1.endtime, '%Y-%m-%d %h:%i') as 结束时间,t1.content2 as 内容 from plan t1 where " + where + " order by t1.id desc";
+                string cmdText = "select t1.planname as 计划名称,fetchdic(" + SessionBIZ.FetchCurrUser().ID + ",t1.PLANSTATUS,'JHZT') as 状态,fetchdic(" + SessionBIZ.FetchCurrUser().ID + ",t1.PRIORIRY_CODE,'JHYXJ') as 优先级,(select t2.planname from plan t2 where t2.PLANGUID = t1.PPLANGUID and t1.PPLANGUID is not null and t1.PPLANGUID <> '') as 标签,date_format(t1.starttime, '%Y-%m-%d %H:%i') as 开始时间,date_format(t1.endtime, '%Y-%m-%d %H:%i') as 结束时间,t1.content2 as 内容 from plan t1 where " + where + " order by t1.id desc";
                 System.Data.DataTable dataTable = this._Callano_DbContext.Plan.FetchDataTable(cmdText);
                 if (_ExcelHelper.DataTableToExcel(dataTable, "计划", true) > 0)
                 {

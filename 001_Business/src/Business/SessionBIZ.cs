@@ -65,7 +65,7 @@ namespace Business
         /// </summary>
         public static void Refresh()
         {
-            Users us = FetchCurrUser();
+            Users us = FetchCurrUser(true);
             if (us != null)
             {
                 var db = new Callano_DbContext("fyydbconn");

@@ -306,7 +306,7 @@ namespace Business
                 {
                     if (ValidateHelper.IsNumber(Keyword))
                     {
-                        pagedQuery.WhereClause = "MONEY=" + Convert.ToInt32(Keyword) * 100;
+                        pagedQuery.WhereClause = "MONEY=" + Convert.ToInt32(Convert.ToDecimal(Keyword) * 100);
                     }
                     else if (Keyword.IndexOf("-") > -1 && Keyword.IndexOf(".") > -1)
                     {
@@ -376,7 +376,7 @@ namespace Business
                             {
                                 ids += ",";
                             }
-                            ids += Convert.ToInt32(item);
+                            ids += "'" + item + "'";
                         }
                         pagedQuery.WhereClause += "SMALLTYPE in (" + ids + ")";
                     }
@@ -685,7 +685,7 @@ namespace Business
                 {
                     if (ValidateHelper.IsNumber(Keyword))
                     {
-                        filter = "MONEY=" + Convert.ToInt32(Keyword) * 100;
+                        filter = "MONEY=" + Convert.ToInt32(Convert.ToDecimal(Keyword) * 100);
                     }
                     else if (Keyword.IndexOf("-") > -1 && Keyword.IndexOf(".") > -1)
                     {
@@ -1463,7 +1463,7 @@ namespace Business
                         where += "month(whentime)=" + Convert.ToInt32(month);
                     }
                 }
-                var sql = "select date_format(whentime, '%Y-%m-%d %h:%i') as 发生时间,fetchdic(" + SessionBIZ.FetchCurrUser().ID + ",bigtype,'SZ') as 记账大类,fetchdic(" + SessionBIZ.FetchCurrUser().ID + ",smalltype,'SZ') as 记账小类,convert(money/100,decimal(15,2)) as 发生金额,content2 as 备注 from account where " + where + " order by whentime desc";
+                var sql = "select date_format(whentime, '%Y-%m-%d %H:%i') as 发生时间,fetchdic(" + SessionBIZ.FetchCurrUser().ID + ",bigtype,'SZ') as 记账大类,fetchdic(" + SessionBIZ.FetchCurrUser().ID + ",smalltype,'SZ') as 记账小类,convert(money/100,decimal(15,2)) as 发生金额,content2 as 备注 from account where " + where + " order by whentime desc";
                 var data = _Callano_DbContext.Events.FetchDataTable(sql);
                 var code = excelHelper.DataTableToExcel(data, "记账", true);
                 if (code > 0)

@@ -687,6 +687,7 @@ namespace Business
                         return r;
                     }
                     Person _anotherPerson = new Person();
+                    _anotherPerson.PERGUID = Guid.NewGuid().ToString();
                     _anotherPerson.PERSONNAME = _users.USERNAME;
                     _anotherPerson.USERCODE = _users.USERCODE!=null?_users.USERCODE.ToString():null;
                     _anotherPerson.STATUS = 1;
@@ -1064,7 +1065,7 @@ namespace Business
                 string RYFL = context.Request["RYFL"];
                 if (!string.IsNullOrEmpty(RYFL))
                 {
-                    whereSql = "persontype=" + Convert.ToInt32(RYFL);
+                    whereSql = "persontype='" + RYFL + "'";
                 }
                 string sqlCommand = "select personname as 姓名,"+
                     "(case when sex=1 THEN '男' when sex=0 THEN '女' else '' end) as 性别,"+
