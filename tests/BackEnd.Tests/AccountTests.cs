@@ -35,6 +35,8 @@ namespace BackEnd.Tests
             JToken page = _server.Post("search_account", "FW=1", "YEAR=2026")["Data"][0];
             Assert.Equal("100050|3520|96530", string.Join("|", page["INCOME"], page["EXPENSE"], page["NETINCOME"]));
             Assert.Equal(1, (int)_server.Post("search_account", "FW=1", "JZDL=1")["Total"]);
+            Assert.Equal(2, (int)_server.Post("search_account", "FW=1", "JZXL=" + _server.Dic("accounts", "工资") + "|" + _server.Dic("accounts", "餐饮"))["Total"]);
+            Assert.Equal(3520, (int)_server.Post("search_account", "FW=1", "KEYWORD=35.2")["Data"][0]["EXPENSE"]);
             Assert.True((bool)_server.Post("accountdel", "GUID=" + guid)["Success"]);
             Assert.Equal("缺少参数！", (string)_server.Post("accountdel")["ErrorString"]);
             Assert.Equal(1, (int)_server.Post("search_account", "FW=1")["Total"]);
@@ -66,6 +68,7 @@ namespace BackEnd.Tests
             string[] chart = _server.Post("fetch_account_chart", "YEAR=2026")["Data"].Select(c => (string)c).ToArray();
             Assert.Contains("{\"name\":\"工资\",\"value\":\"200.00\"", chart[0]);
             Assert.Contains("{\"name\":\"交通\",\"value\":\"12.50\"", chart[1]);
+            Assert.Equal(new[] { "[]#[]#[]", chart[1] }, _server.Post("fetch_account_chart", "YEAR=2026", "KEYWORD=12.5")["Data"].Select(c => (string)c));
 
             HttpResponseMessage response = _server.Send("handler.ashx?optype=accountreportexport", new FormUrlEncodedContent(new Dictionary<string, string> { { "COUNTTYPE", "1" }, { "STARTYEAR", "2026" }, { "ENDYEAR", "2026" } }));
             var table = Server.ReadExcel(response.Content.ReadAsByteArrayAsync().Result, ".xls");
@@ -76,13 +79,13 @@ namespace BackEnd.Tests
         [Fact]
         public void ImportAndExport()
         {
-            Assert.True((bool)_server.Import("accountimport", "发生时间|记账大类|记账小类|发生金额|备注", "2026-12-05 12:00|支出|交通|12.5|地铁")["Success"]);
+            Assert.True((bool)_server.Import("accountimport", "发生时间|记账大类|记账小类|发生金额|备注", "2026-12-05 18:20|支出|交通|12.5|地铁")["Success"]);
             Assert.True((bool)_server.ImportInPieces("accountimport_ok", "发生时间|记账大类|记账小类|发生金额|备注", "2025-12-05 12:00|收入|奖金|8|红包")["Success"]);
             Assert.Equal(800, (int)_server.Post("search_account", "FW=1", "YEAR=2025")["Data"][0]["INCOME"]);
             Assert.Equal("第1行发生金额格式不对！", (string)_server.Import("accountimport", "发生时间|记账大类|记账小类|发生金额|备注", "2026-12-05|支出|交通|十二|x")["ErrorString"]);
             HttpResponseMessage response = _server.Send("handler.ashx?optype=accountexport", new FormUrlEncodedContent(new Dictionary<string, string> { { "YEAR", "2026" } }));
             var table = Server.ReadExcel(response.Content.ReadAsByteArrayAsync().Result, ".xlsx");
-            Assert.Equal("支出|交通|12.50|地铁", string.Join("|", table.Rows[0]["记账大类"], table.Rows[0]["记账小类"], table.Rows[0]["发生金额"], table.Rows[0]["备注"]));
+            Assert.Equal("2026-12-05 18:20|支出|交通|12.50|地铁", string.Join("|", table.Rows[0]["发生时间"], table.Rows[0]["记账大类"], table.Rows[0]["记账小类"], table.Rows[0]["发生金额"], table.Rows[0]["备注"]));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -73,6 +74,28 @@ namespace BackEnd.Tests
             Assert.True(process.WaitForExit(60000));
             process.WaitForExit();
             Assert.Contains("未定义应用标识", output.ToString());
+        }
+
+        [Fact]
+        public void ExportsWorkOnAFreshBuildBeforeAnyUpload()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            foreach (string file in Directory.GetFiles(Server.OutDir, "*.dll").Concat(new[] { Path.Combine(Server.OutDir, "IisHost.exe") }))
+            {
+                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+            }
+            var build = Process.Start(new ProcessStartInfo("dotnet", "msbuild -nologo -nr:false -t:AssembleBusiness -p:OutDir=" + dir + "/ " + Path.Combine(Server.OutDir, "..", "002_CALLANONetServe", "CALLANO.NetServe.csproj")) { UseShellExecute = false });
+            build.WaitForExit();
+            Assert.Equal(0, build.ExitCode);
+
+            string email = _server.NewUser();
+            _server.Post("planadd", "JHMC=新装后导出", "ISLABEL=0");
+            string token = (string)_server.PostJson("api_login", "{\"Name\":\"" + email + "\",\"Password\":\"abc123\"}")["TOKEN"];
+            string output = Server.Iis("/handler.ashx", "optype=planexport", "", "bralevan_cookie=" + token, dir);
+            Assert.DoesNotContain("导出异常", output);
+            string export = Directory.GetFiles(Path.Combine(dir, "business", "Affix", "file")).Single();
+            Assert.Equal("新装后导出", Server.ReadExcel(File.ReadAllBytes(export), ".xlsx").Rows[0]["计划名称"]);
         }
 
         [Fact]

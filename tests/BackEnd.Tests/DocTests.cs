@@ -100,6 +100,7 @@ namespace BackEnd.Tests
             Assert.True((bool)_server.Import("docimport", "文档标题|文档分类|文档内容", "导入文档|工作文档|内容一")["Success"]);
             Assert.True((bool)_server.ImportInPieces("docimport_ok", "文档标题|文档分类|文档内容", "分片文档|生活记录|内容二")["Success"]);
             Assert.Equal(new[] { "分片文档" }, _server.Post("search_doc", "KEYWORD=分片", "FW=1")["Data"].Select(d => (string)d["TITLE"]));
+            Assert.Equal(new[] { "导入文档" }, _server.Post("search_dic_doc", "DOCTYPE=" + _server.Dic("doc", "工作文档"))["Data"].Where(n => (int)n["TYPE"] == 1).Select(n => (string)n["NAME"]));
             Assert.Equal("第1行未匹配到文档分类文本！", (string)_server.Import("docimport", "文档标题|文档分类|文档内容", "坏|没有|x")["ErrorString"]);
             Assert.Contains("导入文档<br/>内容一", Docx(_server.Send("handler.ashx?optype=docexport").Content.ReadAsByteArrayAsync().Result));
         }

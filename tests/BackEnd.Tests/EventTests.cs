@@ -44,9 +44,11 @@ namespace BackEnd.Tests
             Assert.Equal(2, (int)_server.Post("search_event", "YEAR=2026", "FW=1")["Total"]);
             Assert.Equal(new[] { "读书", "周会" }, _server.Post("search_event", "YEAR=2026", "MONTH=12", "DAY=16", "FW=1")["Data"].Select(e => (string)e["CONTENT2"]));
             Assert.Empty(_server.Post("search_event", "YEAR=2026", "MONTH=12", "DAY=17", "FW=1")["Data"]);
+            Add("健康", "运动", "2026-12-15 21:00", "<p>拉伸</p>", "SFTX=true", "CFLX=2", "TXKSSJ=2026-12-15");
             var calendar = _server.Post("cld_search_event", "YEAR=2026", "MONTH=12")["Data"].Select((cell, i) => new { Day = i + 1, Titles = cell["eventCldCellDataList"].Select(e => (string)e["TITLE"]) }).ToList();
             Assert.Equal(new[] { 2, 4, 9, 11, 16, 18, 23, 25, 30 }, calendar.Where(c => c.Titles.Contains("周会")).Select(c => c.Day));
             Assert.Equal(new[] { 16 }, calendar.Where(c => c.Titles.Contains("读书")).Select(c => c.Day));
+            Assert.Equal(Enumerable.Range(15, 17), calendar.Where(c => c.Titles.Contains("拉伸")).Select(c => c.Day));
         }
 
         [Fact]
@@ -70,9 +72,10 @@ namespace BackEnd.Tests
             Assert.True((bool)_server.ImportInPieces("eventsimport_ok", "发生时间|习惯大类|习惯小类|内容", "2025-01-03 08:00|学习|英语|背单词")["Success"]);
             Assert.Equal(new[] { "背单词" }, _server.Post("search_event", "YEAR=2025", "FW=1")["Data"].Select(e => (string)e["CONTENT2"]));
             Assert.Equal("第1行未匹配到习惯大类文本！", (string)_server.Import("eventsimport", "发生时间|习惯大类|习惯小类|内容", "2026-12-03 08:00|没有|读书|x")["ErrorString"]);
+            Assert.True((bool)_server.Post("eventsdel", "GUID=" + Add("工作", null, "2026-12-20 10:00", "<p>删掉的</p>"))["Success"]);
             HttpResponseMessage response = _server.Send("handler.ashx?optype=eventsexport", new FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string> { { "YEAR", "2026" } }));
             var table = Server.ReadExcel(response.Content.ReadAsByteArrayAsync().Result, ".xlsx");
-            Assert.Equal("2026-12-03 08:00|学习|读书|读了三章", string.Join("|", table.Rows[0].ItemArray));
+            Assert.Equal(new[] { "2026-12-03 08:00|学习|读书|读了三章" }, table.Rows.Cast<System.Data.DataRow>().Select(r => string.Join("|", r.ItemArray)));
         }
     }
 }

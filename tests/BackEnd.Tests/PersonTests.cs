@@ -53,10 +53,13 @@ namespace BackEnd.Tests
             Assert.Equal(0, (int)message["STATUS"]);
             Assert.True((bool)_server.Post("join_friend_ack", "BIZID=" + (int)message["BIZID"], "STATUS=1")["Success"]);
             Assert.Equal("重复处理！", (string)_server.Post("join_friend_ack", "BIZID=" + (int)message["BIZID"], "STATUS=1")["ErrorString"]);
-            Assert.Single(_server.Post("search_person")["Data"].Where(p => (int)p["STATUS"] == 1));
+            string contact = (string)_server.Post("search_person")["Data"].Single(p => (int)p["STATUS"] == 1)["PERGUID"];
+            Assert.Equal(contact, (string)_server.Post("personview", "GUID=" + contact)["Data"][0]["PERGUID"]);
 
             _server.Login(me);
             Assert.Equal(1, (int)Find("朋友")["STATUS"]);
+            _server.Login(friend);
+            Assert.True((bool)_server.Post("persondel", "GUID=" + contact)["Success"]);
         }
 
         [Fact]
@@ -84,8 +87,10 @@ namespace BackEnd.Tests
             Assert.True((bool)_server.ImportInPieces("personimport_ok", "姓名|性别|手机号|邮箱|个人简介|人际分类|生日", "韩梅梅|女|13600000000|hmm@t.cn|同桌|同学|1991-03-04")["Success"]);
             Assert.Equal("韩梅梅", (string)Find("13600000000")["PERSONNAME"]);
             Assert.Equal("第1行人员姓名为空！", (string)_server.Import("personimport", "姓名|性别|手机号|邮箱|个人简介|人际分类|生日", "|男|1||||")["ErrorString"]);
-            var table = Server.ReadExcel(_server.Send("handler.ashx?optype=personexport").Content.ReadAsByteArrayAsync().Result, ".xlsx");
+            _server.Post("personadd", "XM=王五", "RYFL=" + _server.Dic("person", "朋友"), "YHID=");
+            var table = Server.ReadExcel(_server.Send("handler.ashx?optype=personexport", new FormUrlEncodedContent(new Dictionary<string, string> { { "RYFL", _server.Dic("person", "同学") } })).Content.ReadAsByteArrayAsync().Result, ".xlsx");
             DataRowText(table, "李雷|男|13700000000|ll@t.cn|同学|1991-02-03|同桌");
+            Assert.Equal(new[] { "李雷", "韩梅梅" }, table.Rows.Cast<System.Data.DataRow>().Select(r => (string)r["姓名"]));
         }
 
         static void DataRowText(System.Data.DataTable table, string expected)

@@ -85,10 +85,12 @@ namespace BackEnd.Tests
         [Fact]
         public void ExportIsAnExcelWithThePlans()
         {
-            Add("JHMC=导出我", "JHZT=2", "YXJ=2", "JHKSSJ=2026-05-01 09:00");
+            Add("JHMC=导出我", "JHZT=2", "YXJ=2", "JHKSSJ=2026-05-01 09:00", "JHJSSJ=2026-05-01 18:20", "CONTENT=<p>写好</p>");
+            Assert.True((bool)_server.Post("plandel", "ID=" + Add("JHMC=删掉的"))["Success"]);
             HttpResponseMessage response = _server.Send("handler.ashx?optype=planexport", new FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string> { { "YEAR", DateTime.Now.Year.ToString() } }));
             var table = Server.ReadExcel(response.Content.ReadAsByteArrayAsync().Result, ".xlsx");
-            Assert.Equal("导出我|进行中|重要但不紧急", string.Join("|", table.Rows[0]["计划名称"], table.Rows[0]["状态"], table.Rows[0]["优先级"]));
+            Assert.Equal("导出我|进行中|重要但不紧急|2026-05-01 18:20|写好", string.Join("|", table.Rows[0]["计划名称"], table.Rows[0]["状态"], table.Rows[0]["优先级"], table.Rows[0]["结束时间"], table.Rows[0]["内容"]));
+            Assert.Equal(1, table.Rows.Count);
         }
     }
 }

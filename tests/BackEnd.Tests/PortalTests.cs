@@ -48,11 +48,14 @@ namespace BackEnd.Tests
         [Fact]
         public void LoginPreloginAndLogout()
         {
+            string[] registered = { DateTime.Now.ToString("yyyy年MM月dd日 HH时mm分"), null };
             string email = _server.NewUser();
+            registered[1] = DateTime.Now.ToString("yyyy年MM月dd日 HH时mm分");
             _server.Logout();
             Assert.Equal("账号或密码错误，请重新输入。", (string)_server.Post("login", "YHM=" + email, "PWD=wrong1")["ErrorString"]);
             Assert.True((bool)_server.Post("login", "YHM=" + email, "PWD=abc123", "NOLOGIN=1")["Success"]);
             Assert.Equal("1", (string)_server.Post("prelogin")["OBJ"]);
+            Assert.Contains((string)_server.Post("fetch_portalobj")["Data"][0]["BeforeLoginTime"], registered);
             var logout = _server.Send("handler.ashx?optype=logout");
             Assert.Equal(302, (int)logout.StatusCode);
             Assert.Equal("/login.html", logout.Headers.Location.OriginalString);
@@ -76,6 +79,7 @@ namespace BackEnd.Tests
             Assert.StartsWith("请", (string)_server.Post("send_updatepwd_checkemail", "EMAIL=" + email)["ErrorString"]);
 
             string second = _server.NewUser();
+            _server.Logout();
             Assert.True((bool)_server.Post("send_updatepwd_checkemail", "EMAIL=" + second)["Success"]);
             string code = Regex.Match(_server.Mail.LastBody(), @"验证码:(\d{6})").Groups[1].Value;
             Assert.Equal("验证码无效！", (string)_server.Post("changepwd", "EMAIL=" + second, "PWD=new123", "PWD2=new123", "CHECKCODE=" + (code == "000000" ? "111111" : "000000"))["ErrorString"]);
@@ -88,11 +92,13 @@ namespace BackEnd.Tests
         {
             _server.NewUser();
             _server.Post("diaryadd", "DATE=2026-03-01", "CONTENT=<p>蓝鲸日记</p>", "AUTHTYPE=1", "AFFIXGUID=");
-            _server.Post("planadd", "JHMC=看蓝鲸", "ISLABEL=0");
+            _server.Post("planadd", "JHMC=周末", "CONTENT=<p>看蓝鲸</p>", "ISLABEL=0");
             _server.Post("personadd", "XM=蓝鲸先生", "YHID=");
             JObject result = _server.Post("search", "KEYWORD=蓝鲸", "MODULETYPE=0");
             Assert.Equal(3, (int)result["Total"]);
             Assert.Equal(new[] { "日志", "计划", "人际" }, result["Data"].Select(d => (string)d["Module"]).OrderBy(m => m == "日志" ? 0 : m == "计划" ? 1 : 2));
+            _server.Post("accountadd", "JZDL=2", "JZXL=" + _server.Dic("accounts", "餐饮"), "FSSJ=2026-03-01 12:00", "FSJE=30.25", "CONTENT=鲸鱼餐", "AUTHTYPE=1", "BOOK=" + _server.Dic("account_book", "默认账本"), "AFFIXGUID=");
+            Assert.Equal("鲸鱼餐", (string)_server.Post("search", "KEYWORD=30.25", "MODULETYPE=4")["Data"].Single()["Content"]);
         }
 
         [Fact]

@@ -105,10 +105,10 @@ namespace BackEnd.Tests
         /// <summary>
         /// The IIS stand-in: one request handed to webhosting.HostObject over out/business.
         /// </summary>
-        public static string Iis(string path, string query = "", string body = "", string cookie = "")
+        public static string Iis(string path, string query = "", string body = "", string cookie = "", string dir = null)
         {
             var output = new StringBuilder();
-            var process = Mono("IisHost.exe " + string.Join(" ", new[] { path, query, body, cookie }.Select(a => "\"" + a.Replace("\"", "\\\"") + "\"")), output);
+            var process = Mono("IisHost.exe " + string.Join(" ", new[] { path, query, body, cookie }.Select(a => "\"" + a.Replace("\"", "\\\"") + "\"")), output, dir);
             process.WaitForExit();
             process.WaitForExit(1000);
             return output.ToString();
