@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Text;
 using Xunit;
 
@@ -115,6 +116,37 @@ namespace BackEnd.Tests
             Assert.Equal("image/png", png.Content.Headers.ContentType.MediaType);
             Assert.Empty(png.Content.Headers.ContentEncoding);
             Assert.Equal(new byte[] { 137, 80, 78, 71 }, png.Content.ReadAsByteArrayAsync().Result);
+        }
+
+        [Fact]
+        public void EachClientKeepsItsOwnSignIn()
+        {
+            _server.NewUser();
+            Assert.True((bool)_server.Post("fetch_portalobj")["Success"]);
+            var stranger = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+            stranger.DefaultRequestHeaders.ConnectionClose = true;
+            Assert.Equal("/login.html", stranger.PostAsync(_server.Url + "/handler.ashx?optype=fetch_portalobj", new StringContent("")).Result.Headers.Location.OriginalString);
+        }
+
+        string Raw(string request)
+        {
+            using (var client = new TcpClient("127.0.0.1", new Uri(_server.Url).Port))
+            {
+                byte[] bytes = Encoding.ASCII.GetBytes(request);
+                client.GetStream().Write(bytes, 0, bytes.Length);
+                return new StreamReader(client.GetStream()).ReadToEnd();
+            }
+        }
+
+        [Fact]
+        public void NoFileOutsideTheSiteAndNoCrashOnABadRequest()
+        {
+            string outside = Raw("GET /%2e%2e/CALLANO.NetServe.exe.config HTTP/1.1\r\nHost: x\r\n\r\n");
+            Assert.StartsWith("HTTP/1.1 200", outside);
+            Assert.DoesNotContain("appcode", outside);
+            Raw("GARBAGE\r\n\r\n");
+            Raw("POST /handler.ashx?optype=prelogin HTTP/1.1\r\nContent-Length: many\r\n\r\n");
+            Assert.Contains("<form", _server.Text("login.html"));
         }
 
         [Fact]

@@ -33,6 +33,10 @@ namespace BackEnd.Tests
         public static readonly string OutDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "out"));
         public const string MailKey = "k9Q2";
         public readonly SmtpListener Mail = new SmtpListener();
+        /// <summary>
+        /// The cookies of the signed-in user, kept as a browser keeps them.
+        /// </summary>
+        public readonly CookieContainer Cookies = new CookieContainer();
         public readonly string Url;
         readonly Process _process;
         readonly StringBuilder _console = new StringBuilder();
@@ -119,7 +123,7 @@ namespace BackEnd.Tests
             var request = new HttpRequestMessage(content == null ? HttpMethod.Get : HttpMethod.Post, Url + "/" + pathAndQuery) { Content = content };
             request.Headers.ConnectionClose = true;
             // a client (so a connection group) of its own per request: the server closes every connection after answering
-            var http = new HttpClient(new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip, UseCookies = false, AllowAutoRedirect = false }) { Timeout = TimeSpan.FromMinutes(2) };
+            var http = new HttpClient(new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip, CookieContainer = Cookies, AllowAutoRedirect = false }) { Timeout = TimeSpan.FromMinutes(2) };
             return http.SendAsync(request).Result;
         }
 

@@ -49,9 +49,15 @@ namespace webhosting
                     writer = info.AppendText();
                 }
 
-                //写文件
-                writer.WriteLine(msg);
-                writer.Close();
+                //写文件（写失败也关闭文件）
+                try
+                {
+                    writer.WriteLine(msg);
+                }
+                finally
+                {
+                    writer.Close();
+                }
 
                 return info.FullName;
 

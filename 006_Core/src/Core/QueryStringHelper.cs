@@ -59,7 +59,7 @@ namespace webhosting
                 return value;
             }
 
-            return value;
+            return string.Empty;
         }
 
         public static List<string> SplitUrlEncoded(string fullText, int maxLength = 1800)

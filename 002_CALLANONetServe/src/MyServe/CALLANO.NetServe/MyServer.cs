@@ -26,7 +26,6 @@ namespace velrario
         const int BUFFER_SIZE = 1024 * 128;
         Dictionary<string, FileContent> _fileCache = new Dictionary<string, FileContent>();
         object _cacheLock = new object();
-        string _cookie = string.Empty;
         bool _isInitComplete = false;
 
         public string _LocalUrl = string.Empty;
@@ -97,8 +96,6 @@ namespace velrario
                });
                 waittingThd.Start();
 
-                _cookie = "ASP.NET_SessionId=" + Guid.NewGuid().ToString();
-
                 Thread thd = new Thread(() => Init()); ;
                 thd.Start();
             }
@@ -126,6 +123,7 @@ namespace velrario
                 }
                 catch
                 {
+                    portId = 0;
                     continue;
                 }
 
@@ -281,7 +279,18 @@ namespace velrario
                 {
                     TcpClient tcpClient = _tcpListener.AcceptTcpClient();
 
-                    Thread thd = new Thread(() => ProcessRequest(tcpClient));
+                    Thread thd = new Thread(() =>
+                    {
+                        try
+                        {
+                            ProcessRequest(tcpClient);
+                        }
+                        catch (Exception ex)
+                        {
+                            tcpClient.Close();
+                            WriteLine("请求处理失败!\r\n" + ex.ToString(), false, true);
+                        }
+                    });
                     thd.Start();
                 }
                 catch (Exception ex)
@@ -330,6 +339,12 @@ namespace velrario
             if (!string.IsNullOrEmpty(contentTypeKV))
             {
                 contentTypeKV = contentTypeKV.Split(new char[] { ':' })[1].Trim();
+            }
+            //每个客户端带自己的cookie（会话与登录令牌）
+            var cookieKV = reqProps.FirstOrDefault(s => s.StartsWith("Cookie:")) ?? string.Empty;
+            if (!string.IsNullOrEmpty(cookieKV))
+            {
+                cookieKV = cookieKV.Substring("Cookie:".Length).Trim();
             }
 
             var contentLength = reqProps.FirstOrDefault(s => s.StartsWith("Content-Length"));
@@ -480,7 +495,7 @@ namespace velrario
             {
                 isApsx = true;
                 var respStr = string.Empty;
-                _hostObject.ProcessRequest(paramPath, queryString, requestBody, _cookie,
+                _hostObject.ProcessRequest(paramPath, queryString, requestBody, cookieKV,
                     contentTypeKV, requestBodyData, ref statusCode, ref respStr, ref responseHeaderList, ref sendBufferData);
                 if (statusCode.Contains("200"))
                 {
@@ -490,14 +505,7 @@ namespace velrario
                         mime = "application/octet-stream";
                     }
                 }
-                else if (statusCode.Contains("302"))
-                {
-                    if (url.Contains("/handler.ashx?optype"))
-                    {
-                        _cookie = string.Empty;
-                    }
-                }
-                else
+                else if (!statusCode.Contains("302"))
                 {
                     WriteLine(respStr, true, true);
                 }
@@ -516,7 +524,8 @@ namespace velrario
                 {
                     sendBufferData = fileContent.ContentBytes;
                 }
-                else
+                else if (Path.GetFullPath(realPath.Replace('\\', Path.DirectorySeparatorChar)).StartsWith(
+                    Path.GetFullPath(_physicalDir.Replace('\\', Path.DirectorySeparatorChar)) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))//只读站点目录内的文件
                 {
                     sendBufferData = ReadStaticFile(realPath);
                 }
@@ -575,7 +584,13 @@ namespace velrario
 
             if (statucode.Contains("302"))
             {
-                headMsg = "HTTP/1.1 302 Found\r\nLocation: /login.html\r\nContent-Type: text/plain\r\nContent-Length: 0\r\n\r\n";
+                headMsg = "HTTP/1.1 302 Found\r\nLocation: /login.html\r\n";
+                //登录、退出时设置或清除的cookie交给浏览器
+                foreach (var k in responseHeaderList.Where(p => "Set-Cookie".Equals(p.Key)))
+                {
+                    headMsg = headMsg + k.Key + ":" + k.Value + "\r\n";
+                }
+                headMsg += "Content-Type: text/plain\r\nContent-Length: 0\r\n\r\n";
             }
             else
             {
@@ -608,17 +623,6 @@ namespace velrario
                     foreach (var k in responseHeaderList)
                     {
                         headMsg = headMsg + k.Key + ":" + k.Value + "\r\n";
-                        //若请求的是登录并且返回的登录成功则取出返回的cookie记录起来
-                        if ("Set-Cookie".Equals(k.Key))
-                        {
-                            if (k.Value.Contains("bralevan_cookie") || k.Value.Contains("bralevan_is_no_login_cookie"))
-                            {
-                                lock (_cookie)
-                                {
-                                    _cookie = _cookie + ";" + k.Value;
-                                }
-                            }
-                        }
                     }
 
 

@@ -36,6 +36,11 @@ namespace velrario
                         {
 
                             var input = Console.ReadLine();
+                            if (input == null)
+                            {
+                                //没有控制台输入（标准输入已关闭）时不再读命令，服务照常运行
+                                Thread.Sleep(Timeout.Infinite);
+                            }
                             switch (input)
                             {
                                 case "login":
