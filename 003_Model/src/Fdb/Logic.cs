@@ -247,7 +247,7 @@ namespace Fdb
             ExecuteResult result = Insert(entity);
             if (result.Success)
             {
-                _Key.SetValue(entity, Convert.ChangeType(result.ID, _Key.PropertyType), null);
+                _Key.SetValue(entity, Convert.ChangeType(result.ID, Nullable.GetUnderlyingType(_Key.PropertyType) ?? _Key.PropertyType), null);
             }
             return result;
         }

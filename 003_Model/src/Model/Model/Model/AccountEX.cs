@@ -21,6 +21,7 @@ namespace Model
             PLANID = account.PLANID;
             STAR = account.STAR;
             NOJRSZ = account.NOJRSZ;
+            AFFIXGUID = account.AFFIXGUID;
 
             AUTHTYPE = account.AUTHTYPE;
             ISDEFAULTAUTH = account.ISDEFAULTAUTH;

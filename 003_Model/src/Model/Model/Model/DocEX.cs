@@ -12,6 +12,7 @@ namespace Model
             CONTENT2 = doc.CONTENT2;
             PLANID = doc.PLANID;
             STAR = doc.STAR;
+            AFFIXGUID = doc.AFFIXGUID;
             AUTHTYPE = doc.AUTHTYPE;
             ISDEFAULTAUTH = doc.ISDEFAULTAUTH;
             USERID = doc.USERID;

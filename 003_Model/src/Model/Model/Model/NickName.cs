@@ -6,6 +6,9 @@ namespace Model
 {
     public class NickName
     {
+        //共用一个随机数生成器：同一时刻的多次调用不会得到同样的种子
+        private static readonly Random ran = new Random();
+
         public static string Fetch()
         {
             List<string> list = new List<string>
@@ -36,9 +39,11 @@ namespace Model
             list.Add("平凡纪事");
             list.Add("日常随笔");
 
-            
-               Random ran = new Random();
-            int index = ran.Next(list.Count);
+            int index;
+            lock (ran)
+            {
+                index = ran.Next(list.Count);
+            }
                return list[index];
            
         }
