@@ -230,7 +230,7 @@ namespace Dornelor
         /// <returns></returns>
         public static string StringToHtml(string text)
         {
-            return text.Replace(" ", "&nbsp;").Replace("\r\n", "<br />");
+            return System.Web.HttpUtility.HtmlEncode(text).Replace(" ", "&nbsp;").Replace("\r\n", "<br />");
         }
 
         /// <summary>

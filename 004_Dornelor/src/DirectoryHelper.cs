@@ -72,11 +72,13 @@ namespace Dornelor
             {
                 Directory.CreateDirectory(path);
             }
-            FileStream myfs = new FileStream(path + @"\" + fileName, FileMode.Create);
-            byte[] b = Encoding.GetEncoding(encoding).GetBytes(content);
-            myfs.Write(b, 0, b.Length);
-            myfs.Flush();
-            myfs.Close();
+            using (FileStream myfs = new FileStream(path + @"\" + fileName, FileMode.Create))
+            {
+                byte[] b = Encoding.GetEncoding(encoding).GetBytes(content);
+                myfs.Write(b, 0, b.Length);
+                myfs.Flush();
+                myfs.Close();
+            }
 
             return path + @"\" + fileName;
         }

@@ -1,9 +1,19 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Validation;
+using DocumentFormat.OpenXml.Wordprocessing;
 using Dornelor;
+using PRIVALIN.Public;
 using VelbeVik;
 using Xunit;
 
@@ -97,6 +107,85 @@ namespace BackEnd.Tests
         {
             Assert.Equal(isNumber, ValidateHelper.IsNumber(text));
             Assert.Equal(isInt, ValidateHelper.IsInt(text));
+        }
+
+        [Fact]
+        public void Md5HelpersGiveTheHexDigestAndHtmlIsEncoded()
+        {
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", "abc".GetMD5Hash());
+            Assert.Equal("900150983CD24FB0D6963F7D28E17F72", MD5ExtClass.MD5Encrypt32("abc"));
+            Assert.Equal("a&lt;b&gt;&nbsp;&amp;<br />c", ConvertHelper.StringToHtml("a<b> &\r\nc"));
+        }
+
+        [Fact]
+        public void WordParagraphTableAndListNumbers()
+        {
+            var docx = new DocxHelper { StyleSource = new OpenXmlElement[] { new Style { StyleId = "Normal" } } };
+            var paragraph = new Paragraph(new ParagraphProperties(new ParagraphStyleId { Val = "Normal" }), new Run(new RunProperties(new Bold { Val = false }), new Text("正文")));
+            Assert.DoesNotContain("bold", docx.Paragraph2HTML(paragraph));
+            Assert.Equal("一十|一百零一|一百一十", string.Join("|", docx.NumberToChinese(10), docx.NumberToChinese(101), docx.NumberToChinese(110)));
+
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".docx");
+            using (var document = WordprocessingDocument.Create(file, WordprocessingDocumentType.Document))
+            {
+                document.AddMainDocumentPart().Document = new Document(new Body());
+            }
+            docx.AddTable(file, new List<string[]> { new[] { "1", "2" } }, new[] { "甲", "乙" });
+            using (var document = WordprocessingDocument.Open(file, false))
+            {
+                Assert.Empty(new OpenXmlValidator().Validate(document).Select(e => e.Description + " " + e.Path.XPath));
+                Assert.Equal(2, document.MainDocumentPart.Document.Body.Elements<Table>().Single().Elements<TableRow>().Count());
+            }
+        }
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void WebSocketReportsClientsThatCloseAndWinSocketKeepsEachClient()
+        {
+            int port = FreePort();
+            var web = new Dornelor.WebSocket();
+            var closed = new List<string>();
+            var messages = new List<string>();
+            web.Disconnected += (s, e) => { lock (closed) closed.Add(e.SocketSession.IP); };
+            web.Recieved += (s, e) => { lock (messages) messages.Add(e.Message); };
+            web.Start(port);
+            foreach (byte[] goodbye in new[] { new byte[] { 0x88, 0x82, 1, 2, 3, 4, 0x03 ^ 1, 0xE8 ^ 2 }, new byte[0] })
+            {
+                var client = new TcpClient("127.0.0.1", port);
+                byte[] handshake = Encoding.ASCII.GetBytes("GET /chat HTTP/1.1\r\nSec-WebSocket-Key: dGhlIHNhbXBsZSBub25jZQ==\r\n\r\n");
+                client.GetStream().Write(handshake, 0, handshake.Length);
+                Assert.StartsWith("HTTP/1.1 101", Encoding.ASCII.GetString(new BinaryReader(client.GetStream()).ReadBytes(12)));
+                client.GetStream().Write(goodbye, 0, goodbye.Length);
+                if (goodbye.Length == 0)
+                {
+                    client.Close();
+                }
+            }
+            for (int i = 0; i < 100 && closed.Count < 2; i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal(2, closed.Count);
+            Assert.Empty(messages);
+
+            port = FreePort();
+            var win = new WinSocket();
+            win.Start(port);
+            var first = new TcpClient("127.0.0.1", port);
+            var second = new TcpClient("127.0.0.1", port);
+            for (int i = 0; i < 100 && win.SessionPool.Count < 2; i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal(2, win.SessionPool.Count);
         }
     }
 }

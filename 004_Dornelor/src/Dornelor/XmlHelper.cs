@@ -188,7 +188,8 @@ namespace Dornelor
         public static void SetSqlserverConnAppConfig(string ip,string dbname,string userName,string password)
         {
             string appConfigFilePath = Application.ExecutablePath + ".config";
-            string connStr = "Data Source=" + ip + ";Initial Catalog=" + dbname + ";Persist Security Info=True;User ID=" + userName + ";Password=" + password + ";";
+            //由连接串生成器转义各值，值中的分号、引号不会变成别的键
+            string connStr = new System.Data.SqlClient.SqlConnectionStringBuilder { DataSource = ip, InitialCatalog = dbname, PersistSecurityInfo = true, UserID = userName, Password = password }.ConnectionString;
             XmlHelper.SaveNodeAttribute(appConfigFilePath, "configuration/connectionStrings/add", "name", "ConnectionString", "connectionString", connStr);
             ConfigurationManager.RefreshSection("connectionStrings"); //此句为解决AppSettings 内容更改保存后，读取时仍然是 保存之前的内容，不能显示更改之后的内容。 
             
@@ -723,16 +724,21 @@ namespace Dornelor
             {
                 List<Cfg_Field> keyNodes = cfg_row.FieldList.Where(p => p.iskey == "是").ToList();
 
+                bool isSame = false;
                 foreach (Cfg_Row cfg_row1 in XmlHelper.Convert2Row(sectionName).RowList)
                 {
                     List<Cfg_Field> keyNodes1 = cfg_row1.FieldList.Where(p => p.iskey == "是").ToList();
+                    isSame = true;
                     for (int i = 0; i < keyNodes1.Count; i++)
                     {
                         if (keyNodes1[i].value != keyNodes[i].value)
-                            return false;
+                            isSame = false;
                     }
-                    break;
+                    if (isSame)
+                        break;
                 }
+                if (!isSame)
+                    return false;
                 foreach (Cfg_Field field in keyNodes)
                 {
                     string separator = "";
@@ -830,21 +836,21 @@ namespace Dornelor
         /// </summary>
         public static string BuildSqlConnstring(Cfg_Row cfg_Row)
         {
-            string connString = "";
+            var connString = new System.Data.SqlClient.SqlConnectionStringBuilder(); //转义各值
             Cfg_Field field = cfg_Row.FieldList.Where(p => p.name == "IP").FirstOrDefault();
             if (field != null)
-                connString += "Data Source=" + field.value + ";";
+                connString.DataSource = field.value;
             field = cfg_Row.FieldList.Where(p => p.name == "数据库名称").FirstOrDefault();
             if (field != null)
-                connString += "Initial Catalog=" + field.value + ";";
+                connString.InitialCatalog = field.value;
             field = cfg_Row.FieldList.Where(p => p.name == "用户名").FirstOrDefault();
             if (field != null)
-                connString += "User ID=" + field.value + ";";
+                connString.UserID = field.value;
             field = cfg_Row.FieldList.Where(p => p.name == "密码").FirstOrDefault();
             if (field != null)
-                connString += "Password=" + field.value + ";";
-            connString += "Persist Security Info=True";
-            return connString;
+                connString.Password = field.value;
+            connString.PersistSecurityInfo = true;
+            return connString.ConnectionString;
         }
 
 

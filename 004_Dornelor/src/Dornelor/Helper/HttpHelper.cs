@@ -39,9 +39,9 @@ namespace Dornelor
             response.Clear();
             response.ContentType = contentType;
             response.ContentEncoding = encoding;
-            response.AddHeader("Content-Disposition", "attachment;filename=" + HttpUtility.UrlEncode(fileName, encoding));
+            response.AddHeader("Content-Disposition", "attachment;filename=" + HttpUtility.UrlEncode(fileName, encoding).Replace("+", "%20"));
             //PRO控制台服务器（webhosting.MyWorkerRequest）从名为ContentDisposition的cookie取下载文件名
-            response.Cookies.Add(new HttpCookie("ContentDisposition", HttpUtility.UrlEncode(fileName, encoding)));
+            response.Cookies.Add(new HttpCookie("ContentDisposition", HttpUtility.UrlEncode(fileName, encoding).Replace("+", "%20")));
             stream.CopyTo(response.OutputStream);
             response.Flush();
             response.SuppressContent = true; //文件之后不再输出页面内容

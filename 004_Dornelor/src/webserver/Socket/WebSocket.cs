@@ -50,15 +50,28 @@ namespace Dornelor
         {
 
             Socket serverclient = (Socket)socket.AsyncState;
-            Socket newclient = serverclient.EndAccept(socket);
+            Socket newclient = null;
+            try
+            {
+                newclient = serverclient.EndAccept(socket);
 
-            SocketSession sessionT = new SocketSession();
-            BeginReceive(newclient, ref sessionT);
+                SocketSession sessionT = new SocketSession();
+                BeginReceive(newclient, ref sessionT);
+            }
+            catch (Exception ex)
+            {
+                //客户端刚连上就断开等，不影响继续监听
+                Console.WriteLine("Error : " + ex.ToString());
+                newclient = null;
+            }
 
             try
             {
                 serverclient.BeginAccept(Accept, serverclient);
-                Console.WriteLine(string.Format("Client {0} connected", newclient.RemoteEndPoint));
+                if (newclient != null)
+                {
+                    Console.WriteLine(string.Format("Client {0} connected", newclient.RemoteEndPoint));
+                }
             }
             catch (Exception ex)
             {
@@ -122,32 +135,29 @@ namespace Dornelor
                 clientIP = client.RemoteEndPoint.ToString();
 
 
-                if (client == null || !SessionPool.ContainsKey(clientIP))
+                SocketSession SessionModel;
+                lock (SessionPool)
                 {
+                    if (client == null || !SessionPool.TryGetValue(clientIP, out SessionModel))
+                    {
 
-                    return;
+                        return;
+                    }
                 }
-                SocketSession SessionModel = SessionPool[clientIP];
 
                 SessionModel.LatestOnlineTime = DateTime.Now;
                 //真实的长度
                 SessionModel.BufferRealLength = client.EndReceive(socket);
-                if (SessionModel.BufferRealLength == 0)
-                {
-                    SessionModel.buffer = new byte[MAX_BUFFER_SIZE];
-                    SessionModel.BufferRealLength = 0;
-                    client.BeginReceive(SessionModel.buffer, 0, SessionModel.buffer.Length, SocketFlags.None, Recieve, client);
-                    return;
-                }
-
-                //判断是否为断开指令
-
-                if (SessionModel.buffer[0] == 0x88 && SessionModel.BufferRealLength == 6)
+                //收到0字节即客户端已关闭连接；或为断开指令（关闭帧，可带状态码）
+                if (SessionModel.BufferRealLength == 0 || SessionModel.buffer[0] == 0x88)
                 {
                     try { SessionModel.SockeClient.Disconnect(true); SessionModel.SockeClient.Close(); }
                     catch { }
                     OnDisconnected(new DisconnectedEventArgs(SessionModel));
-                    SessionPool.Remove(clientIP);
+                    lock (SessionPool)
+                    {
+                        SessionPool.Remove(clientIP);
+                    }
                     return;
                 }
 
@@ -166,7 +176,7 @@ namespace Dornelor
                     SessionModel.TAG = tag;
                     OnAccepted(new AcceptedEventArgs(SessionModel));
                     client.Send(PackageHandShakeData(SessionModel.buffer, SessionModel.BufferRealLength,SessionModel.IsCertified));
-                    SessionModel.IsAvailable = SessionPool[clientIP].IsCertified;
+                    SessionModel.IsAvailable = SessionModel.IsCertified;
                     SessionModel.LatestOnlineTime = DateTime.Now;
                     SessionModel.isWeb = true;
 
@@ -200,7 +210,18 @@ namespace Dornelor
                     catch { }
                     client.Close();
                     Console.WriteLine("客户端 {0} 断开连接", clientIP);
-                    SessionPool.Remove(clientIP);
+                    SocketSession SessionModel;
+                    lock (SessionPool)
+                    {
+                        if (SessionPool.TryGetValue(clientIP, out SessionModel))
+                        {
+                            SessionPool.Remove(clientIP);
+                        }
+                    }
+                    if (SessionModel != null)
+                    {
+                        OnDisconnected(new DisconnectedEventArgs(SessionModel));
+                    }
                 }
 
 

@@ -69,7 +69,6 @@ namespace Dornelor
                 SocketSession sessionT = new SocketSession();
                 BeginReceive(newclient, ref sessionT);
                 OnAccepted(new AcceptedEventArgs(sessionT));
-                serverclient.BeginAccept(Accept, serverclient);
                 Console.WriteLine(string.Format("Client {0} connected", newclient.RemoteEndPoint));
             }
             catch (Exception ex)
@@ -83,6 +82,12 @@ namespace Dornelor
                     newclient.Close();
 
                 }
+            }
+            finally
+            {
+                //无论本次连接是否成功，都继续监听
+                try { serverclient.BeginAccept(Accept, serverclient); }
+                catch { }
             }
 
         }
@@ -100,7 +105,7 @@ namespace Dornelor
                 byte[] buffer = new byte[MAX_BUFFER_SIZE];
                 socketSession = new SocketSession();
                 socketSession.SockeClient = sockeClient;
-                socketSession.IP = ((System.Net.IPEndPoint)sockeClient.RemoteEndPoint).Address.ToString();
+                socketSession.IP = ((System.Net.IPEndPoint)sockeClient.RemoteEndPoint).ToString(); //同一IP（如NAT后）的多个客户端按端口区分
                 socketSession.buffer = buffer;
                 socketSession.BufferRealLength = 0;
                 socketSession.LatestOnlineTime = DateTime.Now;
@@ -124,7 +129,7 @@ namespace Dornelor
                     sockeClient.Close();
 
                 }
-                if (SessionPool.ContainsKey(socketSession.IP))
+                lock (SessionPool)
                 {
                     SessionPool.Remove(socketSession.IP);
                 }
@@ -144,14 +149,17 @@ namespace Dornelor
                 //获取Socket实例
                 client = ((Socket)socket.AsyncState);
 
-                ip = ((System.Net.IPEndPoint)client.RemoteEndPoint).Address.ToString();
-                SocketSession SessionModel = SessionPool[ip];
-                SessionModel.LatestOnlineTime = DateTime.Now;
-                if (client == null || !SessionPool.ContainsKey(ip))
+                ip = ((System.Net.IPEndPoint)client.RemoteEndPoint).ToString();
+                SocketSession SessionModel;
+                lock (SessionPool)
                 {
-                    
-                    return;
+                    if (client == null || !SessionPool.TryGetValue(ip, out SessionModel))
+                    {
+
+                        return;
+                    }
                 }
+                SessionModel.LatestOnlineTime = DateTime.Now;
                 if (client.Poll(100, SelectMode.SelectRead) && (client.Available == 0))
                 {
 
@@ -178,7 +186,7 @@ namespace Dornelor
                     catch { }
                     client.Close();
                 }
-                if (SessionPool.ContainsKey(ip))
+                lock (SessionPool)
                 {
                     SessionPool.Remove(ip);
                 }

@@ -53,8 +53,10 @@ namespace Dornelor
                 //鼠标不经过任何item时，让前一个item的背景设置为ListView的背景色
                 if (selectedItem != null)
                 {
-                    if (!(selectedItem.BackColor).Equals(listview.BackColor))
-                        selectedItem.BackColor = listview.BackColor;
+                    foreach (ListViewItem.ListViewSubItem item in selectedItem.SubItems)
+                    {
+                        item.BackColor = listview.BackColor;
+                    }
                 }
             }
         }

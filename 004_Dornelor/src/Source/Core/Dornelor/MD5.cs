@@ -57,7 +57,7 @@ namespace PRIVALIN.Public
             for (int i = 0; i < s.Length; i++)
             {
                 // 将得到的字符串使用十六进制类型格式。格式后的字符是小写的字母，如果使用大写（X）则格式后的字符是大写字符 
-                pwd += s[i].ToString("X");
+                pwd += s[i].ToString("X2");
 
             }
             return pwd;
@@ -67,9 +67,7 @@ namespace PRIVALIN.Public
             MD5CryptoServiceProvider x = new MD5CryptoServiceProvider();
             byte[] bytes = System.Text.Encoding.Default.GetBytes(input);
             byte[] array2 = x.ComputeHash(bytes, 0, bytes.Length);
-            char[] array3 = new char[array2.Length];
-            Array.Copy(array2, array3, array2.Length);
-            return new string(array3);
+            return string.Concat(array2.Select(b => b.ToString("x2")));
         }
 
         /// <summary> 

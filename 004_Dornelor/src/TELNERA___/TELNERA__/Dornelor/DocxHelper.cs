@@ -123,14 +123,14 @@ namespace Dornelor
                 for (int i = 0; i < columns; i++)
                 {
                     tableGrid.Append(
-                        new TableGrid());
+                        new GridColumn());
                 }
 
                 TableProperties tableProperties = new TableProperties(
                           new TableBorders(
                              new TopBorder { Val = new EnumValue<BorderValues>(BorderValues.Triple), Size = 3 },
-                             new BottomBorder { Val = new EnumValue<BorderValues>(BorderValues.Triple), Size = 3 },
                              new LeftBorder { Val = new EnumValue<BorderValues>(BorderValues.Triple), Size = 3 },
+                             new BottomBorder { Val = new EnumValue<BorderValues>(BorderValues.Triple), Size = 3 },
                              new RightBorder { Val = new EnumValue<BorderValues>(BorderValues.Triple), Size = 3 },
                              new InsideHorizontalBorder { Val = new EnumValue<BorderValues>(BorderValues.Triple), Size = 3 },
                              new InsideVerticalBorder { Val = new EnumValue<BorderValues>(BorderValues.Triple), Size = 3 }
@@ -138,6 +138,7 @@ namespace Dornelor
 
                 Table table = new Table();
                 table.AppendChild<TableProperties>(tableProperties);
+                table.AppendChild<TableGrid>(tableGrid);
 
                 TableRow tr = new TableRow();
                 foreach (var item in headerArray)
@@ -161,7 +162,7 @@ namespace Dornelor
                     table.Append(tr);
                 }
 
-                wordDoc.MainDocumentPart.Document.Body.Append(new Paragraph(new Run(table)));
+                wordDoc.MainDocumentPart.Document.Body.Append(table);
                 #endregion
             }
         }
@@ -170,7 +171,7 @@ namespace Dornelor
             TableCellProperties TCProper = new TableCellProperties();
             TableCellWidth TCWidth = new TableCellWidth() { Width = "3192", Type = TableWidthUnitValues.Dxa };
             TCProper.Append(TCWidth);
-            TC.Append(TCProper);
+            TC.PrependChild(TCProper); //单元格属性须在内容之前
         }
         /// <summary>
         /// 创建表格
@@ -625,7 +626,7 @@ namespace Dornelor
                 cur = GetStyle((string)paragraphStyleId.Val);
                 if (cur != null)
                 {
-                    par = GetStyle((string)cur.BasedOn.Val);
+                    par = cur.BasedOn == null ? null : GetStyle((string)cur.BasedOn.Val);
                     if (par != null)
                     {
                         var parRPro = par.StyleRunProperties;
@@ -884,7 +885,7 @@ namespace Dornelor
                 //文本类型
                 if (bold != null)
                 {
-                    bd = "font-weight:" + (bold.LocalName.Equals("b") ? "bold" : "");
+                    bd = "font-weight:" + (bold.Val == null || bold.Val.Value ? "bold" : "normal");
                 }
                 RunFonts runFonts = RP.Descendants<RunFonts>().FirstOrDefault();
                 string fontFamily = string.Empty;
@@ -1046,76 +1047,81 @@ namespace Dornelor
         private bool ConvertDoc2Rtf(string filePath)
         {
             //打开word文档
-            WordprocessingDocument wd = WordprocessingDocument.Open(filePath, true);
-            bool flag = false;
-            string RtfString = @"{\rtf1\ansi";
-            string colorTableStr = null;
-            int colorNo = 0;
-            string RTFText = "";
-            //提取word文档中的text
-            foreach (Paragraph para in wd.MainDocumentPart.Document.Descendants<Paragraph>().ToList())
+            using (WordprocessingDocument wd = WordprocessingDocument.Open(filePath, true))
             {
-                foreach (Run run in para.Descendants<Run>().ToList())
+                bool flag = false;
+                string RtfString = @"{\rtf1\ansi";
+                string colorTableStr = null;
+                int colorNo = 0;
+                string RTFText = "";
+                //提取word文档中的text
+                foreach (Paragraph para in wd.MainDocumentPart.Document.Descendants<Paragraph>().ToList())
                 {
-                    if (run.RunProperties == null)
+                    foreach (Run run in para.Descendants<Run>().ToList())
                     {
-                        Text tx = run.Descendants<Text>().FirstOrDefault();
-                        RTFText += tx.Text;
-                        continue;
-                    }
-                    //提取run中的RunProperties对象
-                    RunProperties runproper = run.RunProperties;
-                    //颜色
-                    Color color = runproper.Descendants<Color>().FirstOrDefault();
-                    Text tx1 = run.Descendants<Text>().FirstOrDefault();
-
-                    bool hascf = false;
-                    if (color != null)
-                    {
-                        //生成字体颜色列表
-                        if (colorTableStr != null)
+                        if (run.RunProperties == null)
                         {
-                            colorTableStr += RTFColorTable(color);
+                            Text tx = run.Descendants<Text>().FirstOrDefault();
+                            RTFText += tx.Text;
+                            continue;
+                        }
+                        //提取run中的RunProperties对象
+                        RunProperties runproper = run.RunProperties;
+                        //颜色
+                        Color color = runproper.Descendants<Color>().FirstOrDefault();
+                        Text tx1 = run.Descendants<Text>().FirstOrDefault();
+
+                        bool hascf = false;
+                        if (color != null)
+                        {
+                            //生成字体颜色列表
+                            if (colorTableStr != null)
+                            {
+                                colorTableStr += RTFColorTable(color);
+                            }
+                            else
+                            {
+                                colorTableStr = "\n{\\colortbl ;";
+                                colorTableStr += RTFColorTable(color);
+                            }
+                            colorNo += 1;
+                            RTFText += "\\cf" + colorNo.ToString() + " ";
+                            hascf = true;
+                        }
+
+                        //text有下划线属性
+                        Underline underline = runproper.Descendants<Underline>().FirstOrDefault();
+
+                        if (underline != null)
+                        {
+                            RTFText += "\\ul " + tx1.Text + @"\ulnone";
                         }
                         else
                         {
-                            colorTableStr = "\n{\\colortbl ;";
-                            colorTableStr += RTFColorTable(color);
+                            RTFText += tx1.Text + " ";
                         }
-                        colorNo += 1;
-                        RTFText += "\\cf" + colorNo.ToString() + " ";
-                        hascf = true;
+                        if (colorTableStr != null && hascf)
+                        {
+                            RTFText += "\\cf0 ";
+                        }
                     }
-
-                    //text有下划线属性
-                    Underline underline = runproper.Descendants<Underline>().FirstOrDefault();
-
-                    if (underline != null)
-                    {
-                        RTFText += "\\ul " + tx1.Text + @"\ulnone";
-                    }
-                    else
-                    {
-                        RTFText += tx1.Text + " ";
-                    }
-                    if (colorTableStr != null && hascf)
-                    {
-                        RTFText += "\\cf0 ";
-                    }
+                    RTFText += @"\par" + "\n";
                 }
-                RTFText += @"\par" + "\n";
-            }
-            if (colorTableStr != null)
-            {
-                colorTableStr += "}\n";
-                RtfString += colorTableStr + RTFText + "\n}";
-            }
-            else
-            {
-                RtfString += RTFText + "\n}";
-            }
+                if (colorTableStr != null)
+                {
+                    colorTableStr += "}\n";
+                    RtfString += colorTableStr + RTFText + "\n}";
+                }
+                else
+                {
+                    RtfString += RTFText + "\n}";
+                }
+                //rtf保存在文档旁，扩展名为.rtf
+                File.WriteAllText(Path.ChangeExtension(filePath, ".rtf"), RtfString);
+                flag = true;
 
-            return flag;
+                return flag;
+            }
         }
         /// <summary>
         /// 解析RTF的通用方式Color,注意使用的值为16进制
@@ -1127,6 +1133,10 @@ namespace Dornelor
             Regex REG = new Regex(@"([0-9 a-f A-F]{2})([0-9 a-f A-F]{2})([0-9 a-f A-F]{2})");
             Match MAT = REG.Match(Color.Val);
             string result = null;
+            if (!MAT.Success)
+            {
+                return ";"; //自动颜色(auto)：颜色表中的空项
+            }
             result += @"\red" + Hex2Dec(MAT.Groups[1].Value) + @"\green" + Hex2Dec(MAT.Groups[2].Value) + @"\blue" + Hex2Dec(MAT.Groups[3].Value) + ";";
             return result;
         }
@@ -1238,7 +1248,15 @@ namespace Dornelor
                     default:
                         break;
                 }
-                res += NumberToChinese(int.Parse((ss.Substring(1, ss.Length - 1))));
+                int rest = int.Parse(ss.Substring(1, ss.Length - 1));
+                if (rest > 0) //末位的零不读，中间的零读一个“零”
+                {
+                    if (rest.ToString().Length < ss.Length - 1)
+                    {
+                        res += "零";
+                    }
+                    res += NumberToChinese(rest);
+                }
             }
             return res;
         }
