@@ -28,18 +28,25 @@ namespace BackEnd.Tests
         public void EntriesKeepCentsAndARunningBalance()
         {
             Assert.True((bool)Add("1", "工资", "2026-12-01 09:00", "1000.50", "工资")["Success"]);
-            string guid = (string)Add("2", "餐饮", "2026-12-02 12:00", "35.2", "午饭")["Data2"][0];
+            string guid = (string)Add("2", "餐饮", "2026-12-02 12:00", "30", "午饭")["Data2"][0];
             Assert.Equal("发生金额格式不对!", (string)Add("2", "餐饮", "2026-12-02 12:00", "abc", "错")["ErrorString"]);
+            Assert.True((bool)_server.Post("accountadd", "GUID=" + guid, "JZDL=2", "JZXL=" + _server.Dic("accounts", "餐饮"), "FSSJ=2026-12-02 12:00", "FSJE=35.2", "CONTENT=午饭", "AUTHTYPE=1", "BOOK=" + _book, "AFFIXGUID=_fj1")["Success"]);
+            Assert.True((bool)_server.Post("accountadd", "GUID=" + guid, "JZDL=2", "JZXL=" + _server.Dic("accounts", "餐饮"), "FSSJ=2026-12-02 12:00", "FSJE=35.2", "CONTENT=午饭", "AUTHTYPE=1", "BOOK=" + _book)["Success"]);
             JToken entry = _server.Post("accountview", "GUID=" + guid)["Data"][0];
-            Assert.Equal("支出|餐饮|默认账本|3520|96530", string.Join("|", entry["BIGTYPETEXT"], entry["SMALLTYPETEXT"], entry["BOOKTEXT"], entry["MONEY"], entry["BALANCE"]));
+            Assert.Equal("支出|餐饮|默认账本|3520|96530|fj1", string.Join("|", entry["BIGTYPETEXT"], entry["SMALLTYPETEXT"], entry["BOOKTEXT"], entry["MONEY"], entry["BALANCE"], entry["AFFIXGUID"]));
             JToken page = _server.Post("search_account", "FW=1", "YEAR=2026")["Data"][0];
             Assert.Equal("100050|3520|96530", string.Join("|", page["INCOME"], page["EXPENSE"], page["NETINCOME"]));
             Assert.Equal(1, (int)_server.Post("search_account", "FW=1", "JZDL=1")["Total"]);
             Assert.Equal(2, (int)_server.Post("search_account", "FW=1", "JZXL=" + _server.Dic("accounts", "工资") + "|" + _server.Dic("accounts", "餐饮"))["Total"]);
             Assert.Equal(3520, (int)_server.Post("search_account", "FW=1", "KEYWORD=35.2")["Data"][0]["EXPENSE"]);
+            Assert.True((bool)_server.Post("search_account", "FW=1", "JZXL=餐'饮|工资")["Success"]);
             Assert.True((bool)_server.Post("accountdel", "GUID=" + guid)["Success"]);
             Assert.Equal("缺少参数！", (string)_server.Post("accountdel")["ErrorString"]);
             Assert.Equal(1, (int)_server.Post("search_account", "FW=1")["Total"]);
+
+            string mine = (string)Add("2", "餐饮", "2026-12-03 12:00", "10", "晚饭")["Data2"][0];
+            _server.NewUser();
+            Assert.Equal("无权访问！", (string)_server.Post("accountadd", "GUID=" + mine, "JZDL=2", "JZXL=x", "FSSJ=2026-12-03 12:00", "FSJE=1", "CONTENT=改掉", "AUTHTYPE=1", "BOOK=" + _book)["ErrorString"]);
         }
 
         [Fact]
@@ -79,7 +86,8 @@ namespace BackEnd.Tests
         [Fact]
         public void ImportAndExport()
         {
-            Assert.True((bool)_server.Import("accountimport", "发生时间|记账大类|记账小类|发生金额|备注", "2026-12-05 18:20|支出|交通|12.5|地铁")["Success"]);
+            Assert.True((bool)_server.Import("accountimport", "发生时间|记账大类|记账小类|发生金额|备注", "2026-12-05 18:20|支出|交通|12.5|地铁", "2026-12-04 09:00|收入|工资|100|工资")["Success"]);
+            Assert.Equal(new[] { -1250, 8750 }, _server.Post("search_account", "FW=1", "YEAR=2026")["Data"][0]["LIST"].Select(a => (int)a["BALANCE"]));
             Assert.True((bool)_server.ImportInPieces("accountimport_ok", "发生时间|记账大类|记账小类|发生金额|备注", "2025-12-05 12:00|收入|奖金|8|红包")["Success"]);
             Assert.Equal(800, (int)_server.Post("search_account", "FW=1", "YEAR=2025")["Data"][0]["INCOME"]);
             Assert.Equal("第1行发生金额格式不对！", (string)_server.Import("accountimport", "发生时间|记账大类|记账小类|发生金额|备注", "2026-12-05|支出|交通|十二|x")["ErrorString"]);

@@ -39,6 +39,11 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "改过的计划" }, _server.PostJson("api_fetch_plan", "{\"TOKEN\":\"" + token + "\",\"FromTime\":\"2000-01-01 00:00:00\"}")["PlanList"].Select(p => (string)p["PLANNAME"]));
             Assert.Equal("无效token!", (string)_server.PostJson("api_fetch_plan", "{\"TOKEN\":\"nosuch\"}")["ErrorString"]);
             Assert.Equal("TOKEN空！请检查应用程序版本。", (string)_server.PostJson("api_fetch_plan", "{}")["ErrorString"]);
+            string otherEmail = _server.NewUser();
+            string other = (string)_server.PostJson("api_login", "{\"Name\":\"" + otherEmail + "\",\"Password\":\"abc123\"}")["TOKEN"];
+            Assert.Empty(_server.PostJson("api_add_plan", "{\"TOKEN\":\"" + other + "\",\"PlanList\":[{\"PLANGUID\":\"p-" + token + "\",\"PLANNAME\":\"别人的计划\"}]}")["SuccGUIDList"]);
+            Assert.Equal(new[] { "改过的计划" }, _server.PostJson("api_fetch_plan", "{\"TOKEN\":\"" + token + "\",\"FromTime\":\"2000-01-01 00:00:00\"}")["PlanList"].Select(p => (string)p["PLANNAME"]));
+            _server.Login(_email);
 
             _server.Post("eventadd", "SJDL=" + _server.Dic("events", "工作"), "FSSJ=2026-12-09 10:00", "CONTENT=<p>同步的事件</p>", "AUTHTYPE=1", "AFFIXGUID=");
             string login = "{\"Name\":\"" + _email + "\",\"Password\":\"abc123\",\"FromTime\":\"" + DateTime.Now.AddHours(-1).ToString("yyyy-MM-dd HH:mm:ss") + "\"}";
@@ -65,8 +70,13 @@ namespace BackEnd.Tests
             Server.Iis("/api/addhabbit", "", check.Replace("\"isOn\":true", "\"isOn\":false"));
             Assert.False((bool)Json(Server.Iis("/api/fetchhabbit", "", "{\"TOKEN\":\"" + token + "\",\"CheckInDate\":\"2026-12-10\"}"))["HabbitList"].Single(h => (string)h["name"] == "读书")["isOn"]);
             Assert.Equal("TOKEN空！", (string)Json(Server.Iis("/api/fetchhabbit", "", "{}"))["ErrorString"]);
+            _server.Post("eventadd", "SJDL=" + _server.Dic("events", "学习"), "SJXL=" + (string)habit["guid"], "FSSJ=2026-12-11 08:00", "CONTENT=<p>普通笔记</p>", "AUTHTYPE=1", "AFFIXGUID=");
+            Server.Iis("/api/addhabbit", "", check.Replace("2026-12-10", "2026-12-11").Replace("\"isOn\":true", "\"isOn\":false"));
+            Assert.Equal(new[] { "普通笔记" }, _server.Post("search_event", "YEAR=2026", "MONTH=12", "DAY=11", "FW=1")["Data"].Select(e => (string)e["CONTENT2"]));
 
-            string code = (string)Json(Server.Iis("/api/loginbytoken", "", "{\"TOKEN\":\"" + token + "\"}"))["CODE"];
+            JObject byToken = Json(Server.Iis("/api/loginbytoken", "", "{\"TOKEN\":\"" + token + "\"}"));
+            Assert.Null((string)byToken["Password"]);
+            string code = (string)byToken["CODE"];
             string sso = Server.Iis("/sso", "CODE=" + code);
             Assert.Contains("Location: /todolist.html", sso);
             Assert.Matches(new Regex("Set-Cookie: bralevan_cookie=[0-9a-f-]{36}"), sso);

@@ -114,6 +114,14 @@ namespace BackEnd.Tests
             _server.Login(other);
             Assert.Empty(_server.Post("search_diary", "FW=2")["Data"]);
             Assert.Equal("无权访问！", (string)_server.Post("diaryview", "GUID=" + guid)["ErrorString"]);
+
+            _server.Login(owner);
+            string open = Add("2026-08-10", "<p>朋友可改</p>", "AUTHTYPE=4", "AUTH=[{\"PERSONID\":" + personId + ",\"PERSONNAME\":\"朋友\",\"OPTYPE\":2}]");
+            _server.Login(friend);
+            Assert.Equal("无权访问！", (string)_server.Post("diaryadd", "GUID=" + guid, "DATE=2026-08-08", "CONTENT=<p>改掉</p>", "AUTHTYPE=1", "AFFIXGUID=")["ErrorString"]);
+            Add("2026-08-10", "<p>朋友改的</p>", "GUID=" + open);
+            _server.Login(owner);
+            Assert.Equal("只给朋友看", (string)_server.Post("diaryview", "GUID=" + guid)["Data"][0]["CONTENT2"]);
         }
     }
 }

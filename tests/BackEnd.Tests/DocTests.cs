@@ -76,22 +76,35 @@ namespace BackEnd.Tests
             string second = ((string)Upload("2_big.txt", new byte[] { 4, 5 }, "")["url"]).TrimStart('/');
             JToken merged = _server.Post("upload_ok", "fnames=" + second + "|" + first, "fullname=big.txt", "affixguid=g2", "affixbizid=0");
             Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, File.ReadAllBytes(Path.Combine(Server.OutDir, "business", "Affix", "file", (string)merged["currname"])));
+
+            string outside = Path.Combine(Server.OutDir, "1_outside.txt");
+            File.WriteAllText(outside, "outside");
+            _server.Send("handler.ashx?optype=upload_ok", new FormUrlEncodedContent(new Dictionary<string, string> { { "fnames", "../1_outside.txt" }, { "fullname", "outside.txt" }, { "affixguid", "g3" }, { "affixbizid", "0" } })).Dispose();
+            Assert.True(File.Exists(outside));
+            Assert.Null((string)Upload("run.aspx", new byte[] { 60, 37 }, "")["url"]);
         }
 
         [Fact]
         public void AddViewSearchTreeAndDelete()
         {
             string type = _server.Dic("doc", "学习笔记");
-            JObject added = _server.Post("docadd", "WDBT=C#笔记", "WDFL=" + type, "CONTENT=<p>泛型与委托</p>", "AUTHTYPE=1", "AFFIXGUID=");
+            JObject added = _server.Post("docadd", "WDBT=C#笔记", "WDFL=" + type, "CONTENT=<p>泛型与委托</p>", "AUTHTYPE=1", "AFFIXGUID=fj2");
             string guid = (string)added["Data2"][0];
             Assert.Equal("请输入文档标题!", (string)_server.Post("docadd", "WDBT=", "WDFL=" + type, "CONTENT=x", "AUTHTYPE=1", "AFFIXGUID=")["ErrorString"]);
-            Assert.Equal("学习笔记", (string)_server.Post("docview", "GUID=" + guid)["Data"][0]["DOCTYPETEXT"]);
+            Assert.True((bool)_server.Post("docadd", "GUID=" + guid, "WDBT=C#笔记", "WDFL=" + type, "CONTENT=<p>泛型与委托</p>", "AUTHTYPE=1")["Success"]);
+            JToken doc = _server.Post("docview", "GUID=" + guid)["Data"][0];
+            Assert.Equal("学习笔记|fj2", (string)doc["DOCTYPETEXT"] + "|" + (string)doc["AFFIXGUID"]);
             Assert.Equal(new[] { "C#笔记" }, _server.Post("search_doc", "KEYWORD=委托", "FW=1")["Data"].Select(d => (string)d["TITLE"]));
             JToken leaf = _server.Post("search_dic_doc")["Data"].Single(n => (int)n["TYPE"] == 1);
             Assert.Equal("C#笔记", (string)leaf["NAME"]);
+            Assert.True((bool)_server.Post("search_dic_doc", "DOCTYPE=学习'笔记")["Success"]);
             Assert.Equal(new[] { DateTime.Now.Year }, _server.Post("fetch_doc_year")["Data"].Select(y => (int)y["value"]));
             Assert.True((bool)_server.Post("docdel", "GUID=" + guid)["Success"]);
             Assert.Equal(0, (int)_server.Post("search_doc", "FW=1")["Total"]);
+
+            string mine = (string)_server.Post("docadd", "WDBT=我的", "WDFL=" + type, "CONTENT=x", "AUTHTYPE=1", "AFFIXGUID=")["Data2"][0];
+            _server.NewUser();
+            Assert.Equal("无权访问！", (string)_server.Post("docadd", "GUID=" + mine, "WDBT=改掉", "CONTENT=x", "AUTHTYPE=1")["ErrorString"]);
         }
 
         [Fact]

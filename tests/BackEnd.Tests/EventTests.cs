@@ -29,11 +29,15 @@ namespace BackEnd.Tests
             string guid = Add("健康", "运动", "2026-12-08 07:30", "<p>晨跑</p>", "STAR=true");
             JToken view = _server.Post("eventview", "GUID=" + guid)["Data"][0];
             Assert.Equal("健康|运动|晨跑", string.Join("|", view["BIGTYPETEXT"], view["SMALLTYPETEXT"], view["CONTENT2"]));
-            Add("健康", "运动", "2026-12-08 07:30", "<p>夜跑</p>", "GUID=" + guid);
+            Assert.True((bool)_server.Post("eventadd", "GUID=" + guid, "SJDL=" + _server.Dic("events", "健康"), "FSSJ=2026-12-08 07:30", "CONTENT=<p>夜跑</p>", "AUTHTYPE=1")["Success"]);
             Assert.Equal("夜跑", (string)_server.Post("eventview", "GUID=" + guid)["Data"][0]["CONTENT2"]);
             Assert.True((bool)_server.Post("eventsdel", "GUID=" + guid)["Success"]);
             Assert.Equal(0, (int)_server.Post("search_event", "FW=1")["Total"]);
             Assert.Equal("缺少参数！", (string)_server.Post("eventsdel")["ErrorString"]);
+
+            string mine = Add("工作", null, "2026-12-08 09:00", "<p>别人改不了</p>");
+            _server.NewUser();
+            Assert.Equal("无权访问！", (string)_server.Post("eventadd", "GUID=" + mine, "SJDL=x", "FSSJ=2026-12-08 09:00", "CONTENT=<p>改掉</p>", "AUTHTYPE=1")["ErrorString"]);
         }
 
         [Fact]

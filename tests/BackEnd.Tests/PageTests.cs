@@ -55,6 +55,9 @@ namespace BackEnd.Tests
             Assert.Contains("action=\"/biz/diary/diarylist.aspx", page);
             Assert.Contains("<form method=\"post\" action=\"handler.ashx?optype=login\">", Server.Iis("/login.html"));
             Assert.Contains("Location: /login.html", Server.Iis("/diarylist.html"));
+            string broken = Server.Iis("/nosuchpage.html");
+            Assert.Contains("对不起，出现问题！请联系系统管理员。", broken);
+            Assert.DoesNotContain("Exception", broken);
         }
 
         static Newtonsoft.Json.Linq.JObject JToken(string output)

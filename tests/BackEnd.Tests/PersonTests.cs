@@ -66,6 +66,8 @@ namespace BackEnd.Tests
         public void TeamsHoldFriendsAndTheirTreeListsThem()
         {
             _server.NewUser();
+            int stranger = (int)_server.Post("search_person")["Data"][0]["ID"];
+            _server.NewUser();
             int self = (int)_server.Post("search_person")["Data"][0]["ID"];
             Assert.True((bool)_server.Post("dicadd", "DICTYPE=team", "FLMC=项目组")["Success"]);
             string team = _server.Dic("team", "项目组");
@@ -73,6 +75,7 @@ namespace BackEnd.Tests
             Assert.Equal("重复personid！", (string)_server.Post("add_team_member", "SELTEAM=" + team, "PERSONIDS=" + self)["ErrorString"]);
             _server.Post("personadd", "XM=路人", "YHID=");
             Assert.Equal("无效personid！", (string)_server.Post("add_team_member", "SELTEAM=" + team, "PERSONIDS=" + (int)Find("路人")["ID"])["ErrorString"]);
+            Assert.Equal("无效personid！", (string)_server.Post("add_team_member", "SELTEAM=" + team, "PERSONIDS=" + stranger)["ErrorString"]);
             JObject tree = _server.Post("search_team_tree");
             Assert.Equal(new[] { team }, tree["Data"].Where(n => (int)n["TYPE"] == 1).Select(n => (string)n["BAK"]));
             Assert.True((bool)_server.Post("del_team_member", "SELTEAM=" + team, "PERSONID=" + self)["Success"]);
@@ -91,6 +94,7 @@ namespace BackEnd.Tests
             var table = Server.ReadExcel(_server.Send("handler.ashx?optype=personexport", new FormUrlEncodedContent(new Dictionary<string, string> { { "RYFL", _server.Dic("person", "同学") } })).Content.ReadAsByteArrayAsync().Result, ".xlsx");
             DataRowText(table, "李雷|男|13700000000|ll@t.cn|同学|1991-02-03|同桌");
             Assert.Equal(new[] { "李雷", "韩梅梅" }, table.Rows.Cast<System.Data.DataRow>().Select(r => (string)r["姓名"]));
+            Assert.DoesNotContain("导出异常", _server.Text("handler.ashx?optype=personexport", new FormUrlEncodedContent(new Dictionary<string, string> { { "RYFL", "同'学" } })));
         }
 
         static void DataRowText(System.Data.DataTable table, string expected)

@@ -44,6 +44,10 @@ namespace BackEnd.Tests
             Assert.True((bool)_server.Post("plandel", "ID=" + guid)["Success"]);
             Assert.Equal(0, (int)_server.Post("search_plan", "KEYWORD=月报")["Total"]);
             Assert.Equal("未找到！", (string)_server.Post("plandel", "ID=nosuch")["ErrorString"]);
+
+            _server.NewUser();
+            Assert.Equal("未找到！", (string)_server.Post("planview", "GUID=" + guid)["ErrorString"]);
+            Assert.Equal("无此GUID!", (string)_server.Post("planadd", "GUID=" + guid, "JHMC=别人改的", "ISLABEL=0")["ErrorString"]);
         }
 
         [Fact]
@@ -79,6 +83,11 @@ namespace BackEnd.Tests
             Assert.Equal("2", (string)_server.Post("search_plan", "KEYWORD=导入甲")["Data"][0]["PLANSTATUS"]);
             Assert.True((bool)_server.ImportInPieces("planimport_ok", "计划名称|状态|优先级|开始时间|结束时间|内容", "分片计划|已完成|紧急但不重要|2026-12-01|2026-12-02|丙")["Success"]);
             Assert.Equal("3", (string)_server.Post("search_plan", "KEYWORD=分片计划")["Data"][0]["PLANSTATUS"]);
+            string groupGuid = Add("JHMC=计划组", "ISLABEL=1", "JHKSSJ=2026-04-01 09:00", "JHJSSJ=2026-04-01 10:00");
+            int group = (int)_server.Post("cld_search_plan", "YEAR=2026", "MONTH=4")["Data"][0]["planCldCellDataList"].Single(p => (string)p["GUID"] == groupGuid)["ID"];
+            Assert.True((bool)_server.Import("planimport&pid=" + group, "计划名称|状态|优先级|开始时间|结束时间|内容", "组内计划|进行中|重要又紧急|2026-12-01|2026-12-02|丁")["Success"]);
+            Add("GUID=" + (string)_server.Post("search_plan", "PID=" + group)["Data"][0]["PLANGUID"], "JHMC=组内计划改");
+            Assert.Equal(new[] { "组内计划改" }, _server.Post("search_plan", "PID=" + group)["Data"].Select(p => (string)p["PLANNAME"]));
             Assert.Equal("第1行未匹配到计划状态文本！", (string)_server.Import("planimport", "计划名称|状态|优先级|开始时间|结束时间|内容", "导入乙|没有|重要又紧急|2026-12-01|2026-12-02|乙")["ErrorString"]);
         }
 

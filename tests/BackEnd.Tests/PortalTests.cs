@@ -78,13 +78,25 @@ namespace BackEnd.Tests
             Assert.Contains("注册邮箱", _server.Mail.LastBody());
             Assert.StartsWith("请", (string)_server.Post("send_updatepwd_checkemail", "EMAIL=" + email)["ErrorString"]);
 
-            string second = _server.NewUser();
+            _server.Logout();
+            string second = "long" + Guid.NewGuid().ToString("N") + "@t.cn";
+            Assert.True((bool)_server.Post("register", "EMAIL=" + second, "PWD=abc123", "PWD2=abc123")["Success"]);
             _server.Logout();
             Assert.True((bool)_server.Post("send_updatepwd_checkemail", "EMAIL=" + second)["Success"]);
             string code = Regex.Match(_server.Mail.LastBody(), @"验证码:(\d{6})").Groups[1].Value;
-            Assert.Equal("验证码无效！", (string)_server.Post("changepwd", "EMAIL=" + second, "PWD=new123", "PWD2=new123", "CHECKCODE=" + (code == "000000" ? "111111" : "000000"))["ErrorString"]);
+            string wrong = code == "000000" ? "111111" : "000000";
+            Assert.Equal("验证码无效！", (string)_server.Post("changepwd", "EMAIL=" + second, "PWD=new123", "PWD2=new123", "CHECKCODE=" + wrong)["ErrorString"]);
             Assert.True((bool)_server.Post("changepwd", "EMAIL=" + second, "PWD=new123", "PWD2=new123", "CHECKCODE=" + code)["Success"]);
             _server.Login(second, "new123");
+
+            Assert.True((bool)_server.Post("send_updatepwd_checkemail", "EMAIL=" + second)["Success"]);
+            code = Regex.Match(_server.Mail.LastBody(), @"验证码:(\d{6})").Groups[1].Value;
+            wrong = code == "000000" ? "111111" : "000000";
+            for (int i = 0; i < 5; i++)
+            {
+                _server.Post("changepwd", "EMAIL=" + second, "PWD=abc123", "PWD2=abc123", "CHECKCODE=" + wrong);
+            }
+            Assert.Equal("验证码无效！", (string)_server.Post("changepwd", "EMAIL=" + second, "PWD=abc123", "PWD2=abc123", "CHECKCODE=" + code)["ErrorString"]);
         }
 
         [Fact]

@@ -22,6 +22,8 @@ namespace BackEnd.Tests
             string login = "n" + email.Substring(1, 8);
             Assert.True((bool)_server.Post("userinfo_update", "USERNAME=新昵称", "LOGINNAME=" + login, "EMAIL=" + email)["Success"]);
             Assert.Equal("新昵称", (string)_server.PostJson("api_login", "{\"Name\":\"" + login + "\",\"Password\":\"abc123\"}")["CnUserName"]);
+            Assert.True((bool)_server.Post("userinfo_update", "USERNAME=又改了", "LOGINNAME=", "EMAIL=")["Success"]);
+            Assert.Equal("又改了", (string)_server.PostJson("api_login", "{\"Name\":\"" + login + "\",\"Password\":\"abc123\"}")["CnUserName"]);
             Assert.Equal("用户名或邮箱已被使用！", (string)_server.Post("userinfo_update", "USERNAME=x", "LOGINNAME=" + other, "EMAIL=" + email)["ErrorString"]);
             Assert.Equal("邮箱格式不正确！", (string)_server.Post("userinfo_update", "USERNAME=x", "EMAIL=bad")["ErrorString"]);
         }

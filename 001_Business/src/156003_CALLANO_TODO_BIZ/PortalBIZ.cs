@@ -648,9 +648,9 @@ namespace Business
                 result.Success = false;
                 return result;
             }
-            if (user.EMAIL.Length > 20)
+            if (user.EMAIL.Length > 50)
             {
-                result.ErrorString = "邮箱不得超过20个字符！";
+                result.ErrorString = "邮箱不得超过50个字符！";
                 result.Success = false;
                 return result;
             }
@@ -730,6 +730,22 @@ namespace Business
         }
 
 
+        private static readonly Dictionary<string, int> _WrongCodeCount = new Dictionary<string, int>();
+
+        /// <summary>
+        /// 验证码（用户ID#验证码）输错的次数
+        /// </summary>
+        private static int CountWrongCode(string key)
+        {
+            lock (_WrongCodeCount)
+            {
+                int count;
+                _WrongCodeCount.TryGetValue(key, out count);
+                _WrongCodeCount[key] = ++count;
+                return count;
+            }
+        }
+
         public Result ChangePwdTest(Users user, string pwd2)
         {
             Result result = new Result();
@@ -756,6 +772,12 @@ namespace Business
             user.ID = fetchUser.ID;
             if (String.IsNullOrEmpty(fetchUser.EMAILTESTCODE) || fetchUser.EMAILTESTCODE != user.EMAILTESTCODE)
             {
+                //同一验证码输错5次即作废，需重新获取
+                if (!String.IsNullOrEmpty(fetchUser.EMAILTESTCODE) && CountWrongCode(fetchUser.ID + "#" + fetchUser.EMAILTESTCODE) >= 5)
+                {
+                    fetchUser.EMAILTESTCODE = "";
+                    this._Callano_DbContext.Users.Update(fetchUser);
+                }
                 result.ErrorString = "验证码无效！";
                 result.Success = false;
                 return result;

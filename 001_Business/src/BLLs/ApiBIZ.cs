@@ -150,6 +150,12 @@ namespace Business
                     result.ErrorString = "无效token!";
                     return result;
                 }
+                if (user.ISACTIVE == 0)
+                {
+                    result.Result = false;
+                    result.ErrorString = "该用户已被禁用！";
+                    return result;
+                }
 
                 //生成二次验证码（只能用一次）
                 string tmpCode = System.Guid.NewGuid().ToString();
@@ -173,7 +179,6 @@ namespace Business
                 result.CODE = tmpCode;
                 result.UserName = user.LOGINNAME;
                 result.CnUserName = user.USERNAME;
-                result.Password = user.PASSWORD;
 
                 return result;
             }
@@ -295,6 +300,12 @@ namespace Business
                 result.ErrorString = "无效token!";
                 return result;
             }
+            if (user.ISACTIVE == 0)
+            {
+                result.Success = false;
+                result.ErrorString = "该用户已被禁用！";
+                return result;
+            }
 
             result.Success = true;
             result.OBJ = user.ADDTIME.ToDateTime().Year.ToString();
@@ -343,6 +354,11 @@ namespace Business
                         if (data == null)
                         {
                             data = new Plan();
+                        }
+                        else if (data.USERID != tmpResult.OBJ2)
+                        {
+                            result.ErrorString = "无此GUID!"; //别人的计划不能修改
+                            continue;
                         }
                         data.PID = !plan.PID.HasValue ? 0 : plan.PID;
                         data.PLANNAME = plan.PLANNAME;
@@ -576,7 +592,8 @@ namespace Business
                 {
                     Fdb.Common.ExecuteResult r = new Fdb.Common.ExecuteResult();
                     Fdb.Common.NHashtable ht = new Fdb.Common.NHashtable();
-                    ht.Add("SMALLTYPE", habbit.guid);
+                    Model.Dic smalltype = _Callano_DbContext.Dic.Fetch(new Model.Dic() { DICGUID = habbit.guid });
+                    ht.Add("SMALLTYPE", smalltype == null ? habbit.guid : smalltype.DICCODE); //记录中存的是小类编码
                     Model.Events eventData = _Callano_DbContext.Events.Fetch(
                                 "select * from Events where ISCHECKIN = 1 and userid="
                                 + tmpResult.OBJ2
@@ -623,9 +640,13 @@ namespace Business
                     }
                     else
                     {
-                        //若要关闭则删除此习惯的打卡记录
+                        //若要关闭则删除此习惯的打卡记录（当天只有普通笔记时不删）
                         if (!habbit.isOn)
                         {
+                            if (eventData.ISCHECKIN != 1)
+                            {
+                                continue;
+                            }
                             r = _Callano_DbContext.Events.Delete(eventData);
                             if (r.Success)
                             {

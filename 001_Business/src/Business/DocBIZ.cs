@@ -204,11 +204,7 @@ namespace Business
                 string strWhere = string.Empty;
                 if (!string.IsNullOrEmpty(doctype))
                 {
-                    if (!string.IsNullOrEmpty(strWhere))
-                    {
-                        strWhere += " and ";
-                    }
-                    strWhere += "DOCTYPE='" + doctype + "'";
+                    model.DOCTYPE = doctype; //作为参数查询
                 }
 
                 if (!string.IsNullOrEmpty(year))
@@ -767,6 +763,12 @@ namespace Business
                         }
                         doc = new Doc();
                     }
+                    else if (doc.USERID != SessionBIZ.FetchCurrUser().ID && !_SettingBIZ.IS_Data_Editable(5, Dornelor.ConvertExt.ToInt(doc.ID), doc.AUTHTYPE))
+                    {
+                        result.Success = false;
+                        result.ErrorString = "无权访问！";
+                        return result;
+                    }
                 }
                 doc.TITLE = docname;
                 doc.DOCTYPE = doctype;
@@ -804,7 +806,7 @@ namespace Business
                     {
                         doc.AUTHTYPE = Convert.ToInt32(authtype);
                     }
-                    if (affixguid.Contains("_"))
+                    if (!string.IsNullOrEmpty(affixguid) && affixguid.Contains("_"))
                     {
                         doc.AFFIXGUID = affixguid.Replace("_", string.Empty);
                     }
@@ -1083,6 +1085,10 @@ namespace Business
 
             HttpPostedFile file = context.Request.Files[0];
             string ext = System.IO.Path.GetExtension(file.FileName);
+            if (IsServerScript(ext))
+            {
+                return result;
+            }
             string fileName = string.Format("{0}{1}", System.IO.Path.GetFileNameWithoutExtension(file.FileName) + "_" + DateTime.Now.ToString("yyyyMMddhhmmssffff"), ext);
             string fullName = string.Format("{0}/{1}", dir, fileName);
             file.SaveAs(fullName);
@@ -1200,7 +1206,7 @@ namespace Business
                 int n = Convert.ToInt32(temp[temp.Length - 1].Split('_')[0]);
                 PieceFile f = new PieceFile();
                 f.Index = n;
-                f.FileName = s;
+                f.FileName = "Affix/file/" + System.IO.Path.GetFileName(s.Replace('\\', '/')); //分片只从上传目录读取
                 piece.Add(f);
             }
             piece = piece.OrderBy(p =>
@@ -1212,6 +1218,10 @@ namespace Business
             result.thuname = result.origname;
             string ext = System.IO.Path.GetExtension(fullName);
             result.ext = ext;
+            if (IsServerScript(ext))
+            {
+                return result;
+            }
             string newFilename = string.Format("{0}{1}", System.IO.Path.GetFileNameWithoutExtension(fullName) + "_" + DateTime.Now.ToString("yyyyMMddhhmmssffff"), ext);
             fullName = string.Format("{0}/{1}", root + "Affix/file", newFilename);
             FileMerge(context, piece, fullName);
@@ -1276,6 +1286,14 @@ namespace Business
             result.id = o.ID;
             return result;
         }
+        /// <summary>
+        /// 服务器会执行的文件不能存入站点目录
+        /// </summary>
+        private static bool IsServerScript(string ext)
+        {
+            return new[] { ".aspx", ".ashx", ".asmx", ".asax", ".ascx", ".master", ".svc", ".axd", ".cshtml", ".vbhtml", ".asp", ".config" }.Contains(ext.ToLower());
+        }
+
         public void FileMerge(HttpContext context, List<PieceFile> files, string fullName)
         {
             if (files.Count <= 0)

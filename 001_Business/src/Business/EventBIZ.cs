@@ -29,7 +29,7 @@ namespace Business
             Result<IKey> result = new Result<IKey>();
             try
             {
-                List<IKey> list = ModelConvertHelper<IKey>.ConvertToModel(_Callano_DbContext.Events.FetchDataTable("select distinct '0' name,year(whentime) value from events where (bigtype <> '-100' or bigtype is null) and userid=" + SessionBIZ.FetchCurrUser().ID + " order by whentime desc")).ToList();
+                List<IKey> list = ModelConvertHelper<IKey>.ConvertToModel(_Callano_DbContext.Events.FetchDataTable("select distinct '0' name,year(whentime) value from events where (bigtype <> '-100' or bigtype is null) and userid=" + SessionBIZ.FetchCurrUser().ID + " order by value desc")).ToList();
                 result.Data = list;
                 result.Success = true;
             }
@@ -882,6 +882,12 @@ namespace Business
                             _event = new Events();
                         }
                     }
+                    else if (_event.USERID != SessionBIZ.FetchCurrUser().ID && !_SettingBIZ.IS_Data_Editable(3, ConvertExt.ToInt(_event.ID), _event.AUTHTYPE))
+                    {
+                        result.Success = false;
+                        result.ErrorString = "无权访问！";
+                        return result;
+                    }
                 }
                 #region 
 
@@ -943,7 +949,7 @@ namespace Business
                     #endregion
 
                     #region 增加修改附件字符串操作
-                    if (AFFIXGUID.Contains("_"))
+                    if (!string.IsNullOrEmpty(AFFIXGUID) && AFFIXGUID.Contains("_"))
                     {
                         _event.AFFIXGUID = AFFIXGUID.Replace("_", string.Empty);
                     } 

@@ -84,7 +84,7 @@ namespace Business
                     });
                 }
 
-                if (_Plan == null)
+                if (_Plan == null || _Plan.USERID != SessionBIZ.FetchCurrUser().ID)
                 {
                     _Result.Success = false;
                     _Result.ErrorString = "未找到！";
@@ -133,7 +133,7 @@ namespace Business
             try
             {
 
-                List<IKey> list = ModelConvertHelper<IKey>.ConvertToModel(_Callano_DbContext.Plan.FetchDataTable("select distinct '0' name,year(ifnull(starttime,addtime)) value from plan where userid=" + SessionBIZ.FetchCurrUser().ID + " order by addtime desc")).ToList<IKey>();
+                List<IKey> list = ModelConvertHelper<IKey>.ConvertToModel(_Callano_DbContext.Plan.FetchDataTable("select distinct '0' name,year(ifnull(starttime,addtime)) value from plan where userid=" + SessionBIZ.FetchCurrUser().ID + " order by value desc")).ToList<IKey>();
                 _Result.Data = list;
                 _Result.Success = true;
             }
@@ -508,9 +508,15 @@ namespace Business
                             entity = new Plan();
                         }
                     }
+                    else if (entity.USERID != SessionBIZ.FetchCurrUser().ID)
+                    {
+                        _Result.Success = false;
+                        _Result.ErrorString = "无此GUID!";
+                        return _Result;
+                    }
                 }
 
-                entity.PID = 0;
+                entity.PID = entity.PID ?? 0; //修改时保留所属计划组
                 entity.PLANNAME = jhmc;
                 entity.ISTX = sftx == "true" ? 1 : 0;
                 entity.STAR = star == "true" ? 1 : 0;

@@ -64,8 +64,14 @@ namespace Business
                     return result;
                 }
                 user.USERNAME = USERNAME;
-                user.LOGINNAME = LOGINNAME;
-                user.EMAIL = EMAIL;
+                if (!string.IsNullOrEmpty(LOGINNAME)) //留空则保留原用户名、邮箱
+                {
+                    user.LOGINNAME = LOGINNAME;
+                }
+                if (!string.IsNullOrEmpty(EMAIL))
+                {
+                    user.EMAIL = EMAIL;
+                }
                 user.EDITTIME = DateTime.Now;
                 ExecuteResult r = _Callano_DbContext.Users.Update(user);
                 result.Success = r.Success;
@@ -255,7 +261,7 @@ namespace Business
             Result<IKey> result = new Result<IKey>();
             try
             {
-                string sql = "select distinct '0' name,year(addtime) value from message where receiver_id=" + SessionBIZ.FetchCurrUser().ID + " order by addtime desc";
+                string sql = "select distinct '0' name,year(addtime) value from message where receiver_id=" + SessionBIZ.FetchCurrUser().ID + " order by value desc";
                 result.Data = ModelConvertHelper<IKey>.ConvertToModel(_Callano_DbContext.Message.FetchDataTable(sql)).ToList();
                 result.Success = true;
             }
@@ -350,6 +356,19 @@ namespace Business
         public bool IS_Data_Viewable(int module, int id)
         {
             return FetchAuth(module, id) != null;
+        }
+
+        /// <summary>
+        /// 当前用户可否修改别人的记录（同查看页Reserve为2）：登录用户可修改（authtype=3），或授权给当前用户可修改（OPTYPE=2）
+        /// </summary>
+        public bool IS_Data_Editable(int module, int id, int? authType)
+        {
+            if (authType == 3)
+            {
+                return true;
+            }
+            Auth auth = authType == 1 || authType == 2 ? null : FetchAuth(module, id);
+            return auth != null && auth.OPTYPE == 2;
         }
 
         /// <summary>

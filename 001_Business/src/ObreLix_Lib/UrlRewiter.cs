@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using System.Web;
 
 namespace Business
@@ -39,7 +40,7 @@ namespace Business
                 else
                 {
                     string sBase = string.Empty;
-                    string sURL = context.Request.Url.PathAndQuery.ToString().Replace(".html", ".aspx");
+                    string sURL = context.Request.Url.AbsolutePath.Replace(".html", ".aspx"); //只改路径，查询串原样传给页面
 
                     if (sCurrPage.ToLower().Contains("preview.html"))
                     {
@@ -68,27 +69,27 @@ namespace Business
                     else if (sCurrPage.ToLower().Contains("todolist"))
                     {//计划-列表
                         sBase = "/biz/plan/";
-                        sURL = sURL.Replace("todolist", "planlist");
+                        sURL = Regex.Replace(sURL, "todolist", "planlist", RegexOptions.IgnoreCase);
                     }
                     else if (sCurrPage.ToLower().Contains("todoadd"))
                     {//计划-新增
                         sBase = "/biz/plan/";
-                        sURL = sURL.Replace("todoadd", "planadd");
+                        sURL = Regex.Replace(sURL, "todoadd", "planadd", RegexOptions.IgnoreCase);
                     }
                     else if (sCurrPage.ToLower().Contains("todoview"))
                     {//计划-查看
                         sBase = "/biz/plan/";
-                        sURL = sURL.Replace("todoview", "planview");
+                        sURL = Regex.Replace(sURL, "todoview", "planview", RegexOptions.IgnoreCase);
                     }
                     else if (sCurrPage.ToLower().Contains("quadrant"))
                     {//计划-四象限
                         sBase = "/biz/plan/";
-                        sURL = sURL.Replace("quadrant", "planxiangxian");
+                        sURL = Regex.Replace(sURL, "quadrant", "planxiangxian", RegexOptions.IgnoreCase);
                     }
                     else if (sCurrPage.ToLower().Contains("calendar"))
                     {//计划-日历
                         sBase = "/biz/plan/";
-                        sURL = sURL.Replace("calendar", "plancld");
+                        sURL = Regex.Replace(sURL, "calendar", "plancld", RegexOptions.IgnoreCase);
                     }
                     else if (sCurrPage.ToLower().Contains("plan"))
                     {//计划
@@ -118,12 +119,12 @@ namespace Business
                     {//默认
                         sBase = "/biz/setting/";
                     }
-                    context.Server.Execute("~" + sBase + sURL);
+                    context.Server.Execute("~" + sBase + sURL + context.Request.Url.Query);
                 }
             }
             catch (Exception ex)
             {
-                context.Response.Write("对不起，出现问题！请联系系统管理员。" + ex.ToString() + ex.StackTrace);
+                context.Response.Write("对不起，出现问题！请联系系统管理员。"); //异常详情不给访问者看
             }
         }
 

@@ -227,7 +227,7 @@ namespace Business
                 }
 
                 #region
-                if (!string.IsNullOrEmpty(keyword))
+                if (!string.IsNullOrEmpty(keyword) && result.Data != null)
                 {
                     result.Data = result.Data.Where(p => p.DICNAME.IndexOf(keyword) > -1).ToList();
                     foreach (var d in result.Data)

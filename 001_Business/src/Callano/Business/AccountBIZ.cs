@@ -31,7 +31,7 @@ namespace Business
             Result<IKey> result = new Result<IKey>();
             try
             {
-                var tempData = _Callano_DbContext.Diary.FetchDataTable("select distinct '0' name,year(whentime) value from account where userid=" + SessionBIZ.FetchCurrUser().ID + " order by whentime desc");
+                var tempData = _Callano_DbContext.Diary.FetchDataTable("select distinct '0' name,year(whentime) value from account where userid=" + SessionBIZ.FetchCurrUser().ID + " order by value desc");
                 List<IKey> modelList = ModelConvertHelper<IKey>.ConvertToModel(tempData).ToList();
                 result.Data = modelList;
                 result.Success = true;
@@ -376,7 +376,9 @@ namespace Business
                             {
                                 ids += ",";
                             }
-                            ids += "'" + item + "'";
+                            string name = "JZXL" + pagedQuery.ParamList.Count;
+                            ids += "@" + name;
+                            pagedQuery.ParamList.Add(name, item);
                         }
                         pagedQuery.WhereClause += "SMALLTYPE in (" + ids + ")";
                     }
@@ -937,13 +939,13 @@ namespace Business
         /// 计算用户当前余额
         /// </summary>
         /// <returns></returns>
-        public int CalcuBalance(int userID)
+        public int CalcuBalance(int userID, long exceptID = 0)
         {
             string whereClause = string.Empty;
             //查询当前账本
             var book = FetchCurrBook();
 
-            whereClause = " BOOKCODE=@BOOKCODE";
+            whereClause = " BOOKCODE=@BOOKCODE and ID<>" + exceptID; //修改时不算本条原来的金额
 
             NHashtable paramList = new NHashtable();
             paramList.Add("BOOKCODE", book.DICCODE);
@@ -1077,6 +1079,12 @@ namespace Business
                         }
                         _account = new Account();
                     }
+                    else if (_account.USERID != SessionBIZ.FetchCurrUser().ID && !_SettingBIZ.IS_Data_Editable((int)ModuleEnum.记账, ConvertExt.ToInt(_account.ID), _account.AUTHTYPE))
+                    {
+                        result.Success = false;
+                        result.ErrorString = "无权访问！";
+                        return result;
+                    }
                 }
                 _account.BIGTYPE = JZDL;
                 if (!string.IsNullOrEmpty(JZXL))
@@ -1085,7 +1093,7 @@ namespace Business
                 }
                 _account.WHENTIME = ConvertHelper.stringToDateTime(FSSJ);
                 _account.MONEY = Convert.ToInt32(Convert.ToDecimal(FSJE) * 100);
-                _account.BALANCE = CalcuBalance(ConvertExt.ToInt(SessionBIZ.FetchCurrUser().ID));
+                _account.BALANCE = CalcuBalance(ConvertExt.ToInt(SessionBIZ.FetchCurrUser().ID), _account.ID);
 
                 string operType = _account.BIGTYPE;
                 //如果是汉字的，进行判断，因为对方可能不知道是1还是2
@@ -1159,7 +1167,7 @@ namespace Business
                     {
                         _account.AUTHTYPE = Convert.ToInt32(AUTHTYPE);
                     }
-                    if (AffixGUID.Contains("_"))
+                    if (!string.IsNullOrEmpty(AffixGUID) && AffixGUID.Contains("_"))
                     {
                         _account.AFFIXGUID = AffixGUID.Replace("_", string.Empty);
                     }
@@ -1397,9 +1405,10 @@ namespace Business
                         model.BOOKCODE = curBook.DICCODE;
 
                         model.MONEY = Convert.ToInt32(Convert.ToDecimal(money) * 100);
-                        model.BALANCE = CalcuBalance(ConvertExt.ToInt(SessionBIZ.FetchCurrUser().ID));
+                        //接着本次导入的上一行结余
+                        model.BALANCE = modelList.Count > 0 ? modelList[modelList.Count - 1].BALANCE : CalcuBalance(ConvertExt.ToInt(SessionBIZ.FetchCurrUser().ID));
 
-                        if (model.BIGTYPE == "1")//收入
+                        if (model.BIGTYPE == "1" || model.BIGTYPE == "114e5589-8335-4c64-8b32-91f7e416cdb1")//收入
                         {
                             model.BALANCE = model.BALANCE + model.MONEY;
                         }

@@ -197,7 +197,7 @@ namespace Business
             {
 
                 string sql = "select distinct '0' name,year(addtime) value from person where userid=" + SessionBIZ.FetchCurrUser().ID +
-                    " order by addtime desc";
+                    " order by value desc";
                 List<IKey> _list = ModelConvertHelper<IKey>.ConvertToModel(_Callano_DbContext.Person.FetchDataTable(sql)).ToList();
                 r.Data = _list;
                 r.Success = true;
@@ -364,7 +364,7 @@ namespace Business
                 foreach (string item in PERSONIDS.Split(new char[] { ',' }))
                 {
                     Person _Person = _Callano_DbContext.Person.Fetch(Convert.ToInt32(item));
-                    if (_Person == null ||( _Person.STATUS != 1 && _Person.STATUS != -2))
+                    if (_Person == null ||( _Person.STATUS != 1 && _Person.STATUS != -2) || _Person.USERID != SessionBIZ.FetchCurrUser().ID.ToInt())
                     {
                         r.Success = false;
                         r.ErrorString = "无效personid！";
@@ -1062,10 +1062,12 @@ namespace Business
 
                 ExcelHelper _excelHelper = new ExcelHelper(outputFile);
                 string whereSql=string.Empty;
+                NHashtable param = new NHashtable();
                 string RYFL = context.Request["RYFL"];
                 if (!string.IsNullOrEmpty(RYFL))
                 {
-                    whereSql = "persontype='" + RYFL + "'";
+                    whereSql = "persontype=@RYFL";
+                    param.Add("RYFL", RYFL);
                 }
                 string sqlCommand = "select personname as 姓名,"+
                     "(case when sex=1 THEN '男' when sex=0 THEN '女' else '' end) as 性别,"+
@@ -1077,7 +1079,7 @@ namespace Business
                     "from person where " + 
                     (string.IsNullOrEmpty(whereSql)?"":(whereSql+" and "))+
                     "userid=" + SessionBIZ.FetchCurrUser().ID +" order by id asc";
-                DataTable _dt = _Callano_DbContext.Person.FetchDataTable(sqlCommand);
+                DataTable _dt = _Callano_DbContext.Person.FetchDataTable(sqlCommand, param);
                 if (_excelHelper.DataTableToExcel(_dt, "人员", true) > 0)
                 {
                     HttpHelper.DownLoadFile(fileName, outputFile);

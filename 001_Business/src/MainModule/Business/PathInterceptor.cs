@@ -73,7 +73,10 @@ namespace Business
             }
             catch (Exception)
             {
-                return;
+                //接口出错时不返回半截结果，告知客户端服务器错误
+                current.Response.Clear();
+                current.Response.StatusCode = 500;
+                current.ApplicationInstance.CompleteRequest();
             }
         }
 

@@ -138,7 +138,7 @@ namespace Business
             Result<IKey> res = new Result<IKey>();
             try
             {
-                string sql = "select distinct '0' name,year(date) value from diary where userid=" + SessionBIZ.FetchCurrUser().ID + " order by date desc";
+                string sql = "select distinct '0' name,year(date) value from diary where userid=" + SessionBIZ.FetchCurrUser().ID + " order by value desc";
                 List<IKey> list = ModelConvertHelper<IKey>.ConvertToModel(_Callano_DbContext.Diary.FetchDataTable(sql)).ToList();
                 res.Data = list;
                 res.Success = true;
@@ -231,7 +231,10 @@ namespace Business
                 }
                 if (!string.IsNullOrEmpty(MONTH))
                 {
-                    pq.WhereClause += " and ";
+                    if (!string.IsNullOrEmpty(pq.WhereClause))
+                    {
+                        pq.WhereClause += " and ";
+                    }
                     pq.WhereClause = pq.WhereClause + "month(DATE)=" + Convert.ToInt32(MONTH);
                 }
                 if (FW == "2")
@@ -407,6 +410,12 @@ namespace Business
                             _diary = new Diary();
                         }
                     }
+                    else if (_diary.USERID != SessionBIZ.FetchCurrUser().ID && !_SettingBIZ.IS_Data_Editable(1, _diary.ID.ToInt(), _diary.AUTHTYPE))
+                    {
+                        res.Success = false;
+                        res.ErrorString = "无权访问！";
+                        return res;
+                    }
                 }
 
                 _diary.DATE = ConvertHelper.stringToDateTime(DATE);
@@ -441,7 +450,7 @@ namespace Business
                     {
                         _diary.AUTHTYPE = Convert.ToInt32(AUTHTYPE);
                     }
-                    if (AFFIXGUID.Contains("_"))
+                    if (!string.IsNullOrEmpty(AFFIXGUID) && AFFIXGUID.Contains("_"))
                     {
                         _diary.AFFIXGUID = AFFIXGUID.Replace("_", string.Empty);
                     }
