@@ -66,7 +66,7 @@ namespace fyyweb.uc
             }
             if (SessionBIZ.FetchCurrUser().DIYCODE[7] == '1') //档案管理是否增量加载
             {
-                _List_Load_Type = "2";
+                _List_Load_Type = "1";
                 return;
             }
         }
