@@ -204,7 +204,7 @@ namespace Dornelor
             }
             catch (Exception ex)
             {
-                if ((client != null) && (!string.IsNullOrEmpty(clientIP)))
+                if (client != null)
                 {
                     try { client.Disconnect(true); }
                     catch { }
@@ -213,9 +213,11 @@ namespace Dornelor
                     SocketSession SessionModel;
                     lock (SessionPool)
                     {
-                        if (SessionPool.TryGetValue(clientIP, out SessionModel))
+                        //连接被重置后可能已取不到远端地址，按socket找会话
+                        SessionModel = SessionPool.Values.FirstOrDefault(p => p.SockeClient == client);
+                        if (SessionModel != null)
                         {
-                            SessionPool.Remove(clientIP);
+                            SessionPool.Remove(SessionModel.IP);
                         }
                     }
                     if (SessionModel != null)
