@@ -627,11 +627,10 @@ namespace Business
                             {
                                 eventData.BIGTYPE = diccode.DICCODE;
                             }
-                            //习惯小类
-                            diccode = _Callano_DbContext.Dic.Fetch(new Model.Dic() { DICGUID = habbit.guid });
-                            if (diccode != null)
+                            //习惯小类（上面已按GUID取得）
+                            if (smalltype != null)
                             {
-                                eventData.SMALLTYPE = diccode.DICCODE;
+                                eventData.SMALLTYPE = smalltype.DICCODE;
                             }
 
                             eventData.USERID = tmpResult.OBJ2;

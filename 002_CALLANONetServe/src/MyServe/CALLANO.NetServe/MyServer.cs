@@ -21,6 +21,7 @@ namespace velrario
         private TcpListener _tcpListener = null;
         private string _virtualDir;
         private string _physicalDir;
+        private string _siteRoot; //站点目录的完整路径（带结尾分隔符），静态文件只从其中读取
         private string _appCode;
         private string _appver;
         const int BUFFER_SIZE = 1024 * 128;
@@ -61,6 +62,7 @@ namespace velrario
                 _appCode = appCode;
                 _virtualDir = virtualDir;
                 _physicalDir = physicalDir;
+                _siteRoot = Path.GetFullPath(physicalDir.Replace('\\', Path.DirectorySeparatorChar)) + Path.DirectorySeparatorChar;
                 _appver = System.Configuration.ConfigurationManager.AppSettings["appver"];
                 Console.WriteLine("                       欢迎使用                           ");
                 Console.WriteLine("  ....    .   .   .......      ....      .....        ....");
@@ -524,8 +526,7 @@ namespace velrario
                 {
                     sendBufferData = fileContent.ContentBytes;
                 }
-                else if (Path.GetFullPath(realPath.Replace('\\', Path.DirectorySeparatorChar)).StartsWith(
-                    Path.GetFullPath(_physicalDir.Replace('\\', Path.DirectorySeparatorChar)) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))//只读站点目录内的文件
+                else if (Path.GetFullPath(realPath.Replace('\\', Path.DirectorySeparatorChar)).StartsWith(_siteRoot, StringComparison.OrdinalIgnoreCase))//只读站点目录内的文件
                 {
                     sendBufferData = ReadStaticFile(realPath);
                 }
