@@ -34,7 +34,7 @@ namespace webhosting
         /// Like: color=green&amp;car=mini</param>
         /// <param name="cookie">Cookie for the request</param>
         public MyWorkerRequest(string page, string query, string cookie, string contentType, byte[] requestData)
-            : base(page, query, System.IO.TextWriter.Null)
+            : base(page, query, TextWriter.Null)
         {
             _cookie = cookie;
             _contentType = contentType;
@@ -76,7 +76,7 @@ namespace webhosting
         {
             if (index == HeaderContentLength) return; //Mono在此发送长度，服务器按实际（压缩后）内容另行计算
             var name = GetKnownResponseHeaderName(index);
-            if (index == 27 && value!=null && value.Contains("ContentDisposition"))
+            if (index == HeaderSetCookie && value!=null && value.Contains("ContentDisposition"))
             {
                 name = "Content-Disposition";
                 var headerlist = value.Split(new[]{'='});
@@ -159,7 +159,6 @@ namespace webhosting
 
         public override byte[] GetPreloadedEntityBody()
         {
-                var s = Encoding.UTF8.GetString(this._requestData);
             return _requestData;
         }
         /// <summary>
