@@ -73,7 +73,7 @@ namespace velrario
                 Console.WriteLine(".      .  .  .       .       .      .    .      .   .      .");
                 Console.WriteLine("  ....    .   .      .         ....      .....        ....  "); 
 
-                Thread waittingThd = new Thread(() =>
+                Thread waitingThread = new Thread(() =>
                {
                    var index = 0;
                    var dot = string.Empty;
@@ -96,9 +96,9 @@ namespace velrario
                    }
 
                });
-                waittingThd.Start();
+                waitingThread.Start();
 
-                Thread thd = new Thread(() => Init()); ;
+                Thread thd = new Thread(() => Init());
                 thd.Start();
             }
             catch (Exception ex)
@@ -161,11 +161,10 @@ namespace velrario
                 string dataDir = disk + "\\" + _appCode + "_pro_data";
                 string bakDir = disk + "\\" + _appCode + "_pro_bak";
                 string upFilesDir = disk + "\\" + _appCode+"_pro\\business\\Affix\\file";
-                var appCode = _appCode + ".db";
-                var defaultDataDir = _physicalDir + "\\Affix\\files";
+                var dbFileName = _appCode + ".db";
 
-                Console.WriteLine("数据存储路径 " + dataDir + "\\" + appCode);
-                Console.WriteLine("数据备份路径 " + bakDir + "\\" + appCode);
+                Console.WriteLine("数据存储路径 " + dataDir + "\\" + dbFileName);
+                Console.WriteLine("数据备份路径 " + bakDir + "\\" + dbFileName);
                 Console.WriteLine("文件上传路径 " + upFilesDir);
                 
                 if (!Directory.Exists(bakDir))
@@ -180,7 +179,7 @@ namespace velrario
                 //copy初始数据到数据存储路径
                 try
                 {
-                    var initialDbPath = Path.Combine(dataDir, appCode);
+                    var initialDbPath = Path.Combine(dataDir, dbFileName);
                     if (!File.Exists(initialDbPath))
                     {
                         File.Copy(_physicalDir + "\\bin\\template.db", initialDbPath, false);
@@ -195,7 +194,7 @@ namespace velrario
                 //数据备份
                 try
                 {
-                    File.Copy(dataDir + "\\" + appCode, Path.Combine(bakDir, appCode), true);
+                    File.Copy(dataDir + "\\" + dbFileName, Path.Combine(bakDir, dbFileName), true);
                     Console.WriteLine("数据备份成功");
                 }
                 catch (Exception ex)
@@ -211,7 +210,7 @@ namespace velrario
                 IPHostEntry ipEntry = Dns.GetHostEntry(hostname); //用主机名得到IP列表
                 for (int i = 0; i < ipEntry.AddressList.Length; i++)
                 {
-                    if (ipEntry.AddressList[i].AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
+                    if (ipEntry.AddressList[i].AddressFamily == AddressFamily.InterNetwork)
                     {
                         var ip = ipEntry.AddressList[i].ToString();
                         if (!"127.0.0.1".Equals(ip))
@@ -233,17 +232,9 @@ namespace velrario
                 Console.ResetColor();
 
 
-                var time = 3; var dot = string.Empty;
-
-                
-
+                var time = 3;
                 while (time > 0)
                 {
-                    if (time % 3 == 0)
-                    {
-                        dot = string.Empty;
-                    }
-                    dot += ".";
                     ClearCurrentLine();
                     Console.Write(time + "秒后为你打开系统...");
                     time--;
@@ -328,7 +319,7 @@ namespace velrario
                 return;
             }
 
-            method = requestContent.Length >= 4 ? requestContent.Substring(0, 4) : requestContent.Substring(0, requestContent.Length);
+            method = requestContent.Length >= 4 ? requestContent.Substring(0, 4) : requestContent;
             if (method.ToLower().Equals("post"))
             {
                 method = "POST";
@@ -384,7 +375,7 @@ namespace velrario
             #endregion
 
             requestHeaderData = dataStream.ToArray();
-            string pathInfo = pathinfoArr[pathinfoArr.Length - 1];
+            string httpVersion = pathinfoArr[pathinfoArr.Length - 1];
             string url = pathinfoArr[1];
 
             string path = url.Split('?')[0];
@@ -395,7 +386,7 @@ namespace velrario
 
 
 
-            var exandName = paramPath.LastIndexOf(".") > -1 ? paramPath.Substring(paramPath.LastIndexOf(".") + 1, paramPath.Length - paramPath.LastIndexOf(".") - 1) : string.Empty;
+            var extension = paramPath.LastIndexOf(".") > -1 ? paramPath.Substring(paramPath.LastIndexOf(".") + 1, paramPath.Length - paramPath.LastIndexOf(".") - 1) : string.Empty;
 
             #region 获取body内容
             string requestBody = string.Empty;
@@ -428,7 +419,7 @@ namespace velrario
             string mime = string.Empty;
 
             #region 确认请求的是是htmlpage文件
-            if (string.IsNullOrEmpty(exandName))
+            if (string.IsNullOrEmpty(extension))
             {
                 //若请求没有扩展名 跳转到首页
                 if (_appCode.Equals("oktodo"))
@@ -437,11 +428,11 @@ namespace velrario
                 }
                 queryString = "appcode=" + paramPath;
                 paramPath = "manageforapp.aspx";
-                exandName = "aspx";
+                extension = "aspx";
             }
             else
             {
-                if ("html".Equals(exandName))
+                if ("html".Equals(extension))
                 {
                     //这里做个修改，若本床请求的是html文件，但文件不存在；则判断是否是desk类型的请求，如果是的话，替换请求文件后缀为aspx
                     if (!File.Exists(realPath))
@@ -471,7 +462,7 @@ namespace velrario
                             }
                         }
                         paramPath = paramPath.Replace(".html", ".aspx");
-                        exandName = "aspx";
+                        extension = "aspx";
                         realPath = _physicalDir.TrimEnd('\\')
                        + "\\" + HttpUtility.UrlDecode(paramPath);//拼出文件的完整路径 URL解码
                     }
@@ -479,7 +470,7 @@ namespace velrario
             }
             #endregion
 
-            if (!MIMEType.TryGetValue(exandName, out mime))
+            if (!MIMEType.TryGetValue(extension, out mime))
             {
                 mime = MIMEType["*"];
             }
@@ -487,15 +478,15 @@ namespace velrario
 
 
             //特殊处理aspx后缀的
-            var isApsx = false;
+            var isAspx = false;
             var statusCode = "200 OK";
 
 
             var responseHeaderList = new List<KeyValue>();
 
-            if ("aspx".Equals(exandName) || "ashx".Equals(exandName))
+            if ("aspx".Equals(extension) || "ashx".Equals(extension))
             {
-                isApsx = true;
+                isAspx = true;
                 var respStr = string.Empty;
                 _hostObject.ProcessRequest(paramPath, queryString, requestBody, cookieKV,
                     contentTypeKV, requestBodyData, ref statusCode, ref respStr, ref responseHeaderList, ref sendBufferData);
@@ -514,14 +505,7 @@ namespace velrario
             }
             else
             {
-                var qdic = HttpUtility.ParseQueryString(queryString);
-                var ver = qdic["v"];
-                if (string.IsNullOrEmpty(ver))
-                {
-                    ver = "1";
-                }
-
-                var fileContent = new FileContent();
+                FileContent fileContent;
                 if (_fileCache.TryGetValue(realPath, out fileContent))
                 {
                     sendBufferData = fileContent.ContentBytes;
@@ -538,7 +522,7 @@ namespace velrario
             //发送响应报文
             try
             {
-                Send(stream, responseHeaderList, pathInfo, mime, sendBufferData.Length, statusCode, sendBufferData, isApsx);
+                Send(stream, responseHeaderList, httpVersion, mime, sendBufferData.Length, statusCode, sendBufferData, isAspx);
                 tcpClient.Close();
             }
             catch (Exception ex)
@@ -579,11 +563,11 @@ namespace velrario
             return fbytes;
         }
 
-        public void Send(NetworkStream stream, List<KeyValue> responseHeaderList, string ver, string mime, int len, string statucode, byte[] contentBytes, bool ischange)
+        public void Send(NetworkStream stream, List<KeyValue> responseHeaderList, string httpVersion, string mime, int len, string statusCode, byte[] contentBytes, bool isAspx)
         {
             var headMsg = string.Empty;
 
-            if (statucode.Contains("302"))
+            if (statusCode.Contains("302"))
             {
                 headMsg = "HTTP/1.1 302 Found\r\nLocation: /login.html\r\n";
                 //登录、退出时设置或清除的cookie交给浏览器
@@ -595,7 +579,7 @@ namespace velrario
             }
             else
             {
-                headMsg = headMsg + ver + " " + statucode + "\r\n";
+                headMsg = headMsg + httpVersion + " " + statusCode + "\r\n";
                 headMsg += "Server:MyServer\r\n";
                 headMsg = headMsg + "Content-Type:" + mime + "\r\n";
 
@@ -656,7 +640,7 @@ namespace velrario
 
             }
 
-            //HS004 解决http响应报文头信息(用来分隔主体信息的CLRF的格式)为换行回车\r\n 响应报文主体的问题
+            //解决http响应报文头信息(用来分隔主体信息的CLRF的格式)为换行回车\r\n 响应报文主体的问题
             var headStrBytes = Encoding.UTF8.GetBytes(headMsg);
 
             stream.Write(headStrBytes, 0, headStrBytes.Length);//先返回头信息

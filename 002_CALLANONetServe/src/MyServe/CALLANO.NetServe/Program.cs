@@ -14,7 +14,7 @@ namespace velrario
         static void Main(string[] args)
         {
             var appCode = ConfigurationManager.AppSettings["appcode"];
-            var sitUrl = ConfigurationManager.AppSettings["siteurl"];
+            var siteUrl = ConfigurationManager.AppSettings["siteurl"];
             if (string.IsNullOrEmpty(appCode))
             {
                 Console.WriteLine("未定义应用标识");
@@ -22,9 +22,9 @@ namespace velrario
             else
             {
                 appCode = appCode.ToLower();
-                if (string.IsNullOrEmpty(sitUrl))
+                if (string.IsNullOrEmpty(siteUrl))
                 {
-                    sitUrl = "https://www.product-site.example";
+                    siteUrl = "https://www.product-site.example";
                 }
                 if (mutex.WaitOne(TimeSpan.Zero, true) && LockInstance(appCode))
                 {
@@ -59,7 +59,7 @@ namespace velrario
                                     Console.Clear();
                                     break;
                                 case "about":
-                                    Console.WriteLine("此软件是" + appCode.ToUpper() + "的PRO版。开发者：李明   官网：" + sitUrl + "  联系邮箱：contact@product-site.example");
+                                    Console.WriteLine("此软件是" + appCode.ToUpper() + "的PRO版。开发者：李明   官网：" + siteUrl + "  联系邮箱：contact@product-site.example");
                                     break;
                                 default:
                                     break;
