@@ -90,13 +90,13 @@ namespace Model
                 int min = ts.Minutes;//剩余分
                 if (day > 0)
                 {
-                    CountTime = "" + "剩余" + day + "天";
+                    CountTime = "剩余" + day + "天";
                     Status = 1;
                 }
                 else if (day < 0)
                 {
                     day = day * (-1);
-                    CountTime = "" + "超期" + day + "天";
+                    CountTime = "超期" + day + "天";
                     Status = 2;
                 }
                 else if (hours != 0)
@@ -104,18 +104,18 @@ namespace Model
                     if (hours < 0)
                     {
                         hours = hours * (-1);
-                        CountTime = "" + "超期" + hours + "小时";
+                        CountTime = "超期" + hours + "小时";
                         Status = 2;
                     }
                     else
                     {
-                        CountTime = "" + "剩余" + hours + "小时";
+                        CountTime = "剩余" + hours + "小时";
                         Status = 1;
                     }
                 }
                 else if (min > 0)
                 {
-                    CountTime = "" + "剩余" + min + "分钟";
+                    CountTime = "剩余" + min + "分钟";
                     Status = 1;
                 }
                 else if (min == 0)
@@ -126,7 +126,7 @@ namespace Model
                 else
                 {
                     min = min * (-1);
-                    CountTime = "" + "超期" + min + "分钟";
+                    CountTime = "超期" + min + "分钟";
                     Status = 2;
                 }
             }
