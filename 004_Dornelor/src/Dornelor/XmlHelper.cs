@@ -87,20 +87,20 @@ namespace Dornelor
             }
             if (isexist == false)//如果属性值key不存在，则将节点插入
             {
-                string[] list1 = nodeName.Split('/');
-                string lastname = list1.Length > 0 ? list1[list1.Length - 1] : string.Empty;
-                string ss = string.Empty;
-                for (int i = 0; i < list1.Length - 1; i++)
+                string[] segments = nodeName.Split('/');
+                string lastname = segments.Length > 0 ? segments[segments.Length - 1] : string.Empty;
+                string parentPath = string.Empty;
+                for (int i = 0; i < segments.Length - 1; i++)
                 {
-                    string ss1 = list1[i];
-                    if (!string.IsNullOrEmpty(ss))
-                        ss1 = "/" + ss1;
-                    ss += ss1;
+                    string segment = segments[i];
+                    if (!string.IsNullOrEmpty(parentPath))
+                        segment = "/" + segment;
+                    parentPath += segment;
                 }
                 XmlElement element = doc.CreateElement(lastname);
                 element.SetAttribute(keyName, keyText);
                 element.SetAttribute(valueName, valueText);
-                doc.SelectSingleNode("//" + ss).AppendChild(element);
+                doc.SelectSingleNode("//" + parentPath).AppendChild(element);
             }
             doc.Save(xmlpath);
         }
@@ -202,9 +202,9 @@ namespace Dornelor
         /// <returns></returns>
         public static int GetValueINT(string keyName)
         {
-            string messageFilePath = Application.ExecutablePath + ".config";
+            string appConfigFilePath = Application.ExecutablePath + ".config";
             int result = 0;
-            string value_str = XmlHelper.GetNodeAttribute(messageFilePath, "configuration/appSettings/add", "key", keyName, "value");
+            string value_str = XmlHelper.GetNodeAttribute(appConfigFilePath, "configuration/appSettings/add", "key", keyName, "value");
             if (!string.IsNullOrEmpty(value_str))
             {
                 result = ConvertHelper.ConvertToIntWithMinValue(value_str);
@@ -223,9 +223,9 @@ namespace Dornelor
         {
             try
             {
-                string messageFilePath = Application.ExecutablePath + ".config";
+                string appConfigFilePath = Application.ExecutablePath + ".config";
                 XmlDocument doc = new XmlDocument();
-                doc.Load(messageFilePath);
+                doc.Load(appConfigFilePath);
                 return doc.SelectNodes("//" + sectionName)[0];
             }
             catch (Exception ex)
@@ -244,9 +244,9 @@ namespace Dornelor
         {
             try
             {
-                string messageFilePath = Application.ExecutablePath + ".config";
+                string appConfigFilePath = Application.ExecutablePath + ".config";
                 XmlDocument doc = new XmlDocument();
-                doc.Load(messageFilePath);
+                doc.Load(appConfigFilePath);
                 return doc.SelectNodes("//" + sectionName)[0].ChildNodes;  //这个方法 获取所有的子节点
             }
             catch (Exception ex)
@@ -266,9 +266,9 @@ namespace Dornelor
             try
             {
                 List<Cfg_Field_Define> defineList = new List<Cfg_Field_Define>();
-                string messageFilePath = Application.ExecutablePath + ".config";
+                string appConfigFilePath = Application.ExecutablePath + ".config";
                 XmlDocument doc = new XmlDocument();
-                doc.Load(messageFilePath);
+                doc.Load(appConfigFilePath);
                 XmlNode xmlNode = doc.SelectNodes("//" + sectionName)[0];
                 defineList = Get_Cfg_Field_Define(xmlNode);
 
@@ -344,9 +344,9 @@ namespace Dornelor
 
                 re.RowList = new List<Cfg_Row>();
 
-                string messageFilePath = Application.ExecutablePath + ".config";
+                string appConfigFilePath = Application.ExecutablePath + ".config";
                 XmlDocument doc = new XmlDocument();
-                doc.Load(messageFilePath);
+                doc.Load(appConfigFilePath);
                 XmlNode xmlNode = doc.SelectNodes("//" + sectionName)[0];
 
                 #region 表头定义
@@ -431,9 +431,9 @@ namespace Dornelor
         {
             try
             {
-                string messageFilePath = Application.ExecutablePath + ".config";
+                string appConfigFilePath = Application.ExecutablePath + ".config";
                 XmlDocument doc = new XmlDocument();
-                doc.Load(messageFilePath);
+                doc.Load(appConfigFilePath);
                 Cfg_Row re = new Cfg_Row();
                 re.FieldList = new List<Cfg_Field>();
                 XmlNode xmlNode = Get_Cfg_Row_Xml(sectionName, primaryValue, doc);
@@ -488,9 +488,9 @@ namespace Dornelor
         {
             try
             {
-                string messageFilePath = Application.ExecutablePath + ".config";
+                string appConfigFilePath = Application.ExecutablePath + ".config";
                 XmlDocument doc = new XmlDocument();
-                doc.Load(messageFilePath);
+                doc.Load(appConfigFilePath);
                 Cfg_Row re = new Cfg_Row();
                 XmlNode xmlNode = Get_Cfg_Row_Xml_Single(sectionName, doc);
                 if (xmlNode != null)
@@ -537,9 +537,9 @@ namespace Dornelor
         {
             try
             {
-                string messageFilePath = Application.ExecutablePath + ".config";
+                string appConfigFilePath = Application.ExecutablePath + ".config";
                 XmlDocument doc = new XmlDocument();
-                doc.Load(messageFilePath);
+                doc.Load(appConfigFilePath);
                 XmlNode xmlNode = Get_Cfg_Row_Xml(sectionName, primaryValue,doc);
                 if (xmlNode != null)
                 {
@@ -550,7 +550,7 @@ namespace Dornelor
                             child_node.InnerText = field.value;
                     }
                 }
-                doc.Save(messageFilePath);
+                doc.Save(appConfigFilePath);
             }
             catch (Exception ex)
             {
@@ -569,9 +569,9 @@ namespace Dornelor
         {
             try
             {
-                string messageFilePath = Application.ExecutablePath + ".config";
+                string appConfigFilePath = Application.ExecutablePath + ".config";
                 XmlDocument doc = new XmlDocument();
-                doc.Load(messageFilePath);
+                doc.Load(appConfigFilePath);
                 XmlNode xmlNode = Get_Cfg_Row_Xml(sectionName, primaryValue, doc);
                 if (xmlNode != null)
                 {
@@ -584,7 +584,7 @@ namespace Dornelor
                         }
                     }
                 }
-                doc.Save(messageFilePath);
+                doc.Save(appConfigFilePath);
             }
             catch (Exception ex)
             {
@@ -602,9 +602,9 @@ namespace Dornelor
         {
             try
             {
-                string messageFilePath = Application.ExecutablePath + ".config";
+                string appConfigFilePath = Application.ExecutablePath + ".config";
                 XmlDocument doc = new XmlDocument();
-                doc.Load(messageFilePath);
+                doc.Load(appConfigFilePath);
                 XmlNode xmlNode = Get_Cfg_Row_Xml_Single(sectionName, doc);
                 if (xmlNode != null)
                 {
@@ -615,7 +615,7 @@ namespace Dornelor
                             child_node.InnerText = field.value;
                     }
                 }
-                doc.Save(messageFilePath);
+                doc.Save(appConfigFilePath);
             }
             catch (Exception ex)
             {
@@ -633,9 +633,9 @@ namespace Dornelor
         {
             try
             {
-                string messageFilePath = Application.ExecutablePath + ".config";
+                string appConfigFilePath = Application.ExecutablePath + ".config";
                 XmlDocument doc = new XmlDocument();
-                doc.Load(messageFilePath);
+                doc.Load(appConfigFilePath);
                 XmlNode xmlNode = Get_Cfg_Row_Xml_Single(sectionName, doc);
                 if (xmlNode != null)
                 {
@@ -648,7 +648,7 @@ namespace Dornelor
                         }
                     }
                 }
-                doc.Save(messageFilePath);
+                doc.Save(appConfigFilePath);
             }
             catch (Exception ex)
             {
@@ -665,9 +665,9 @@ namespace Dornelor
         {
             try
             {
-                string messageFilePath = Application.ExecutablePath + ".config";
+                string appConfigFilePath = Application.ExecutablePath + ".config";
                 XmlDocument doc = new XmlDocument();
-                doc.Load(messageFilePath);
+                doc.Load(appConfigFilePath);
                 XmlNode xmlNode = Get_Cfg_Row_Xml(sectionName, primaryValue, doc);
                 if (xmlNode != null)
                 {
@@ -675,7 +675,7 @@ namespace Dornelor
                     if (parentNode != null)
                         parentNode.RemoveChild(xmlNode);
                 }
-                doc.Save(messageFilePath);
+                doc.Save(appConfigFilePath);
             }
             catch (Exception ex)
             {
@@ -767,9 +767,9 @@ namespace Dornelor
                 Cfg_Ds cfg_ds = new Cfg_Ds();
                 cfg_ds.RowList = new List<Cfg_Row>();
                 cfg_ds.RowList.Add(cfg_row);
-                string messageFilePath = Application.ExecutablePath + ".config";
+                string appConfigFilePath = Application.ExecutablePath + ".config";
                 XmlDocument doc = new XmlDocument();
-                doc.Load(messageFilePath);
+                doc.Load(appConfigFilePath);
                 XmlElement ele = (XmlElement)doc.SelectSingleNode("//" + sectionName);
                 cfg_ds.HeaderList = new List<Cfg_Field_Define>();
                 cfg_ds.HeaderList = XmlHelper.Get_Cfg_Field_Define(ele);
@@ -786,7 +786,7 @@ namespace Dornelor
                         mainnode.AppendChild(node);
                     }
                 }
-                doc.Save(messageFilePath);
+                doc.Save(appConfigFilePath);
             }
             catch (Exception ex)
             {

@@ -50,13 +50,13 @@ namespace Dornelor
         /// <summary>
         /// string 转 DateTime
         /// </summary>
-        /// <param name="intStr"></param>
+        /// <param name="dateStr"></param>
         /// <returns></returns>
-        public static DateTime stringToDateTime(string intStr)
+        public static DateTime stringToDateTime(string dateStr)
         {
             try
             {
-                return DateTime.Parse(intStr);
+                return DateTime.Parse(dateStr);
             }
             catch (Exception)
             {
@@ -167,11 +167,11 @@ namespace Dornelor
 
         }
 
-        public static string stringToShortDateString(string intStr)
+        public static string stringToShortDateString(string dateStr)
         {
             try
             {
-                DateTime dt = DateTime.Parse(intStr);
+                DateTime dt = DateTime.Parse(dateStr);
                 return dt.ToShortDateString();
             }
             catch (Exception)
@@ -191,7 +191,7 @@ namespace Dornelor
         {
             if (time != null)
             {
-                return ((DateTime)time).ToString("yyyy-MM-dd").ToString().ToString();
+                return ((DateTime)time).ToString("yyyy-MM-dd");
             }
             return "";
         }

@@ -90,7 +90,7 @@ namespace Dornelor
             {
                 StreamReader sr = new StreamReader(path, System.Text.Encoding.GetEncoding("utf-8"));
 
-                string retStr = sr.ReadToEnd().ToString();
+                string retStr = sr.ReadToEnd();
                 sr.Close();
 
                 return retStr;

@@ -27,7 +27,7 @@ namespace Dornelor
 
         public static void HtmlToWord(string fileName, string html)
         {
-            WordprocessingDocument package = WordprocessingDocument.Create(new MemoryStream(), DocumentFormat.OpenXml.WordprocessingDocumentType.Document);
+            WordprocessingDocument package = WordprocessingDocument.Create(new MemoryStream(), WordprocessingDocumentType.Document);
             try
             {
                 MainDocumentPart maindocumentpart = package.MainDocumentPart;
@@ -46,7 +46,7 @@ namespace Dornelor
                     maindocumentpart.Document.Body.Append(altChunk); 
                 }
                 maindocumentpart.Document.Save();
-                Dornelor.HttpHelper.StreamToWebClient(WordprocessingDocumentToStream(package), System.Web.HttpContext.Current.Response, fileName, "application/octet-stream", Encoding.UTF8);
+                HttpHelper.StreamToWebClient(WordprocessingDocumentToStream(package), System.Web.HttpContext.Current.Response, fileName, "application/octet-stream", Encoding.UTF8);
             }
             finally
             {
@@ -507,8 +507,6 @@ namespace Dornelor
 
         public string BuildNumber(int index)
         {
-            string bstrLevel = string.Empty;
-
             DocNum currNum = DocNumList[index];
             if (currNum.ParentIndex == -1)
             {
@@ -783,11 +781,11 @@ namespace Dornelor
             }
             else if (numFmt == "lowerLetter")
             {
-                val = NunberToChar(newNum.NumVal, "lower");
+                val = NumberToChar(newNum.NumVal, "lower");
             }
             else if (numFmt == "upperLetter")
             {
-                val = NunberToChar(newNum.NumVal, "up");
+                val = NumberToChar(newNum.NumVal, "up");
             }
             Regex reg = new Regex("%");
             MatchCollection mc = reg.Matches((string)newNum.Level.LevelText.Val);
@@ -881,7 +879,6 @@ namespace Dornelor
                 //加粗
                 Bold bold = RP.Descendants<Bold>().FirstOrDefault();
                 string bd = string.Empty;
-                string FontFamily = string.Empty;
                 //文本类型
                 if (bold != null)
                 {
@@ -942,14 +939,12 @@ namespace Dornelor
                 }
                 //是否是斜体
                 Italic italic = RP.Descendants<Italic>().FirstOrDefault();
-                string Italic = string.Empty;
                 if (italic != null)
                 {
                     px = "<i>" + px + "</i>";
                 }
                 //处理文本下划线
                 Underline underline = RP.Descendants<Underline>().FirstOrDefault();
-                string Underline = string.Empty;
                 if (underline != null)
                 {
                     if (!string.IsNullOrEmpty(px.Trim()))
@@ -1026,14 +1021,12 @@ namespace Dornelor
 
                 if (item.LocalName.ToLower().Equals("num"))
                 {
-                    NumberingInstance num = new NumberingInstance();
-                    num = (NumberingInstance)item;
+                    NumberingInstance num = (NumberingInstance)item;
                     NumberingInstanceList.Add(num);
                 }
                 else if (item.LocalName.ToLower().Equals("abstractnum"))
                 {
-                    AbstractNum anum = new AbstractNum();
-                    anum = (AbstractNum)item;
+                    AbstractNum anum = (AbstractNum)item;
                     AbstractNumList.Add(anum);
                 }
             }
@@ -1264,7 +1257,7 @@ namespace Dornelor
         /// 1=A  26=Z 依次类推
         /// </summary>
         /// <returns></returns>
-        private string NunberToChar(int number, string lowerorup)
+        private string NumberToChar(int number, string lowerorup)
         {
             if (number >= 1 && number <= 36)
             {

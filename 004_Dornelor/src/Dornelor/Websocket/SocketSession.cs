@@ -5,7 +5,7 @@ namespace Dornelor
 {
     public class SocketSession
     {
-        private Socket _sockeclient;
+        private Socket _socketClient;
         private bool _IsAvailable = true;
         private byte[] _buffer;
         private int _BufferRealLength;
@@ -19,11 +19,11 @@ namespace Dornelor
         {
             get
             {
-                return _sockeclient;
+                return _socketClient;
             }
             set
             {
-                _sockeclient = value;
+                _socketClient = value;
             }
         }
 

@@ -83,16 +83,16 @@ namespace Dornelor
         /// <summary>
         /// 开始异步接收数据
         /// </summary>
-        /// <param name="sockeClient"></param>
+        /// <param name="socketClient"></param>
         /// <param name="socketSession"></param>
-        private void BeginReceive(Socket sockeClient, ref SocketSession socketSession)
+        private void BeginReceive(Socket socketClient, ref SocketSession socketSession)
         {
             try
             {
                 byte[] buffer = new byte[MAX_BUFFER_SIZE];
                 socketSession = new SocketSession();
-                socketSession.SockeClient = sockeClient;
-                socketSession.IP = ((System.Net.IPEndPoint)sockeClient.RemoteEndPoint).ToString();
+                socketSession.SockeClient = socketClient;
+                socketSession.IP = socketClient.RemoteEndPoint.ToString();
                 socketSession.buffer = buffer;
                 socketSession.BufferRealLength = 0;
                 socketSession.LatestOnlineTime = DateTime.Now;
@@ -104,15 +104,15 @@ namespace Dornelor
                     }
                     SessionPool.Add(socketSession.IP, socketSession);
                 }
-                sockeClient.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, Recieve, sockeClient);
+                socketClient.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, Receive, socketClient);
             }
             catch (Exception ex)
             {
-                if (sockeClient != null)
+                if (socketClient != null)
                 {
-                    try { sockeClient.Disconnect(true); }
+                    try { socketClient.Disconnect(true); }
                     catch { }
-                    sockeClient.Close();
+                    socketClient.Close();
 
                 }
                 throw ex;
@@ -123,7 +123,7 @@ namespace Dornelor
         /// 接收数据
         /// </summary>
         /// <param name="socket"></param>
-        private void Recieve(IAsyncResult socket)
+        private void Receive(IAsyncResult socket)
         {
             Socket client = null;
             string clientIP = null;
@@ -200,7 +200,7 @@ namespace Dornelor
 
                 SessionModel.buffer = new byte[MAX_BUFFER_SIZE];
                 SessionModel.BufferRealLength = 0;
-                client.BeginReceive(SessionModel.buffer, 0, SessionModel.buffer.Length, SocketFlags.None, Recieve, client);
+                client.BeginReceive(SessionModel.buffer, 0, SessionModel.buffer.Length, SocketFlags.None, Receive, client);
             }
             catch (Exception ex)
             {
@@ -240,26 +240,26 @@ namespace Dornelor
         private byte[] PackageHandShakeData(byte[] handShakeBytes, int length,bool isAllow)
         {
             //Socket握手验证
-            string secWebSocketKey;
+            string secWebSocketAccept;
             string handShakeText = Encoding.UTF8.GetString(handShakeBytes, 0, length);
             //获取Sec-WebSocket-Key的值
-            string acceptString = string.Empty;
+            string secWebSocketKey = string.Empty;
 
             System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex("Sec\\-WebSocket\\-Key:(.*?)\\r\\n");
             System.Text.RegularExpressions.Match m = reg.Match(handShakeText);
             if (m.Value != "")
             {
-                acceptString = System.Text.RegularExpressions.Regex.Replace(m.Value, "Sec\\-WebSocket\\-Key:(.*?)\\r\\n", "$1").Trim();
+                secWebSocketKey = System.Text.RegularExpressions.Regex.Replace(m.Value, "Sec\\-WebSocket\\-Key:(.*?)\\r\\n", "$1").Trim();
             }
 
             //拼接Sec-WebSocket-Accept的值
 
-            secWebSocketKey = Convert.ToBase64String(SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes(acceptString + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
+            secWebSocketAccept = Convert.ToBase64String(SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes(secWebSocketKey + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
             StringBuilder resultData = new StringBuilder();
             resultData.Append("HTTP/1.1 "+(isAllow?"101":"402")+" Switching Protocols" + "\r\n");
             resultData.Append("Upgrade: websocket" + "\r\n");
             resultData.Append("Connection: Upgrade" + "\r\n");
-            resultData.Append("Sec-WebSocket-Accept: " + secWebSocketKey + "\r\n\r\n");
+            resultData.Append("Sec-WebSocket-Accept: " + secWebSocketAccept + "\r\n\r\n");
             return Encoding.UTF8.GetBytes(resultData.ToString());
         }
 
@@ -335,7 +335,7 @@ namespace Dornelor
                 decoded[i] = (Byte)(decoded[i] ^ maskingKey[i % 4]);
             }
 
-            return System.Text.UTF8Encoding.UTF8.GetString(decoded);
+            return Encoding.UTF8.GetString(decoded);
         }
 
 
@@ -346,43 +346,43 @@ namespace Dornelor
         /// <returns></returns>
         private byte[] PackageServerData(string msg)
         {
-            byte[] Fin = null;
-            byte[] msgBuffer = System.Text.UTF8Encoding.UTF8.GetBytes(msg);
+            byte[] frame = null;
+            byte[] msgBuffer = Encoding.UTF8.GetBytes(msg);
             if (msgBuffer.Length < 126)
             {
-                Fin = new byte[msgBuffer.Length + 2];
-                Fin[0] = 0x81;
-                Fin[1] = (byte)msgBuffer.Length;
-                Buffer.BlockCopy(msgBuffer, 0, Fin, 2, msgBuffer.Length);
+                frame = new byte[msgBuffer.Length + 2];
+                frame[0] = 0x81;
+                frame[1] = (byte)msgBuffer.Length;
+                Buffer.BlockCopy(msgBuffer, 0, frame, 2, msgBuffer.Length);
 
             }
 
             else if (msgBuffer.Length < 0xFFFF)
             {
-                Fin = new byte[msgBuffer.Length + 4];
-                Fin[0] = 0x81;
-                Fin[1] = 0x7E;
-                Fin[2] = (byte)(msgBuffer.Length >> 8 & 0xFF);
-                Fin[3] = (byte)(msgBuffer.Length & 0xFF);
-                Buffer.BlockCopy(msgBuffer, 0, Fin, 4, msgBuffer.Length);
+                frame = new byte[msgBuffer.Length + 4];
+                frame[0] = 0x81;
+                frame[1] = 0x7E;
+                frame[2] = (byte)(msgBuffer.Length >> 8 & 0xFF);
+                frame[3] = (byte)(msgBuffer.Length & 0xFF);
+                Buffer.BlockCopy(msgBuffer, 0, frame, 4, msgBuffer.Length);
             }
 
             else
             {
-                Fin = new byte[msgBuffer.Length + 10];
-                Fin[0] = 0x81;
-                Fin[1] = (0x7F);
-                Fin[2] = 0;
-                Fin[3] = 0;
-                Fin[4] = 0;
-                Fin[5] = 0;
-                Fin[6] = (byte)(msgBuffer.Length >> 24);
-                Fin[7] = (byte)(msgBuffer.Length >> 16);
-                Fin[8] = (byte)(msgBuffer.Length >> 8);
-                Fin[9] = (byte)(msgBuffer.Length & 0xFF);
-                Array.Copy(msgBuffer, 0, Fin, 10, msgBuffer.Length);
+                frame = new byte[msgBuffer.Length + 10];
+                frame[0] = 0x81;
+                frame[1] = (0x7F);
+                frame[2] = 0;
+                frame[3] = 0;
+                frame[4] = 0;
+                frame[5] = 0;
+                frame[6] = (byte)(msgBuffer.Length >> 24);
+                frame[7] = (byte)(msgBuffer.Length >> 16);
+                frame[8] = (byte)(msgBuffer.Length >> 8);
+                frame[9] = (byte)(msgBuffer.Length & 0xFF);
+                Array.Copy(msgBuffer, 0, frame, 10, msgBuffer.Length);
             }
-            return Fin;
+            return frame;
         }
         /// <summary>
         /// 发送数据

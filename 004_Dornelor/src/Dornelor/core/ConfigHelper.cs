@@ -15,7 +15,7 @@ namespace Dornelor
             {
                 if (str == strKey)
                 {
-                    return cfa.AppSettings.Settings[strKey].Value.ToString();
+                    return cfa.AppSettings.Settings[strKey].Value;
                 }
             }
             return null;

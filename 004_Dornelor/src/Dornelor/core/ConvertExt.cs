@@ -1,4 +1,3 @@
-using Dornelor;
 using System;
 
 namespace Dornelor
@@ -67,7 +66,7 @@ namespace Dornelor
 
         public static string ToDateString(this object str, string format)
         {
-            return Dornelor.ConvertHelper.getDbValueToShortDate(str, format);
+            return ConvertHelper.getDbValueToShortDate(str, format);
         }
 
 

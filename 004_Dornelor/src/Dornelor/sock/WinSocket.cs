@@ -96,16 +96,16 @@ namespace Dornelor
         /// <summary>
         /// 开始异步接收数据
         /// </summary>
-        /// <param name="sockeClient"></param>
+        /// <param name="socketClient"></param>
         /// <param name="socketSession"></param>
-        private void BeginReceive(Socket sockeClient,ref SocketSession socketSession)
+        private void BeginReceive(Socket socketClient,ref SocketSession socketSession)
         {
             try
             {
                 byte[] buffer = new byte[MAX_BUFFER_SIZE];
                 socketSession = new SocketSession();
-                socketSession.SockeClient = sockeClient;
-                socketSession.IP = ((System.Net.IPEndPoint)sockeClient.RemoteEndPoint).ToString(); //同一IP（如NAT后）的多个客户端按端口区分
+                socketSession.SockeClient = socketClient;
+                socketSession.IP = socketClient.RemoteEndPoint.ToString(); //同一IP（如NAT后）的多个客户端按端口区分
                 socketSession.buffer = buffer;
                 socketSession.BufferRealLength = 0;
                 socketSession.LatestOnlineTime = DateTime.Now;
@@ -115,18 +115,18 @@ namespace Dornelor
                     }
                     SessionPool.Add(socketSession.IP, socketSession);
                 }
-                sockeClient.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, Recieve, sockeClient);
+                socketClient.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, Receive, socketClient);
             }
             catch (Exception ex)
             {
 
                 OnExError(new ExErrorEventArgs(ex.ToString()));
                 Console.WriteLine("Error : " + ex.ToString());
-                if (sockeClient != null)
+                if (socketClient != null)
                 {
-                    try { sockeClient.Disconnect(true); }
+                    try { socketClient.Disconnect(true); }
                     catch { }
-                    sockeClient.Close();
+                    socketClient.Close();
 
                 }
                 lock (SessionPool)
@@ -140,7 +140,7 @@ namespace Dornelor
         /// 接收数据
         /// </summary>
         /// <param name="socket"></param>
-        private void Recieve(IAsyncResult socket)
+        private void Receive(IAsyncResult socket)
         {
             Socket client = null;
             string ip = string.Empty;
@@ -149,7 +149,7 @@ namespace Dornelor
                 //获取Socket实例
                 client = ((Socket)socket.AsyncState);
 
-                ip = ((System.Net.IPEndPoint)client.RemoteEndPoint).ToString();
+                ip = client.RemoteEndPoint.ToString();
                 SocketSession SessionModel;
                 lock (SessionPool)
                 {
@@ -174,7 +174,7 @@ namespace Dornelor
                 OnRecieved(new RecievedEventArgs(SessionModel));
                 SessionModel.buffer = new byte[MAX_BUFFER_SIZE];
                 SessionModel.BufferRealLength = 0;
-                client.BeginReceive(SessionModel.buffer, 0, SessionModel.buffer.Length, SocketFlags.None, Recieve, client);
+                client.BeginReceive(SessionModel.buffer, 0, SessionModel.buffer.Length, SocketFlags.None, Receive, client);
             }
             catch (Exception ex)
             {

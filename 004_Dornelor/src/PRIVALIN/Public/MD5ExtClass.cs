@@ -24,18 +24,18 @@ namespace PRIVALIN.Public
         }
         public static string Ext_CreateMD5(this string pwd)
         {
-            return CreateMD5(rdom(), pwd);
+            return CreateMD5(RandomLetters(), pwd);
         }
 
         /// <summary>
         /// 生成MD5
         /// </summary>
-        /// <param name="rdoms"></param>
+        /// <param name="letters"></param>
         /// <param name="pwd"></param>
         /// <returns></returns>
-        private static string CreateMD5(string[] rdoms, string pwd)
+        private static string CreateMD5(string[] letters, string pwd)
         {
-            return System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(rdoms[0] + rdoms[1] + pwd, "MD5").Insert(A, rdoms[0]).Insert(B, rdoms[1]);
+            return System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(letters[0] + letters[1] + pwd, "MD5").Insert(A, letters[0]).Insert(B, letters[1]);
         }
         public static string Ext_StandardMD5(this string pwd)
         {
@@ -49,11 +49,10 @@ namespace PRIVALIN.Public
         /// <returns></returns>
         public static string MD5Encrypt32(string password)
         {
-            string cl = password;
             string pwd = "";
             MD5 md5 = MD5.Create();//实例化一个md5对像
                                    // 加密后是一个字节类型的数组，这里要注意编码UTF8/Unicode等的选择　
-            byte[] s = md5.ComputeHash(System.Text.Encoding.ASCII.GetBytes(cl));
+            byte[] s = md5.ComputeHash(System.Text.Encoding.ASCII.GetBytes(password));
             for (int i = 0; i < s.Length; i++)
             {
                 // 将得到的字符串使用十六进制类型格式。格式后的字符是小写的字母，如果使用大写（X）则格式后的字符是大写字符 
@@ -74,15 +73,15 @@ namespace PRIVALIN.Public
         /// 生成随机字母 
         /// </summary> 
         /// <returns></returns> 
-        private static string[] rdom()
+        private static string[] RandomLetters()
         {
             string[] strs = new string[2];
             using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
             {
-                byte[] rdom = new byte[2];
-                rng.GetBytes(rdom);
-                strs[0] = Convert.ToChar(rdom[0] % 26 + 97).ToString().ToUpper();
-                strs[1] = Convert.ToChar(rdom[1] % 26 + 97).ToString().ToUpper();
+                byte[] bytes = new byte[2];
+                rng.GetBytes(bytes);
+                strs[0] = Convert.ToChar(bytes[0] % 26 + 97).ToString().ToUpper();
+                strs[1] = Convert.ToChar(bytes[1] % 26 + 97).ToString().ToUpper();
             }
             return strs;
         }

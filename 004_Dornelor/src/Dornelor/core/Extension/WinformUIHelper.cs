@@ -18,17 +18,16 @@ namespace Dornelor
         /// <param name="e"></param>
         public static void ListViewHighlight(ListView listView, MouseEventArgs e)
         {
-            ListView listview = listView;
             ListViewItem selectedItem = null;//选中的ListViewItem
 
             // 得到存储在listview.Tag中的选中的item
-            if (listview.Tag != null)
+            if (listView.Tag != null)
             {
-                selectedItem = (ListViewItem)listview.Tag;
+                selectedItem = (ListViewItem)listView.Tag;
             }
             //根据鼠标当前位置获取到ListViewItem
 
-            ListViewItem newItem = listview.GetItemAt(e.X, e.Y);
+            ListViewItem newItem = listView.GetItemAt(e.X, e.Y);
             if (newItem != null)
             {
                 //如果鼠标所在位置更改，则原来的背景色恢复为ListView的背景色
@@ -36,7 +35,7 @@ namespace Dornelor
                 {
                     foreach (ListViewItem.ListViewSubItem item in selectedItem.SubItems)
                     {
-                        item.BackColor = listview.BackColor;
+                        item.BackColor = listView.BackColor;
                     }
                 }
 
@@ -46,7 +45,7 @@ namespace Dornelor
                     item.BackColor = ColorTranslator.FromHtml("#E5F3FF");
                 }
                 //保存当前经过的item
-                listview.Tag = newItem;
+                listView.Tag = newItem;
             }
             else
             {
@@ -55,7 +54,7 @@ namespace Dornelor
                 {
                     foreach (ListViewItem.ListViewSubItem item in selectedItem.SubItems)
                     {
-                        item.BackColor = listview.BackColor;
+                        item.BackColor = listView.BackColor;
                     }
                 }
             }
