@@ -5,7 +5,7 @@ using Model;
 namespace Business
 {
     /// <summary>
-    /// SessionBIZ ้ไธๅคไบๅกๅฑ
+    /// SessionBIZ 会话业务层
     /// </summary>
     public  class SessionBIZ : System.Web.IHttpModule
     {
@@ -13,7 +13,7 @@ namespace Business
        
 
         /// <summary>
-        /// ็จๆท็บงๅซSession
+        /// 用户级别Session
         /// </summary>
         public static object SessionUser
         {
@@ -23,7 +23,7 @@ namespace Business
 
 
         /// <summary>
-        /// ๆ นๆฎ็จๆทTokenๅผ่ทๅๅฝๅ็จๆท(ไธไฝฟ็จsesstionๆจกๅผ๏ผ็ด ๆฅๆฅๅบๆฐๆฎๅบ)
+        /// 根据用户Token值获取当前用户(不使用sesstion模式，直接查数据库)
         /// </summary>
         /// <param name="tokenValue"></param>
         /// <returns></returns>
@@ -52,16 +52,16 @@ namespace Business
 
 
         /// <summary>
-        ///  ๆ นๆฎ็จๆทTokenๅผ่ทๅๅฝๅ็จๆท
+        ///  根据用户Token值获取当前用户
         /// </summary>
-        /// <returns>Users ๆ นๆฎCookie่ทๅ็จๆท็Tokenๆฅ่ทๅๅฝๅ็จๆท็ๅฎไฝ๏ผๅฆๆๆฒกๆๆพๅฐๅ่ฟๅ Null</returns>
+        /// <returns>Users 根据Cookie获取用户的Token来获取当前用户的实体，如果没有找到则返回 Null</returns>
         public static Users FetchCurrUser()
         {
             return FetchCurrUser(false);
         }
 
         /// <summary>
-        /// ๅๅงๅๅฝๅ็จๆท็Session
+        /// 初始化当前用户的Session
         /// </summary>
         public static void Refresh()
         {
@@ -85,9 +85,9 @@ namespace Business
         }
 
         /// <summary>
-        ///  ๆ นๆฎ็จๆทTokenๅผ่ทๅๅฝๅ็จๆท
+        ///  根据用户Token值获取当前用户
         /// </summary>
-        /// <returns>Users ๆ นๆฎCookie่ทๅ็จๆท็Tokenๆฅ่ทๅๅฝๅ็จๆท็ๅฎไฝ๏ผๅฆๆๆฒกๆๆพๅฐๅ่ฟๅ Null</returns>
+        /// <returns>Users 根据Cookie获取用户的Token来获取当前用户的实体，如果没有找到则返回 Null</returns>
         public static Users FetchCurrUser(bool fromLogHttp)
         {
             Users u = new Users();
@@ -138,7 +138,7 @@ namespace Business
             if (!(HttpContext.Current.Request.Path.ToLower().EndsWith(".aspx") || HttpContext.Current.Request.Path.ToLower().EndsWith(".html")
                 || HttpContext.Current.Request.Path.ToLower().EndsWith(".ashx")))
                 return;
-            //ๆๅbody
+            //提取body
             Model.Accesslog log = new Accesslog();
             log.URL = HttpContext.Current.Request.Url.Authority + HttpContext.Current.Request.RawUrl;
             log.MODULE = (int)MODULE.HOME;
