@@ -300,7 +300,7 @@ namespace Business
                 {
                     pagedQuery.SortClause = "WHENTIME desc,USERID asc";
                 }
-                Account fiter = new Account();
+                Account filter = new Account();
 
                 if (!string.IsNullOrEmpty(Keyword))
                 {
@@ -321,12 +321,12 @@ namespace Business
                         }
                         else
                         {
-                            fiter.CONTENT2 = "%" + Keyword + "%";
+                            filter.CONTENT2 = "%" + Keyword + "%";
                         }
                     }
                     else
                     {
-                        fiter.CONTENT2 = "%" + Keyword + "%";
+                        filter.CONTENT2 = "%" + Keyword + "%";
                     }
                 }
 
@@ -360,7 +360,7 @@ namespace Business
                     bigOrSmall = true;
                     if (!JZXL.Contains("|"))
                     {
-                        fiter.SMALLTYPE = JZXL;
+                        filter.SMALLTYPE = JZXL;
                     }
                     else
                     {
@@ -519,14 +519,14 @@ namespace Business
                 //如果为我
                 else
                 {
-                    fiter.USERID = ConvertExt.ToInt(SessionBIZ.FetchCurrUser().ID);
+                    filter.USERID = ConvertExt.ToInt(SessionBIZ.FetchCurrUser().ID);
                 }
 
                 //取得授权设置列表
                 List<Auth> auth_list = _SettingBIZ.FetchAuthList((int)ModuleEnum.记账);
 
                 //==============================================记账
-                var tempList = _Callano_DbContext.Account.FetchPageList(fiter, pagedQuery);
+                var tempList = _Callano_DbContext.Account.FetchPageList(filter, pagedQuery);
                 foreach (Account _account in tempList)
                 {
                     //取得记账大类
@@ -662,7 +662,6 @@ namespace Business
             string year = context.Request["YEAR"];
             string month = context.Request["MONTH"];
             string day = context.Request["DAY"];
-            string pageIndex = context.Request["PAGEINDEX"];
             string Keyword = context.Request["KEYWORD"];
             string JZDL = context.Request["JZDL"];
             string JZXL = context.Request["JZXL"];
@@ -672,8 +671,6 @@ namespace Business
             string memID = context.Request["MEMID"];
             string gly_ID = context.Request["GLRYID"];
             string fw = context.Request["FW"];
-            string ORDERBY = context.Request["ORDERBY"]; //排序属性
-            string ORDERTYPE = context.Request["ORDERTYPE"]; //排序属性
 
             if (!string.IsNullOrEmpty(gly_ID))
             {
@@ -1160,7 +1157,7 @@ namespace Business
                 _account.CONTENT2 = BaseHelper.GetHtmlText(_account.CONTENT);
                 _account.EDITTIME = DateTime.Now;
 
-                ExecuteResult excuteResult = new ExecuteResult();
+                ExecuteResult executeResult = new ExecuteResult();
                 if (_account.ID > 0)//update
                 {
                     if (ConvertExt.ToInt(SessionBIZ.FetchCurrUser().ID) == _account.USERID)
@@ -1171,7 +1168,7 @@ namespace Business
                     {
                         _account.AFFIXGUID = AffixGUID.Replace("_", string.Empty);
                     }
-                    excuteResult = _Callano_DbContext.Account.Update(_account);
+                    executeResult = _Callano_DbContext.Account.Update(_account);
                 }
                 else//add
                 {
@@ -1184,16 +1181,16 @@ namespace Business
                     _account.ACCGUID = ACCGUID;
                     _account.ADDTIME = DateTime.Now;
 
-                    excuteResult = _Callano_DbContext.Account.Insert(_account);
+                    executeResult = _Callano_DbContext.Account.Insert(_account);
 
-                    if (excuteResult.Success)
+                    if (executeResult.Success)
                     {
-                        _account.ID = excuteResult.ID;
+                        _account.ID = executeResult.ID;
                     }
                 }
-                result.Success = excuteResult.Success;
-                result.ErrorString = excuteResult.ResultString;
-                if (excuteResult.Success)
+                result.Success = executeResult.Success;
+                result.ErrorString = executeResult.ResultString;
+                if (executeResult.Success)
                 {
                     result.Data2 = new List<string>();
                     result.Data2.Add(_account.ACCGUID);
@@ -1202,19 +1199,19 @@ namespace Business
                     {
                         if (ISDEFAULTAUTH == "1")
                         {
-                            excuteResult = _Callano_DbContext.Account.ExecuteSQLWithResult("update account set isdefaultauth=0 where userid=" + _account.USERID);
-                            if (!excuteResult.Success)
+                            executeResult = _Callano_DbContext.Account.ExecuteSQLWithResult("update account set isdefaultauth=0 where userid=" + _account.USERID);
+                            if (!executeResult.Success)
                             {
-                                result.Success = excuteResult.Success;
-                                result.ErrorString = excuteResult.ResultString;
+                                result.Success = executeResult.Success;
+                                result.ErrorString = executeResult.ResultString;
                                 return result;
                             }
                             _account.ISDEFAULTAUTH = 1;
-                            excuteResult = _Callano_DbContext.Account.Update(_account);
-                            if (!excuteResult.Success)
+                            executeResult = _Callano_DbContext.Account.Update(_account);
+                            if (!executeResult.Success)
                             {
-                                result.Success = excuteResult.Success;
-                                result.ErrorString = excuteResult.ResultString;
+                                result.Success = executeResult.Success;
+                                result.ErrorString = executeResult.ResultString;
                                 return result;
                             }
                         }
@@ -1225,12 +1222,12 @@ namespace Business
                             {
                                 if (ConvertExt.ToInt(SessionBIZ.FetchCurrUser().ID) == _account.USERID)
                                 {
-                                    excuteResult = _SettingBIZ.SaveAuth(AUTH, (int)ModuleEnum.记账, ConvertExt.ToInt(_account.ID));
+                                    executeResult = _SettingBIZ.SaveAuth(AUTH, (int)ModuleEnum.记账, ConvertExt.ToInt(_account.ID));
                                 }
                             }
                             else
                             {
-                                excuteResult = _SettingBIZ.DelAuth((int)ModuleEnum.记账, ConvertExt.ToInt(_account.ID));
+                                executeResult = _SettingBIZ.DelAuth((int)ModuleEnum.记账, ConvertExt.ToInt(_account.ID));
                             }
                         }
                     }
@@ -1283,9 +1280,9 @@ namespace Business
                     result.ErrorString = "未找到！";
                     return result;
                 }
-                var excuteResult = _Callano_DbContext.Account.Delete(ConvertExt.ToInt(_account.ID));
-                result.Success = excuteResult.Success;
-                result.ErrorString = excuteResult.ResultString;
+                var executeResult = _Callano_DbContext.Account.Delete(ConvertExt.ToInt(_account.ID));
+                result.Success = executeResult.Success;
+                result.ErrorString = executeResult.ResultString;
             }
             catch (Exception ex)
             {
@@ -1426,11 +1423,11 @@ namespace Business
                         item.ADDTIME = DateTime.Now;
                         item.EDITTIME = DateTime.Now;
                         item.USERID = ConvertExt.ToInt(SessionBIZ.FetchCurrUser().ID);
-                        ExecuteResult excuteResult = _Callano_DbContext.Account.Insert(item);
-                        if (!excuteResult.Success)
+                        ExecuteResult executeResult = _Callano_DbContext.Account.Insert(item);
+                        if (!executeResult.Success)
                         {
                             result.Success = false;
-                            result.ErrorString = excuteResult.ResultString;
+                            result.ErrorString = executeResult.ResultString;
                             return result;
                         }
                     }

@@ -143,7 +143,7 @@ namespace Business
                     return result;
                 }
 
-                Users user = _Callano_DbContext.Users.Fetch((long)token0.USERID.ToInt());
+                Users user = _Callano_DbContext.Users.Fetch(token0.USERID.ToInt());
                 if (user == null)
                 {
                     result.Result = false;
@@ -228,7 +228,7 @@ namespace Business
                     return;
                 }
 
-                Users user = _Callano_DbContext.Users.Fetch((long)token.USERID.ToInt());
+                Users user = _Callano_DbContext.Users.Fetch(token.USERID.ToInt());
                 if (user == null)
                 {
                     Dornelor.HttpHelper.ResponseJsonWrite("无效token!");
@@ -293,7 +293,7 @@ namespace Business
                 return result;
             }
 
-            Model.Users user = _Callano_DbContext.Users.Fetch((long)token0.USERID.ToInt());
+            Model.Users user = _Callano_DbContext.Users.Fetch(token0.USERID.ToInt());
             if (user == null)
             {
                 result.Success = false;

@@ -33,7 +33,7 @@ namespace Business
             string DATE = context.Request["DATE"];
 
             Diary _diary = new Diary();
-            Diary _diary_rad = new Diary();
+            Diary _defaultDiary = new Diary();
             try
             {
                 res.Reserve = "0";
@@ -68,9 +68,9 @@ namespace Business
                         {
                             res.Reserve = "2";
                         }
-                        else if (_SettingBIZ.IS_Data_Viewable(1, _diary.ID.ToInt()))
+                        else if (_SettingBIZ.IS_Data_Viewable((int)MODULE.DIARY, _diary.ID.ToInt()))
                         {
-                            Model.Auth _auth = _SettingBIZ.FetchAuth(1, _diary.ID.ToInt());
+                            Model.Auth _auth = _SettingBIZ.FetchAuth((int)MODULE.DIARY, _diary.ID.ToInt());
                             if (_auth != null)
                             {
                                 res.Reserve = _auth.OPTYPE.ToInt() + "";
@@ -92,8 +92,8 @@ namespace Business
                 }
                 else
                 {
-                    _diary_rad = _Callano_DbContext.Diary.Fetch(new Diary { ISDEFAULTAUTH = 1, USERID = SessionBIZ.FetchCurrUser().ID.ToInt() });
-                    if (_diary_rad == null)
+                    _defaultDiary = _Callano_DbContext.Diary.Fetch(new Diary { ISDEFAULTAUTH = 1, USERID = SessionBIZ.FetchCurrUser().ID.ToInt() });
+                    if (_defaultDiary == null)
                     {
                         res.Reserve = "0"; //无默认权限
                         res.MSG = "[]";
@@ -114,12 +114,12 @@ namespace Business
                 {
                     res.Data = new List<Diary>();
                     res.Data.Add(_diary);
-                    List<AUTH_JS_JSON> _listAuth_JSON = _SettingBIZ.Fetch_Auth_List(1, _diary.ID.ToInt());
+                    List<AUTH_JS_JSON> _listAuth_JSON = _SettingBIZ.Fetch_Auth_List((int)MODULE.DIARY, _diary.ID.ToInt());
                     res.MSG = JsonHelper.SerializeObject(_listAuth_JSON);
                 }
-                else if (_diary_rad != null)
+                else if (_defaultDiary != null)
                 {
-                    List<AUTH_JS_JSON> _listAuth_JSON = _SettingBIZ.Fetch_Auth_List(1, _diary_rad.ID.ToInt());
+                    List<AUTH_JS_JSON> _listAuth_JSON = _SettingBIZ.Fetch_Auth_List((int)MODULE.DIARY, _defaultDiary.ID.ToInt());
                     res.MSG = JsonHelper.SerializeObject(_listAuth_JSON);
                 }
                 res.Success = true;
@@ -247,7 +247,7 @@ namespace Business
                     pq.WhereClause += " authtype=2 OR";
                     pq.WhereClause += " authtype=3 OR";
                     pq.WhereClause += " (authtype=4 AND";
-                    pq.WhereClause = pq.WhereClause + _SettingBIZ.BuildAuthWhere(1) + "))";
+                    pq.WhereClause = pq.WhereClause + _SettingBIZ.BuildAuthWhere((int)MODULE.DIARY) + "))";
 
                     if (!string.IsNullOrEmpty(MEMID))
                     {
@@ -263,7 +263,7 @@ namespace Business
                     _diary.USERID = SessionBIZ.FetchCurrUser().ID.ToInt();
                 }
 
-                List<Model.Auth> listAtuh = _SettingBIZ.FetchAuthList(1); //获取所有的文档授权
+                List<Model.Auth> listAuth = _SettingBIZ.FetchAuthList((int)MODULE.DIARY); //获取所有的文档授权
                 List<Diary> list = _Callano_DbContext.Diary.FetchPageList(_diary, pq);
 
                 string whereTemp = "";
@@ -301,7 +301,7 @@ namespace Business
                     }
                     else
                     {
-                        Model.Auth _auth = listAtuh.FirstOrDefault(t => t.DATAID == p.ID.ToInt());
+                        Model.Auth _auth = listAuth.FirstOrDefault(t => t.DATAID == p.ID.ToInt());
                         if (_auth != null)
                         {
                             _diaryEX.OPTYPE = _auth.OPTYPE.ToInt();
@@ -410,7 +410,7 @@ namespace Business
                             _diary = new Diary();
                         }
                     }
-                    else if (_diary.USERID != SessionBIZ.FetchCurrUser().ID && !_SettingBIZ.IS_Data_Editable(1, _diary.ID.ToInt(), _diary.AUTHTYPE))
+                    else if (_diary.USERID != SessionBIZ.FetchCurrUser().ID && !_SettingBIZ.IS_Data_Editable((int)MODULE.DIARY, _diary.ID.ToInt(), _diary.AUTHTYPE))
                     {
                         res.Success = false;
                         res.ErrorString = "无权访问！";
@@ -501,12 +501,12 @@ namespace Business
                             {
                                 if (SessionBIZ.FetchCurrUser().ID.ToInt() == _diary.USERID) //本人则可以操作
                                 {
-                                    result = _SettingBIZ.SaveAuth(AUTH, 1, _diary.ID.ToInt());
+                                    result = _SettingBIZ.SaveAuth(AUTH, (int)MODULE.DIARY, _diary.ID.ToInt());
                                 }
                             }
                             else //删除
                             {
-                                result = _SettingBIZ.DelAuth(1, _diary.ID.ToInt());
+                                result = _SettingBIZ.DelAuth((int)MODULE.DIARY, _diary.ID.ToInt());
                             }
                         }
                     }

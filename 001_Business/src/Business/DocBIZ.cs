@@ -102,14 +102,14 @@ namespace Business
                         }
                         else
                         {
-                            if (!_SettingBIZ.IS_Data_Viewable(5, Dornelor.ConvertExt.ToInt(doc.ID)))
+                            if (!_SettingBIZ.IS_Data_Viewable((int)MODULE.DOC, Dornelor.ConvertExt.ToInt(doc.ID)))
                             {
                                 result.Success = false;
                                 result.ErrorString = "无权访问！";
                                 return result;
                             }
 
-                            Auth auth = _SettingBIZ.FetchAuth(5, Dornelor.ConvertExt.ToInt(doc.ID));
+                            Auth auth = _SettingBIZ.FetchAuth((int)MODULE.DOC, Dornelor.ConvertExt.ToInt(doc.ID));
                             if (auth != null)
                             {
                                 result.Reserve = Dornelor.ConvertExt.ToInt(auth.OPTYPE).ToString();
@@ -165,7 +165,7 @@ namespace Business
                     }
                 }
 
-                List<AUTH_JS_JSON> mydocAuthLst = _SettingBIZ.Fetch_Auth_List(5, Dornelor.ConvertExt.ToInt(doc.ID));
+                List<AUTH_JS_JSON> mydocAuthLst = _SettingBIZ.Fetch_Auth_List((int)MODULE.DOC, Dornelor.ConvertExt.ToInt(doc.ID));
                 result.Success = true;
                 result.MSG = Dornelor.JsonHelper.SerializeObject(mydocAuthLst);
                 result.Data = new List<DocEX>();
@@ -401,7 +401,7 @@ namespace Business
                     pq.WhereClause += " authtype=2 OR";
                     pq.WhereClause += " authtype=3 OR";
                     pq.WhereClause += " (authtype=4 AND";
-                    pq.WhereClause += _SettingBIZ.BuildAuthWhere(5) + "))";
+                    pq.WhereClause += _SettingBIZ.BuildAuthWhere((int)MODULE.DOC) + "))";
 
                     if (!string.IsNullOrEmpty(memid))
                     {
@@ -417,7 +417,7 @@ namespace Business
                     model.USERID = Dornelor.ConvertExt.ToInt(SessionBIZ.FetchCurrUser().ID);
                 }
 
-                List<Auth> auths = _SettingBIZ.FetchAuthList(5);
+                List<Auth> auths = _SettingBIZ.FetchAuthList((int)MODULE.DOC);
                 List<Doc> doclst = _Callano_DbContext.Doc.FetchPageList(model, pq);
                 foreach (Doc doc in doclst)
                 {
@@ -763,7 +763,7 @@ namespace Business
                         }
                         doc = new Doc();
                     }
-                    else if (doc.USERID != SessionBIZ.FetchCurrUser().ID && !_SettingBIZ.IS_Data_Editable(5, Dornelor.ConvertExt.ToInt(doc.ID), doc.AUTHTYPE))
+                    else if (doc.USERID != SessionBIZ.FetchCurrUser().ID && !_SettingBIZ.IS_Data_Editable((int)MODULE.DOC, Dornelor.ConvertExt.ToInt(doc.ID), doc.AUTHTYPE))
                     {
                         result.Success = false;
                         result.ErrorString = "无权访问！";
@@ -859,12 +859,12 @@ namespace Business
                             {
                                 if (Dornelor.ConvertExt.ToInt(SessionBIZ.FetchCurrUser().ID) == doc.USERID)
                                 {
-                                    o = _SettingBIZ.SaveAuth(auth, 5, Dornelor.ConvertExt.ToInt(doc.ID));
+                                    o = _SettingBIZ.SaveAuth(auth, (int)MODULE.DOC, Dornelor.ConvertExt.ToInt(doc.ID));
                                 }
                             }
                             else
                             {
-                                o = _SettingBIZ.DelAuth(5, Dornelor.ConvertExt.ToInt(doc.ID));
+                                o = _SettingBIZ.DelAuth((int)MODULE.DOC, Dornelor.ConvertExt.ToInt(doc.ID));
                             }
                         }
                     }

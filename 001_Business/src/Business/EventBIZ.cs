@@ -138,9 +138,9 @@ namespace Business
                         {
                             result.Reserve = "2";
                         }
-                        else if (_SettingBIZ.IS_Data_Viewable(3, ConvertExt.ToInt(events.ID)))
+                        else if (_SettingBIZ.IS_Data_Viewable((int)MODULE.EVENT, ConvertExt.ToInt(events.ID)))
                         {
-                            Auth auth = _SettingBIZ.FetchAuth(3, ConvertExt.ToInt(events.ID));
+                            Auth auth = _SettingBIZ.FetchAuth((int)MODULE.EVENT, ConvertExt.ToInt(events.ID));
                             if (auth!=null)
                             {
                                 result.Reserve = ConvertExt.ToInt(auth.OPTYPE).ToString();
@@ -270,7 +270,7 @@ namespace Business
 
                 }
                 #region 授权
-                List<AUTH_JS_JSON> list = _SettingBIZ.Fetch_Auth_List(3, ConvertExt.ToInt(events.ID));
+                List<AUTH_JS_JSON> list = _SettingBIZ.Fetch_Auth_List((int)MODULE.EVENT, ConvertExt.ToInt(events.ID));
                 result.Success = true;
                 result.MSG = JsonHelper.SerializeObject(list);
 
@@ -485,7 +485,7 @@ namespace Business
                     query.WhereClause += " authtype=2 OR";
                     query.WhereClause += " authtype=3 OR";
                     query.WhereClause += " (authtype=4 AND";
-                    query.WhereClause = query.WhereClause + _SettingBIZ.BuildAuthWhere(3) + "))";
+                    query.WhereClause = query.WhereClause + _SettingBIZ.BuildAuthWhere((int)MODULE.EVENT) + "))";
                     if (!string.IsNullOrEmpty(MEMID))
                     {
                         Users users = _Callano_DbContext.Users.Fetch("select * from users where usercode=(select usercode from person where id=" + Convert.ToInt32(MEMID) + ")");
@@ -497,7 +497,7 @@ namespace Business
 
                 }
 
-                List<Auth> authList = _SettingBIZ.FetchAuthList(3);
+                List<Auth> authList = _SettingBIZ.FetchAuthList((int)MODULE.EVENT);
                 foreach (Events _e in _Callano_DbContext.Events.FetchPageList(_event, query))
                 {
                     EventsEX _new = new EventsEX(_e);
@@ -518,7 +518,7 @@ namespace Business
                     _new.SMALLTYPETEXT = dicSmall.DICNAME;
                     _new.SMALLTYPEGUID = dicSmall.DICGUID;
 
-                    Users users = _Callano_DbContext.Users.Fetch((long)ConvertExt.ToInt(_e.USERID));
+                    Users users = _Callano_DbContext.Users.Fetch(ConvertExt.ToInt(_e.USERID));
 
                     if (users != null)
                     {
@@ -882,7 +882,7 @@ namespace Business
                             _event = new Events();
                         }
                     }
-                    else if (_event.USERID != SessionBIZ.FetchCurrUser().ID && !_SettingBIZ.IS_Data_Editable(3, ConvertExt.ToInt(_event.ID), _event.AUTHTYPE))
+                    else if (_event.USERID != SessionBIZ.FetchCurrUser().ID && !_SettingBIZ.IS_Data_Editable((int)MODULE.EVENT, ConvertExt.ToInt(_event.ID), _event.AUTHTYPE))
                     {
                         result.Success = false;
                         result.ErrorString = "无权访问！";
@@ -1015,12 +1015,12 @@ namespace Business
                                 //是创建自己/或代表本人创建的，才能修改授权数据
                                 if (SessionBIZ.FetchCurrUser().ID == _event.USERID)
                                 {
-                                    er = _SettingBIZ.SaveAuth(AUTH, 3, ConvertExt.ToInt(_event.ID));
+                                    er = _SettingBIZ.SaveAuth(AUTH, (int)MODULE.EVENT, ConvertExt.ToInt(_event.ID));
                                 }
                             }
                             else
                             {
-                                er = _SettingBIZ.DelAuth(3, ConvertExt.ToInt(_event.ID));
+                                er = _SettingBIZ.DelAuth((int)MODULE.EVENT, ConvertExt.ToInt(_event.ID));
                             }
                         }
                     }
@@ -1352,33 +1352,33 @@ namespace Business
 
                 if (!"2".Equals(CLDTYPE))
                 {
-                    string wcfsql =
+                    string repeatSql =
                          "select * from Events where ISTX=1 and TXTYPE=2 and (bigtype <> '-100' or bigtype is null) "
                          + "and STR_TO_DATE('" +
                          endTime.ToString("yyyy-MM-dd") +
                         "','%Y-%m-%d')>=STR_TO_DATE(DATE_FORMAT(TXTIME,'%Y-%m-%d'),'%Y-%m-%d') and userid=" + SessionBIZ.FetchCurrUser().ID;
-                    eventBeginList = _Callano_DbContext.Events.FetchList(wcfsql);
+                    eventBeginList = _Callano_DbContext.Events.FetchList(repeatSql);
 
-                    wcfsql =
+                    repeatSql =
                     "select * from Events where ISTX=1 and TXTYPE=3 and (bigtype <> '-100' or bigtype is null) "
                     + "and STR_TO_DATE('" +
                     endTime.ToString("yyyy-MM-dd") +
                    "','%Y-%m-%d')>=STR_TO_DATE(DATE_FORMAT(TXTIME,'%Y-%m-%d'),'%Y-%m-%d') and userid=" + SessionBIZ.FetchCurrUser().ID;
-                    eventWeekList = _Callano_DbContext.Events.FetchList(wcfsql);
+                    eventWeekList = _Callano_DbContext.Events.FetchList(repeatSql);
 
-                    wcfsql =
+                    repeatSql =
                     "select * from Events where ISTX=1 and TXTYPE=4 and (bigtype <> '-100' or bigtype is null) "
                     + "and STR_TO_DATE('" +
                     endTime.ToString("yyyy-MM-dd") +
                    "','%Y-%m-%d')>=STR_TO_DATE(DATE_FORMAT(TXTIME,'%Y-%m-%d'),'%Y-%m-%d') and userid=" + SessionBIZ.FetchCurrUser().ID;
-                    eventMonthList = _Callano_DbContext.Events.FetchList(wcfsql);
+                    eventMonthList = _Callano_DbContext.Events.FetchList(repeatSql);
 
-                    wcfsql =
+                    repeatSql =
                          "select * from Events where ISTX=1 and TXTYPE=5 and (bigtype <> '-100' or bigtype is null) "
                          + "and STR_TO_DATE('" +
                          endTime.ToString("yyyy-MM-dd") +
                         "','%Y-%m-%d')>=STR_TO_DATE(DATE_FORMAT(TXTIME,'%Y-%m-%d'),'%Y-%m-%d') and userid=" + SessionBIZ.FetchCurrUser().ID;
-                    eventYearList = _Callano_DbContext.Events.FetchList(wcfsql);
+                    eventYearList = _Callano_DbContext.Events.FetchList(repeatSql);
 
                 }
                 #endregion

@@ -300,10 +300,10 @@ namespace Business
                 foreach (Person _person in _Callano_DbContext.Person.FetchPageList(_s, _pagedQuery))
                 {
                     PersonEX _temp = new PersonEX(_person);
-                    Users _userExis = _usersall.FirstOrDefault(p => p.USERCODE == _person.USERCODE);
-                    if (_userExis != null)
+                    Users _userExist = _usersall.FirstOrDefault(p => p.USERCODE == _person.USERCODE);
+                    if (_userExist != null)
                     {
-                        _temp.USERNAME = _userExis.USERNAME;
+                        _temp.USERNAME = _userExist.USERNAME;
                     }
 
                     Dic _dic = _DicBIZ.FetchDic(_person.USERID.ToInt(), "RYFL", 0, _person.PERSONTYPE);

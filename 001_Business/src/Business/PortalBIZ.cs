@@ -676,7 +676,7 @@ namespace Business
             //邮箱验证频率
             if (fetchUser.EMAILTESTTIME != null)
             {
-                TimeSpan span = (DateTime)DateTime.Now - fetchUser.EMAILTESTTIME.Value;
+                TimeSpan span = DateTime.Now - fetchUser.EMAILTESTTIME.Value;
                 double difMinute = span.TotalMinutes - 30;
                 if (difMinute < 0)
                 {
@@ -783,7 +783,7 @@ namespace Business
                 return result;
             }
 
-            TimeSpan span = (DateTime)DateTime.Now - fetchUser.EMAILTESTTIME.Value;
+            TimeSpan span = DateTime.Now - fetchUser.EMAILTESTTIME.Value;
             if (span.TotalMinutes > 30)
             {
                 result.ErrorString = "验证码已经失效！";
@@ -1028,7 +1028,7 @@ namespace Business
             accountParams.Add("bookcode", book.DICCODE);
 
             //指定条件
-            Object resultObj = ((Logic<Object>)this._Callano_DbContext.FetchBaseDbLogic()).FetchDataObject(sql, accountParams);
+            Object resultObj = this._Callano_DbContext.FetchBaseDbLogic().FetchDataObject(sql, accountParams);
             if (resultObj == null)
             {
                 return "0.00";
@@ -1635,7 +1635,7 @@ namespace Business
                 logicParams.Add("bookcode", book.DICCODE);
 
 
-                countObj = ((Logic<Object>)this._Callano_DbContext.FetchBaseDbLogic()).FetchCount("select count(1) from account where " + logicWhere + " bookcode=@bookcode and userid=" + SessionBIZ.FetchCurrUser().ID, logicParams);
+                countObj = this._Callano_DbContext.FetchBaseDbLogic().FetchCount("select count(1) from account where " + logicWhere + " bookcode=@bookcode and userid=" + SessionBIZ.FetchCurrUser().ID, logicParams);
                 if (countObj != null && !String.IsNullOrEmpty(countObj.ToString()))
                 {
                     count = Convert.ToInt32(countObj.ToString());

@@ -122,7 +122,7 @@ namespace Business
                     context.Server.Execute("~" + sBase + sURL + context.Request.Url.Query);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 context.Response.Write("对不起，出现问题！请联系系统管理员。"); //异常详情不给访问者看
             }
