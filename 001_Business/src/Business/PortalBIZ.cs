@@ -515,8 +515,8 @@ namespace Business
             }
 
             //发送邮件
-            string toEmail = item[0];
-            string recepientEmail = user.EMAIL;
+            string fromEmail = item[0];
+            string recipientEmail = user.EMAIL;
             string subject = "OKTODO-密码找回验证";
             string body = "";
             string host = item[1];
@@ -528,12 +528,12 @@ namespace Business
                 return result;
             }
             int portInt = Convert.ToInt32(port);
-            string entryPoint = item[3];
+            string account = item[3];
             string fromPwd = item[4];
             //主体内容
             body = "<html><body>欢迎使用OKTODO！你正在修改用户名【" + username + "】的密码。验证码:" + randomNum + "&nbsp;(30分钟内有效)</body></html>";
             
-            result = MailHelper.Send(toEmail, recepientEmail, subject, body, host, portInt, entryPoint, fromPwd);
+            result = MailHelper.Send(fromEmail, recipientEmail, subject, body, host, portInt, account, fromPwd);
             if (!result.Success)
             {
                 return result;
@@ -594,8 +594,8 @@ namespace Business
             }
 
             //发送邮件
-            string toEmail = item[0];
-            string recepientEmail = user.EMAIL;
+            string fromEmail = item[0];
+            string recipientEmail = user.EMAIL;
             string subject = "OKTODO-邮箱验证";
             string body = "";
             string host = item[1];
@@ -607,12 +607,12 @@ namespace Business
                 return result;
             }
             int portInt = Convert.ToInt32(port);
-            string entryPoint = item[3];
+            string account = item[3];
             string fromPwd = item[4];
             //主体内容
             body = "<html><body>欢迎使用OKTODO！你正在验证用户名【" + username + "】的注册邮箱。验证码:" + randomNum + "&nbsp;(30分钟内有效)</body></html>";
 
-            result = MailHelper.Send(toEmail, recepientEmail, subject, body, host, portInt, entryPoint, fromPwd);
+            result = MailHelper.Send(fromEmail, recipientEmail, subject, body, host, portInt, account, fromPwd);
             if (!result.Success)
             {
                 return result;
