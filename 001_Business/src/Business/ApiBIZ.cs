@@ -736,10 +736,10 @@ namespace Business
                 #region 取小类列表
                 foreach (Model.Dic diccode in _dicBIZ.FetchDicList(tmpResult.OBJ2, "SJ", ""))
                 {
-                    Habbit cd = new Habbit();
-                    cd.guid = diccode.DICGUID;
-                    cd.pguid = diccode.PDICGUID;
-                    cd.name = diccode.DICNAME;
+                    Habbit habbit = new Habbit();
+                    habbit.guid = diccode.DICGUID;
+                    habbit.pguid = diccode.PDICGUID;
+                    habbit.name = diccode.DICNAME;
 
                     Fdb.Common.NHashtable ht = new Fdb.Common.NHashtable();
                     ht.Add("SMALLTYPE", diccode.DICCODE);
@@ -759,11 +759,11 @@ namespace Business
 
                     if (eventData != null)
                     {
-                        cd.isOn = true;
-                        cd.note = eventData.CONTENT2;
+                        habbit.isOn = true;
+                        habbit.note = eventData.CONTENT2;
                     }
 
-                    result.HabbitList.Add(cd);
+                    result.HabbitList.Add(habbit);
                 }
                 #endregion
 

@@ -181,19 +181,19 @@ namespace Business
                 }
 
 
-                decimal i2 = 0;
+                decimal otherTotal = 0;
                 for (int i = 4; i < bl.Count; i++)
                 {
-                    i2 += Convert.ToDecimal(bl[i].value);
+                    otherTotal += Convert.ToDecimal(bl[i].value);
                 }
 
                 if (dictypeCODE == "SZ")
                 {
-                    bm.value = i2.ToString("F2");
+                    bm.value = otherTotal.ToString("F2");
                 }
                 else
                 {
-                    bm.value = i2.ToString("F0");
+                    bm.value = otherTotal.ToString("F0");
                 }
 
                 bl4.Add(bm);

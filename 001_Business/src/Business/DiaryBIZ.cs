@@ -27,7 +27,7 @@ namespace Business
         public Result<Diary> FetchDiary(HttpContext context)
         {
             Result<Diary> res = new Result<Diary>();
-            string RAED_DEFAULT_AUTH = context.Request["RAED_DEFAULT_AUTH"];
+            string READ_DEFAULTAUTH = context.Request["RAED_DEFAULT_AUTH"];
             string GUID = context.Request["GUID"];
             string TYPE = context.Request["TYPE"]; // webview还是view
             string DATE = context.Request["DATE"];
@@ -37,7 +37,7 @@ namespace Business
             try
             {
                 res.Reserve = "0";
-                if (RAED_DEFAULT_AUTH != "1")
+                if (READ_DEFAULTAUTH != "1")
                 {
                     if (string.IsNullOrEmpty(GUID))
                     {

@@ -58,7 +58,7 @@ namespace Business
         public Result<DocEX> FetchDoc(HttpContext context)
         {
             Result<DocEX> result = new Result<DocEX>();
-            string search = context.Request["RAED_DEFAULT_AUTH"];
+            string READ_DEFAULTAUTH = context.Request["RAED_DEFAULT_AUTH"];
             string view = context.Request["TYPE"];
             string docguid = context.Request["GUID"];
             Doc doc = new Doc();
@@ -66,7 +66,7 @@ namespace Business
             try
             {
                 result.Reserve = "0"; // 默认创建该内容的人
-                if (search != "1")
+                if (READ_DEFAULTAUTH != "1")
                 {
                     if (string.IsNullOrEmpty(docguid))
                     {

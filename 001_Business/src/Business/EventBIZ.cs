@@ -92,7 +92,7 @@ namespace Business
 
         
 
-            string RAED_DEFAULT_AUTH = context.Request["RAED_DEFAULT_AUTH"];
+            string READ_DEFAULTAUTH = context.Request["RAED_DEFAULT_AUTH"];
            
             string TYPE = context.Request["TYPE"];
 
@@ -101,7 +101,7 @@ namespace Business
                 result.Reserve = "0";
 
                 #region 是否读授权的默认授权
-                if (RAED_DEFAULT_AUTH != "1")
+                if (READ_DEFAULTAUTH != "1")
                 {
                     #region 判断传入参数
                     if (string.IsNullOrEmpty(GUID))

@@ -153,14 +153,14 @@ namespace Business
 
                     string sql = "select * from person where id in (select personid from team where teamcode='" + Convert.ToInt32(_item.DICCODE) + "')";
                     sql += " and (personname like @personname or phone like @phone or email like @email or intro like @intro)";
-                    NHashtable _h = new NHashtable();
-                    _h.Add("personname", "%" + keyword + "%");
-                    _h.Add("phone", "%" + keyword + "%");
-                    _h.Add("email", "%" + keyword + "%");
-                    _h.Add("intro", "%" + keyword + "%");
+                    NHashtable _paramList = new NHashtable();
+                    _paramList.Add("personname", "%" + keyword + "%");
+                    _paramList.Add("phone", "%" + keyword + "%");
+                    _paramList.Add("email", "%" + keyword + "%");
+                    _paramList.Add("intro", "%" + keyword + "%");
 
 
-                    foreach (Person _personitem in _Callano_DbContext.Person.FetchList(sql, _h))
+                    foreach (Person _personitem in _Callano_DbContext.Person.FetchList(sql, _paramList))
                     {
                         r.Data.Add(new MyTreeNode() { ID = (-1 * Convert.ToInt32(j + "" + _personitem.ID.ToInt())).ToInt(), REALID = _personitem.ID.ToInt(), NAME = _personitem.PERSONNAME, PID = _item.ID.ToInt(), TYPE = 1, BAK = _item.DICCODE.ToInt().ToString() });
                         if (_item.DICSTATUS == 100)
@@ -260,18 +260,18 @@ namespace Business
                 else { _pagedQuery.SortClause = "STATUS asc"; }
 
                 
-                Person _s = new Person();
-                _s.USERID = SessionBIZ.FetchCurrUser().ID.ToInt();
+                Person _filter = new Person();
+                _filter.USERID = SessionBIZ.FetchCurrUser().ID.ToInt();
                 string showInBox=context.Request["SHOWINBOX"];
                 string keyword = context.Request["KEYWORD"];
                 _PageSize = showInBox == "true" ? 5 : _PageSize;
                 _pagedQuery.PageSize = _PageSize;
                 if (!string.IsNullOrEmpty(keyword))
                 {
-                    _s.PERSONNAME = "%" + keyword + "%";
-                    _s.PHONE = "%" + keyword + "%";
-                    _s.EMAIL = "%" + keyword + "%";
-                    _s.INTRO = "%" + keyword + "%";
+                    _filter.PERSONNAME = "%" + keyword + "%";
+                    _filter.PHONE = "%" + keyword + "%";
+                    _filter.EMAIL = "%" + keyword + "%";
+                    _filter.INTRO = "%" + keyword + "%";
                 }
                 if (!string.IsNullOrEmpty(year))
                 {
@@ -286,7 +286,7 @@ namespace Business
                     _pagedQuery.WhereClause +=("month(addtime)=" + Convert.ToInt32(month));
                 }
 
-                _s.PERSONTYPE = RYFL;
+                _filter.PERSONTYPE = RYFL;
                 if (!string.IsNullOrEmpty(SELTEAM))
                 {
                     if (!string.IsNullOrEmpty(_pagedQuery.WhereClause))
@@ -297,7 +297,7 @@ namespace Business
                 }
                 string inboxWhere = " or usercode in (select distinct usercode from person where userid=" + SessionBIZ.FetchCurrUser().ID + ")";
                 List<Users> _usersall = _Callano_DbContext.Users.FetchList("select * from users where id=" + SessionBIZ.FetchCurrUser().ID + inboxWhere);
-                foreach (Person _person in _Callano_DbContext.Person.FetchPageList(_s, _pagedQuery))
+                foreach (Person _person in _Callano_DbContext.Person.FetchPageList(_filter, _pagedQuery))
                 {
                     PersonEX _temp = new PersonEX(_person);
                     Users _userExist = _usersall.FirstOrDefault(p => p.USERCODE == _person.USERCODE);
@@ -506,16 +506,16 @@ namespace Business
                 Friend _friend = new Friend();
                 _friend.USERID = SessionBIZ.FetchCurrUser().ID.ToInt();
                 _friend.FRIENDID = _users.ID.ToInt();
-                Friend _friendexisit = _Callano_DbContext.Friend.Fetch(_friend);
-                if (_friendexisit != null)
+                Friend _friendExist = _Callano_DbContext.Friend.Fetch(_friend);
+                if (_friendExist != null)
                 {
-                    if (_friendexisit.STATUS == 0)
+                    if (_friendExist.STATUS == 0)
                     {
                         r.Success = false;
                         r.ErrorString = "重复发送！";
                         return r;
                     }
-                    else if (_friendexisit.STATUS == 1)
+                    else if (_friendExist.STATUS == 1)
                     {
                         r.Success = false;
                         r.ErrorString = "已经是朋友了，无需再次添加！";
@@ -526,16 +526,16 @@ namespace Business
                 Friend _friend2 = new Friend();
                 _friend2.USERID = _users.ID.ToInt();
                 _friend2.FRIENDID = SessionBIZ.FetchCurrUser().ID.ToInt();
-                _friendexisit = _Callano_DbContext.Friend.Fetch(_friend2);
-                if (_friendexisit != null)
+                _friendExist = _Callano_DbContext.Friend.Fetch(_friend2);
+                if (_friendExist != null)
                 {
-                    if (_friendexisit.STATUS == 0)
+                    if (_friendExist.STATUS == 0)
                     {
                         r.Success = false;
                         r.ErrorString = "重复发送！";
                         return r;
                     }
-                    else if (_friendexisit.STATUS == 1)
+                    else if (_friendExist.STATUS == 1)
                     {
                         r.Success = false;
                         r.ErrorString = "已经是朋友了，无需再次添加！";
