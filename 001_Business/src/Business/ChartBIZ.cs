@@ -60,9 +60,9 @@ namespace Business
         }
 
         /// <summary>
-        /// 根据sql生成TowCode集合
+        /// 根据sql生成TwoCode集合
         /// </summary>
-        public string Create_Legend_TowCode_JSON(string sql, string dictypeCODE, string where)
+        public string Create_Legend_TwoCode_JSON(string sql, string dictypeCODE, string where)
         {
             var l = new List<DicEX2>();
             IList<IKey2> li = ModelConvertHelper<IKey2>.ConvertToModel(_Callano_DbContext.Object.FetchDataTable(sql)).ToList();

@@ -1293,7 +1293,7 @@ namespace Business
         /// 查看日历
         /// </summary>
         /// <param name="context"></param>
-        public void FetcEventCld(HttpContext context)
+        public void FetchEventCld(HttpContext context)
         {
             Result<EventCldCell> result = new Result<EventCldCell>();
             result.Data = new List<EventCldCell>();

@@ -725,7 +725,7 @@ namespace Business
 
 
 
-        public void AddPeronHND(HttpContext context)
+        public void AddPersonHND(HttpContext context)
         {
             HttpContext _context = context;
             HttpHelper.ResponseJsonWrite(JsonHelper.SerializeObject(AddPerson(_context)));

@@ -1780,7 +1780,7 @@ namespace Business
 
             string logicSQL = "select BIGTYPE as pname,SMALLTYPE as name,count(1) as value from events where "+ logicWhere + " (bigtype <> '-100' or bigtype is null) and userid="+ SessionBIZ.FetchCurrUser().ID + " group by BIGTYPE,SMALLTYPE";
 
-            return this._ChartBIZ.Create_Legend_TowCode_JSON(logicSQL, "SJ", "ISSTAR=1");
+            return this._ChartBIZ.Create_Legend_TwoCode_JSON(logicSQL, "SJ", "ISSTAR=1");
         }
 
         /// <summary>

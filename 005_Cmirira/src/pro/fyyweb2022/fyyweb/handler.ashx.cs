@@ -177,7 +177,7 @@ namespace fyyweb
                     _eventbiz.EventsExportHND(context);
                     break;
                 case "cld_search_event":
-                    _eventbiz.FetcEventCld(context);
+                    _eventbiz.FetchEventCld(context);
                     break;
 
 
@@ -253,7 +253,7 @@ namespace fyyweb
                     _personbiz.ViewPersonHND(context);
                     break;
                 case "personadd":
-                    _personbiz.AddPeronHND(context);
+                    _personbiz.AddPersonHND(context);
                     break;
                 case "persondel":
                     _personbiz.DelPersonHND(context);
