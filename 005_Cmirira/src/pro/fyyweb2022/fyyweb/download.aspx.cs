@@ -16,7 +16,7 @@ namespace fyyweb
         {
             string DISPLAYNAME = string.Empty;
 
-            string PATH = Request["path"]; 
+            string PATH = string.Empty;
 
             string VERTYPE = Request["vertype"]; //win、and、desk
 

@@ -6,7 +6,6 @@ using Business;
 using Model;
 
 
-using System.Web;
 using System.Web.Security;
 using System.ServiceModel;
 
@@ -20,7 +19,7 @@ namespace fyyweb
         {
             PortalBIZ _portalbiz = new PortalBIZ();
             DiaryBIZ _diarybiz = new DiaryBIZ();
-            DocBIZ _ducbiz = new DocBIZ();
+            DocBIZ _docbiz = new DocBIZ();
             PlanBIZ _planbiz = new PlanBIZ();
             EventBIZ _eventbiz = new EventBIZ();
             PersonBIZ _personbiz = new PersonBIZ();
@@ -95,10 +94,10 @@ namespace fyyweb
 
                 //文档
                 case "upload":
-                    _ducbiz.UploadHND(context);
+                    _docbiz.UploadHND(context);
                     break;
                 case "upload_ok":
-                    _ducbiz.UploadOKHND(context);
+                    _docbiz.UploadOKHND(context);
                     break;
 
                 //计划
@@ -306,43 +305,43 @@ namespace fyyweb
                 //文档
 
                 case "fetch_doc_year": //fetch year statistic of doc
-                    _ducbiz.FetchDocYear(context);
+                    _docbiz.FetchDocYear(context);
                     break;
                 case "search_doc":
-                    _ducbiz.FetchDocList(context);
+                    _docbiz.FetchDocList(context);
                     break;
                 case "search_dic_doc":
-                    _ducbiz.FetchDicDocList(context);
+                    _docbiz.FetchDicDocList(context);
                     break;
                 case "search_affix":
-                    _ducbiz.FetchAffixList(context);
+                    _docbiz.FetchAffixList(context);
                     break;
                 case "fetch_affix_year":
-                    _ducbiz.FetchAffixYear(context);
+                    _docbiz.FetchAffixYear(context);
                     break;
                 case "affixdel":
-                    _ducbiz.DelAffixHND(context);
+                    _docbiz.DelAffixHND(context);
                     break;
                 case "affixdown":
-                    _ducbiz.AffixDownHND(context);
+                    _docbiz.AffixDownHND(context);
                     break;
                 case "docadd":
-                    _ducbiz.AddDocHND(context);
+                    _docbiz.AddDocHND(context);
                     break;
                 case "docview":
-                    _ducbiz.ViewDocHND(context);
+                    _docbiz.ViewDocHND(context);
                     break;
                 case "docdel":
-                    _ducbiz.DelDocHND(context);
+                    _docbiz.DelDocHND(context);
                     break;
                 case "docimport":
-                    _ducbiz.ImportDocHND(context);
+                    _docbiz.ImportDocHND(context);
                     break;
                 case "docimport_ok":
-                    _ducbiz.UploadDocOKHND(context);
+                    _docbiz.UploadDocOKHND(context);
                     break;
                 case "docexport":
-                    _ducbiz.DocExportHND(context);
+                    _docbiz.DocExportHND(context);
                     break;
 
                 //api
@@ -368,10 +367,10 @@ namespace fyyweb
                     break;
 
                 case "exportdocx":
-                    _ducbiz.ExportDocxHND(context);
+                    _docbiz.ExportDocxHND(context);
                     break;
                 case "exportpdf":
-                    _ducbiz.ExportPdfHND(context);
+                    _docbiz.ExportPdfHND(context);
                     break;
 
                 case "fetch_lastest_access":
