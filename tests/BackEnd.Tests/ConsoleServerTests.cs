@@ -86,7 +86,7 @@ namespace BackEnd.Tests
             {
                 File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
             }
-            var build = Process.Start(new ProcessStartInfo("dotnet", "msbuild -nologo -nr:false -t:AssembleBusiness -p:OutDir=" + dir + "/ " + Path.Combine(Server.OutDir, "..", "002_CALLANONetServe", "CALLANO.NetServe.csproj")) { UseShellExecute = false });
+            var build = Process.Start(new ProcessStartInfo("dotnet", "msbuild -nologo -nr:false -t:AssembleBusiness -p:OutDir=" + dir + "/ " + Path.Combine(Server.OutDir, "..", "CALLANO.NetServe", "CALLANO.NetServe.csproj")) { UseShellExecute = false });
             build.WaitForExit();
             Assert.Equal(0, build.ExitCode);
 
