@@ -55,7 +55,6 @@ namespace Business
             Result<PlanEx> _Result = new Result<PlanEx>();
 
             string id = context.Request["ID"];
-            string type = context.Request["TYPE"];
             string guid = context.Request["GUID"];
 
             try
@@ -394,7 +393,6 @@ namespace Business
 
         private PlanCount FetchCount(string where, NHashtable hashtable)
         {
-            PlanCount planCount = new PlanCount();
             if (string.IsNullOrEmpty(where))
             {
                 where = " 1<>1 ";
